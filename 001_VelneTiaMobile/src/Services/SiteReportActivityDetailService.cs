@@ -1,0 +1,164 @@
+using Prism.Events;
+using VelneTia.Mobile.Constants;
+using VelneTia.Mobile.Events;
+using VelneTia.Mobile.Helpers;
+using VelneTia.Mobile.Models;
+using VelneTia.ViewModels.Pva;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace VelneTia.Mobile.Services
+{
+    /// <summary>
+    /// Mirrors today's server activity details for the current user and project into local storage,
+    /// and pushes changes into the matching local instances.
+    /// </summary>
+    public class SiteReportActivityDetailService : ServiceBase<VelneTia.Mobile.Models.SiteReportActivityDetail>, ISiteReportActivityDetailService
+    {
+        IEventAggregator _eventAggregator { get; }
+        ILastSyncService _lastSyncService { get; }
+        SiteReportActivityInstanceService _siteReportActivityInstanceService { get; }
+        IApiService _apiService { get; }
+
+        public SiteReportActivityDetailService(
+            ILocalStorage localStorage,
+            IApiService apiService,
+            IEventAggregator eventAggregator,
+            ILastSyncService lastSyncService, SiteReportActivityInstanceService siteReportActivityInstanceService)
+            : base(localStorage)
+        {
+            _eventAggregator = eventAggregator;
+            _lastSyncService = lastSyncService;
+            _apiService = apiService;
+            _siteReportActivityInstanceService = siteReportActivityInstanceService;
+        }
+
+        public async Task SyncSiteReportActivityDetials()
+        {
+            try
+            {
+                var siteReportActivities = new List<ActivityMobileDetailViewModel>();
+                // Throws if App.UserId is not a GUID; the catch below turns that into an
+                // ExceptionEvent with no sync.
+                var userid = Guid.Parse(App.UserId);
+
+                DateTime dateToday = DateTime.UtcNow;
+
+                // Only the UTC date is kept, so the server is asked for today's UTC day, which can
+                // differ from the device's local day near midnight.
+                dateToday = dateToday.Date;
+
+                string date = Uri.EscapeDataString(dateToday.ToString("s"));
+
+                siteReportActivities = await _apiService.Get<List<ActivityMobileDetailViewModel>>($"Activity/Detail/Mobile?date={date}&owner={App.UserId}&projectId={App.ProjectId}");
+
+                // A null response leaves local data untouched, while an empty list below clears
+                // today's local rows.
+                if (siteReportActivities == null)
+                    return;
+
+                if (!siteReportActivities.Any())
+                {
+                    // Both details and their instances for today are removed when the server
+                    // reports no activities.
+                    await DeleteManyAsync(p => p.OwnerId == userid && p.ProjectId == App.ProjectId && p.Date == DateTime.UtcNow.Date);
+                    await _siteReportActivityInstanceService.DeleteManyAsync(p => p.OwnerId == userid && p.ProjectId == App.ProjectId && p.Date == DateTime.UtcNow.Date);
+                }
+
+                var localActivies = await GetManyAsync(p => p.OwnerId == userid && p.ProjectId == App.ProjectId && p.Date == DateTime.UtcNow.Date);
+
+                foreach (var localactivity in localActivies)
+                {
+                    // Local rows whose activity no longer comes back from the server are deleted
+                    // along with their instances.
+                    if (!siteReportActivities.Where(p => p.Id == localactivity.ActivityId).Any())
+                    {
+                        await DeleteAsync(localactivity);
+                        await _siteReportActivityInstanceService.DeleteSiteReportActivityInstance(localactivity.ActivityId);
+                    }
+                }
+
+                foreach (var serversiteReportActivity in siteReportActivities)
+                {
+                    // Matches on ActivityId alone, with no owner, project or date filter.
+                    var localSiteReportActivty = await GetAsync(p => p.ActivityId == serversiteReportActivity.Id);
+
+                    if (localSiteReportActivty != null)
+                    {
+                        localSiteReportActivty.Total = serversiteReportActivity.Total;
+                        localSiteReportActivty.Unit = serversiteReportActivity.Unit;
+                        localSiteReportActivty.Actual = serversiteReportActivity.Actual;
+                        localSiteReportActivty.ActivityName = serversiteReportActivity.ActivityName;
+                        localSiteReportActivty.ActivityDescription = serversiteReportActivity.ActivityDescription;
+
+                        await UpdateAsync(localSiteReportActivty);
+
+
+                        //Update Instances with new data
+                        var instances = await _siteReportActivityInstanceService.GetSiteReportActivityInstancesByActivityId(localSiteReportActivty.ActivityId);
+
+                        foreach (var instance in instances)
+                        {
+                            // Instances take the server's Total as Planned. The update call also
+                            // marks each one as PendingUpdate, so it is sent again on the next
+                            // push.
+                            instance.Planned = serversiteReportActivity.Total;
+                            instance.Unit = serversiteReportActivity.Unit;
+                            instance.Name = serversiteReportActivity.ActivityName;
+                            instance.Description = serversiteReportActivity.ActivityDescription;
+                            await _siteReportActivityInstanceService.UpdateSiteReportActivityInstance(instance);
+                        }
+                    }
+                    else
+                    {
+                        await InsertAsync(new SiteReportActivityDetail()
+                        {
+                            ActivityId = serversiteReportActivity.Id,
+                            Date = serversiteReportActivity.Date,
+                            ProjectId = serversiteReportActivity.ProjectId,
+                            Total = serversiteReportActivity.Total,
+                            Unit = serversiteReportActivity.Unit,
+                            Actual = serversiteReportActivity.Actual,
+                            OwnerId = serversiteReportActivity.OwnerId,
+                            ActivityName = serversiteReportActivity.ActivityName,
+                            ActivityDescription = serversiteReportActivity.ActivityDescription
+                        });
+                    }
+                }
+
+                // Reached only when every step succeeds; any exception skips the success event.
+                SyncComplete();
+            }
+            catch (Exception ex)
+            {
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
+            }
+
+        }
+
+        public async Task<List<SiteReportActivityDetail>> GetSiteReportDetailsForDate(DateTime date)
+        {
+            var userid = Guid.Parse(App.UserId);
+
+            // Compares date.Date, so the time of day passed in is ignored.
+            return await GetManyAsync(p => p.Date == date.Date && p.OwnerId == userid);
+        }
+
+        public async Task DeleteSiteReportActivityDetailsForActivity(int activityId)
+        {
+            await DeleteManyAsync(p => p.ActivityId == activityId);
+        }
+
+        public async Task CreateMany(List<SiteReportActivityDetail> details)
+        {
+            await InsertAllAsync(details);
+        }
+
+        private void SyncComplete()
+        {
+            _eventAggregator.GetEvent<SyncSuccessEvent>().Publish();
+        }
+    }
+}

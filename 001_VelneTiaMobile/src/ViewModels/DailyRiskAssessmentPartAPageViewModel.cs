@@ -1,0 +1,73 @@
+using Prism.Events;
+using Prism.Navigation;
+using VelneTia.Mobile.Services;
+using System.Windows.Input;
+
+namespace VelneTia.Mobile.ViewModels;
+
+/// <summary>
+/// Menu for part A. It opens hazard, PPE and applicable-hazard pages for the assessment it was
+/// given.
+/// </summary>
+public class DailyRiskAssessmentPartAPageViewModel : ViewModelBase
+{
+	private ICommand tapCommand;
+
+	private INavigationService _navigationService;
+
+	public int DailyRiskAssessmentId { get; set; }
+
+	public ICommand TapCommand
+	{
+		get
+		{
+			return tapCommand;
+		}
+	}
+
+	public DailyRiskAssessmentPartAPageViewModel(INavigationService navigationService, IEventAggregator eventAggregator, IAuthenticationService authenticationService)
+		: base(navigationService, eventAggregator)
+	{
+		tapCommand = new Xamarin.Forms.Command(OnTapped);
+		_navigationService = navigationService;
+	}
+
+	private void OnTapped(object s)
+	{
+		NavigationParameters p = new NavigationParameters();
+		p.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
+		NavigationParameters e = p;
+		if ((string)s == "SiteHazards")
+		{
+			// Site hazards show control measures and allow adding. PPE passes only its category,
+			// so the Questions page gets no flags for it.
+			e.Add("QuestionCategory", "Site Hazards");
+			e.Add("ShowControlMeasures", true);
+			e.Add("AllowAdd", true);
+			_navigationService.NavigateAsync("Questions", e);
+		}
+		else if ((string)s == "PPE")
+		{
+			e.Add("QuestionCategory", "PPE");
+			_navigationService.NavigateAsync("Questions", e);
+		}
+		else if ((string)s == "ApplicableHazards")
+		{
+			_navigationService.NavigateAsync("ApplicableHazards", e);
+		}
+	}
+
+	/// <summary>
+	/// If no id is passed, DailyRiskAssessmentId keeps its previous value, which is 0 on first
+	/// arrival.
+	/// </summary>
+	public override void OnNavigatedTo(NavigationParameters parameters)
+	{
+		base.OnNavigatedTo(parameters);
+		if (!parameters.TryGetValue<int>("DailyRiskAssessmentId", out var riskId))
+		{
+			return;
+		}
+		DailyRiskAssessmentId = riskId;
+	}
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace VelneTia.Mobile.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AddEmailPage : ContentPage
+    {
+        public AddEmailPage()
+        {
+            // Builds the XAML layout; named controls stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}
