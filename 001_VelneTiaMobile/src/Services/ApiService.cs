@@ -23,9 +23,13 @@ namespace VelneTia.Mobile.Services
 	{
 		IEventAggregator _eventAggregator { get; }
 
-		readonly string _baseUrl = "https://api.fieldcheck.example/api";
-		readonly string _authenticationUrl = "https://identity.fieldcheck.example/connect/token";
-		readonly string _forgotPasswordUrl = "https://identity.fieldcheck.example/Account/ForgotPassword";
+		/// <summary>
+		/// VELNETIA_SERVER, when set, points the API and the identity server at one other host.
+		/// </summary>
+		static readonly string _server = Environment.GetEnvironmentVariable("VELNETIA_SERVER");
+		readonly string _baseUrl = (_server ?? "https://api.fieldcheck.example") + "/api";
+		readonly string _authenticationUrl = (_server ?? "https://identity.fieldcheck.example") + "/connect/token";
+		readonly string _forgotPasswordUrl = (_server ?? "https://identity.fieldcheck.example") + "/Account/ForgotPassword";
 
 		/// <summary>
 		/// Stored with the "Bearer " prefix already applied, so it goes straight into the

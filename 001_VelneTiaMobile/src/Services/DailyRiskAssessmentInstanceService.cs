@@ -118,7 +118,7 @@ namespace VelneTia.Mobile.Services
                 }
 
                 var signableDailyRiskAssessment = await ConvertCompleteDailyRiskAssessmentToSignableInstance(dailyRiskAssessment, dailyRiskAssessmentSignatures);
-                var result = await _apiService.Post(signableDailyRiskAssessment, $"DailyRiskAssessmentInstance");
+                var result = await _apiService.Post<object>(signableDailyRiskAssessment, $"DailyRiskAssessmentInstance");
                 // A null result from the post counts as a failed send, with no exception
                 // published.
                 if (result == null)

@@ -15,7 +15,7 @@ namespace VelneTia.Mobile.Services
     /// Local store of daily risk assessment work activities; reads attach each activity's hazards
     /// and their control measure texts before returning.
     /// </summary>
-    public class DailyRiskAssessmentWorkActivityService : ServiceBase<DailyRiskAssessmentWorkActivity>, IDailyRiskAssessmentWorkActivityService
+    public class DailyRiskAssessmentWorkActivityService : ServiceBase<DailyRiskAssessmentWorkActivity>, IDailyRiskAssessmentWorkActivityService, IWorkActivityService
     {
         private IApiService _apiService { get; }
         private IEventAggregator _eventAggregator { get; }
@@ -120,6 +120,22 @@ namespace VelneTia.Mobile.Services
             }
 
             return dailyRiskAssessmentWorkActivities;
+        }
+
+        /// <summary>
+        /// The work activities of a site, read from the API; empty when the read fails.
+        /// </summary>
+        public async Task<List<WorkActivityViewModel>> GetWorkActivitiesBySite(int siteId)
+        {
+            try
+            {
+                return await _apiService.Get<List<WorkActivityViewModel>>($"WorkActivity/Site/{siteId}") ?? new List<WorkActivityViewModel>();
+            }
+            catch (Exception ex)
+            {
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
+                return new List<WorkActivityViewModel>();
+            }
         }
 
         public async Task DeleteManyDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(int dailyRiskAssessmentId)

@@ -12,12 +12,10 @@ namespace VelneTia.Mobile.Services
     {
         Task<List<WorkActivityViewModel>> GetWorkActivitiesBySite(int SiteId);
         Task UpdateDailyRiskAssessmentWorkActivity(DailyRiskAssessmentWorkActivity dailyRiskAssessmentWorkActivity);
-        Task AddDailyRiskAssessmentWorkActivity(DailyRiskAssessmentWorkActivity dailyRiskAssessmentWorkActivity);
-        Task DeleteDailyRiskAssessmentWorkActivity(DailyRiskAssessmentWorkActivity dailyRiskAssessmentWorkActivity);
-        Task<List<DailyRiskAssessmentWorkActivity>> GetDailyRiskAssessmentWorkActivityByRiskAssessmentId(int id);
+        Task<List<DailyRiskAssessmentWorkActivity>> GetDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(int id);
         /// <summary>
         /// Removes every activity link for a risk assessment, as before saving a new set.
         /// </summary>
-        Task DeleteAllDailyRiskAssessmentWorkActivityByDailyAssessmentId(int id);
+        Task DeleteManyDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(int id);
     }
 }

@@ -7,7 +7,6 @@ using Prism.Navigation;
 using VelneTia.Mobile.Constants;
 using VelneTia.Mobile.Events;
 using VelneTia.Mobile.Helpers;
-using VelneTia.Mobile.Messages;
 using VelneTia.Mobile.Models;
 using VelneTia.Mobile.Views;
 using VelneTia.ViewModels.FormBuilder;

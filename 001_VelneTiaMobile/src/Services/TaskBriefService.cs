@@ -122,7 +122,7 @@ namespace VelneTia.Mobile.Services
 
                 var signatureBriefInstance = ConvertCompleteTaskBriefToSignableInstance(taskBrief, taskBriefSignatures);
 
-                var response = await _apiService.Post(signatureBriefInstance, "SignableBriefInstance");
+                var response = await _apiService.Post<object>(signatureBriefInstance, "SignableBriefInstance");
 
                 // A null response counts as a failed send, the same as a thrown exception.
                 if (response == null)

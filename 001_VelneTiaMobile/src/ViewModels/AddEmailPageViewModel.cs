@@ -214,6 +214,7 @@ namespace VelneTia.Mobile.ViewModels
                     Selected = true
                 });
 
+                HaveItems();
                 CancelNewEmail();
             }
             else

@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using VelneTia.Mobile.Models;
 using VelneTia.Mobile.Services;
 using VelneTia.ViewModels;
-using Microsoft.AppCenter.Analytics;
-using Microsoft.AppCenter.Crashes;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;

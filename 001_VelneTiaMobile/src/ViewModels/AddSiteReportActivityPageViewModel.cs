@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using VelneTia.Mobile.Models;
 using VelneTia.Mobile.Services;
-using Microsoft.AppCenter.Analytics;
-using Microsoft.AppCenter.Crashes;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;

@@ -106,7 +106,7 @@ public class DailyRiskAssessmentPageViewModel : ViewModelBase
 	{
 		bool failed = true;
 		DailyRiskAssessment dra = await _dailyRiskAssessmentInstanceService.GetDailyRiskAssessmentById(DailyRiskAssessmentId);
-		List<DailyRiskAssessmentWorkActivity> activities = await _workActivityService.GetDailyRiskAssessmentWorkActivityByRiskAssessmentId(DailyRiskAssessmentId);
+		List<DailyRiskAssessmentWorkActivity> activities = await _workActivityService.GetDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(DailyRiskAssessmentId);
 		// Needs a site and at least one work activity. A null activity list counts as incomplete.
 		if (dra.SiteId.HasValue && activities != null && activities.Count > 0)
 		{

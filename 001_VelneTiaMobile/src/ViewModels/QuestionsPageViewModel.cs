@@ -11,7 +11,6 @@ namespace VelneTia.Mobile.ViewModels
     using Prism.Services;
     using VelneTia.Mobile.Services;
     using VelneTia.Mobile.Models;
-    using VelneTia.Mobile.Extensions;
     using System.IO;
     using VelneTia.ViewModels;
     using Xamarin.Forms;

@@ -117,7 +117,7 @@ namespace VelneTia.Mobile.ViewModels
 
                     // Needs SelectedDailyRiskAssessment to be set already. OnNavigatedTo loads it
                     // before it sets SelectedSite.
-                    var dailyRiskAssessmentWorkActivity = await _workActivityService.GetDailyRiskAssessmentWorkActivityByRiskAssessmentId(SelectedDailyRiskAssessment.LocalId);
+                    var dailyRiskAssessmentWorkActivity = await _workActivityService.GetDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(SelectedDailyRiskAssessment.LocalId);
 
                     if(dailyRiskAssessmentWorkActivity != null && dailyRiskAssessmentWorkActivity.Any())
                     {
@@ -220,7 +220,7 @@ namespace VelneTia.Mobile.ViewModels
             await _dailyRiskAssessmentInstanceService.UpdateDailyRiskAssessmentInstance(SelectedDailyRiskAssessment);
 
             //Delete DRA Work Activities
-            await _workActivityService.DeleteAllDailyRiskAssessmentWorkActivityByDailyAssessmentId(SelectedDailyRiskAssessment.LocalId);
+            await _workActivityService.DeleteManyDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(SelectedDailyRiskAssessment.LocalId);
             //Add to DRA Work Activities Table
             foreach (var wa in SelectedWorkActivities)
             {
@@ -230,7 +230,7 @@ namespace VelneTia.Mobile.ViewModels
                     WorkActivityId = wa.Id,
                     Name = wa.Name
                 };
-                await _workActivityService.AddDailyRiskAssessmentWorkActivity(daWorkActivity);
+                await _workActivityService.UpdateDailyRiskAssessmentWorkActivity(daWorkActivity);
             }
 
             var parameters = new NavigationParameters { { "DailyRiskAssessmentId", DailyRiskAssessmentId } };

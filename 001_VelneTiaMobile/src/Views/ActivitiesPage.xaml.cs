@@ -2,7 +2,6 @@ using VelneTia.Mobile.ViewModels;
 using VelneTia.Mobile.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using VelneTia.ViewModels.Models;
 namespace VelneTia.Mobile.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

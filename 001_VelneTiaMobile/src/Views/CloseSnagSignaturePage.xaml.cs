@@ -37,7 +37,7 @@ namespace VelneTia.Mobile.Views
                 }
                 // With no strokes drawn this yields null instead of an image, so the view model
                 // can treat an empty pad as unsigned.
-                return await Task.Run<byte[]>(() => { return null; });
+                return await Task.Run<byte[]>(() => { return (byte[])null; });
             };
         }
         protected override void OnDisappearing()

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using VelneTia.DataModels.Data;
 using Prism.Commands;
 using VelneTia.Mobile.Services;
 using VelneTia.Mobile.ViewModels;

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace VelneTia.Mobile.Views
 {
-	[XamlFilePath(@"Views\ProjectsPage.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ProjectsPage : ContentPage
 	{

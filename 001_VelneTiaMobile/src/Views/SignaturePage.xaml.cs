@@ -44,7 +44,7 @@ namespace VelneTia.Mobile.Views
 				}
 				else
 				{
-					return await Task.Run<byte[]>(() => { return null; });
+					return await Task.Run<byte[]>(() => { return (byte[])null; });
 				}
 			};
 

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
-using Microsoft.AppCenter.Analytics;
 
 namespace VelneTia.Mobile.Views
 {

@@ -38,7 +38,7 @@ namespace VelneTia.Mobile.Views
                     }
                 }
 
-                return await Task.Run<byte[]>(() => { return null; });
+                return await Task.Run<byte[]>(() => { return (byte[])null; });
             };
         }
         protected override void OnDisappearing()

@@ -41,7 +41,7 @@ namespace VelneTia.Mobile.Views
                         return await ImageConverter.ReadFully(stream);
                 }
                 else
-                    return await Task.Run<byte[]>(() => { return null; });
+                    return await Task.Run<byte[]>(() => { return (byte[])null; });
             };
         }
 

@@ -1,0 +1,11 @@
+namespace VelneTia.Mobile.Helpers
+{
+    /// <summary>
+    /// The installed app's version name and build number.
+    /// </summary>
+    public interface IFileHelper
+    {
+        string GetVersion();
+        string GetBuild();
+    }
+}

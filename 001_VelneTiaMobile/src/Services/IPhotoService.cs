@@ -1,0 +1,10 @@
+using VelneTia.Mobile.ViewModels;
+using Xamarin.Forms;
+
+namespace VelneTia.Mobile.Services
+{
+    public interface IPhotoService
+    {
+
+    }
+}
