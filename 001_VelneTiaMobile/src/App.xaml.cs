@@ -67,6 +67,7 @@ namespace VelneTia.Mobile
             containerRegistry.RegisterSingleton<ISiteReportActivityService, SiteReportActivityService>();
             containerRegistry.RegisterSingleton<ISiteReportActivityDetailService, SiteReportActivityDetailService>();
             containerRegistry.RegisterSingleton<ISiteReportActivityInstanceService, SiteReportActivityInstanceService>();
+            containerRegistry.RegisterSingleton<SiteReportActivityInstanceService>();
             containerRegistry.RegisterSingleton<ISiteReportCloseCallService, SiteReportCloseCallService>();
             containerRegistry.RegisterSingleton<ISiteReportEventTypeService, SiteReportEventTypeService>();
             containerRegistry.RegisterSingleton<ISiteReportNoteService, SiteReportNoteService>();
@@ -114,6 +115,8 @@ namespace VelneTia.Mobile
             containerRegistry.RegisterForNavigation<ApplicableHazardsPage>("ApplicableHazards");
             containerRegistry.RegisterForNavigation<AddHazardsPage>("AddHazards");
             containerRegistry.RegisterForNavigation<ControlMeasuresPage>("ControlMeasures");
+            containerRegistry.RegisterForNavigation<QuestionsPage>("Questions");
+            containerRegistry.RegisterForNavigation<ImagePage>("Image");
             containerRegistry.RegisterForNavigation<DeliveriesPage>("Deliveries");
             containerRegistry.RegisterForNavigation<DeliveryPage>("Delivery");
             containerRegistry.RegisterForNavigation<EmergencyArrangementsPage>("EmergencyArrangements");
@@ -126,11 +129,14 @@ namespace VelneTia.Mobile
             containerRegistry.RegisterForNavigation<SiteReportActivityInstancePage>("SiteReportActivityInstance");
             containerRegistry.RegisterForNavigation<AddSiteReportActivityPage>("AddSiteReportActivity");
             containerRegistry.RegisterForNavigation<SiteReportCloseCallsPage>("SiteReportCloseCalls");
+            containerRegistry.RegisterForNavigation<SiteReportCloseCallPage>("SiteReportCloseCall");
             containerRegistry.RegisterForNavigation<SiteReportNotesPage>("SiteReportNotes");
             containerRegistry.RegisterForNavigation<SiteReportNotePage>("SiteReportNote");
             containerRegistry.RegisterForNavigation<SiteReportResourcesPage>("SiteReportResources");
             containerRegistry.RegisterForNavigation<SiteReportResourcePage>("SiteReportResource");
             containerRegistry.RegisterForNavigation<SiteReportSnagsPage>("SiteReportSnags");
+            containerRegistry.RegisterForNavigation<SiteReportSnagPage>("SiteReportSnag");
+            containerRegistry.RegisterForNavigation<SiteReportSubmitPage>("SiteReportSubmit");
             containerRegistry.RegisterForNavigation<OpenSnagsPage>("OpenSnags");
             containerRegistry.RegisterForNavigation<CloseSnagPage>("CloseSnag");
             containerRegistry.RegisterForNavigation<CloseSnagSignaturePage>("CloseSnagSignature");
