@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Prism.Common;
+using VelneTia.Mobile;
+using VelneTia.Mobile.Droid;
+using VelneTia.Stubs.ApiServer;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace VelneTia.Tests
+{
+    [CollectionDefinition("app", DisableParallelization = true)]
+    public class AppCollection : ICollectionFixture<ServerFixture> { }
+
+    /// <summary>
+    /// The API stand-in for the whole run, on one loopback port: the app reads VELNETIA_SERVER once.
+    /// </summary>
+    public sealed class ServerFixture : IAsyncLifetime
+    {
+        public StubServer Server { get; private set; }
+        int _port;
+
+        public async Task InitializeAsync()
+        {
+            Server = await StubServer.StartAsync();
+            _port = new Uri(Server.Url).Port;
+            Environment.SetEnvironmentVariable("VELNETIA_SERVER", Server.Url);
+        }
+
+        /// <summary>A fresh server with the seed data, on the same port.</summary>
+        public async Task RestartAsync()
+        {
+            await Server.StopAsync();
+            Server = await StubServer.StartAsync(_port);
+        }
+
+        public Task DisposeAsync() => Server.StopAsync();
+    }
+
+    /// <summary>
+    /// Boots the app as a phone does, in its own home folder, and drives it as a user would.
+    /// </summary>
+    [Collection("app")]
+    public abstract class AppTest : IAsyncLifetime
+    {
+        protected ServerFixture Fixture { get; }
+        protected Store Store => Fixture.Server.Store;
+        protected string Home { get; } = Path.Combine(Path.GetTempPath(), "velnetia-" + Guid.NewGuid().ToString("N"));
+
+        protected AppTest(ServerFixture fixture) => Fixture = fixture;
+
+        public virtual async Task InitializeAsync()
+        {
+            await Fixture.RestartAsync();
+            Directory.CreateDirectory(Path.Combine(Home, ".config"));
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
+            App.LastSynced = null;
+            App.LastTapped = null;
+            App.Offline = false;
+            PhoneDialogs.Clear();
+            MainThread.ClearUnhandledExceptions();
+            new MainActivity().PerformCreate();
+            await WaitFor(() => Shown is Mobile.Views.LoginPage);
+        }
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
+        protected static Page Shown => MainThread.Invoke(() => PageUtilities.GetCurrentPage(Application.Current.MainPage));
+
+        /// <summary>The view model of the page shown, once it is a T.</summary>
+        protected async Task<T> Vm<T>() where T : class
+        {
+            T vm = null;
+            await WaitFor(() => (vm = MainThread.Invoke(() => Shown.BindingContext) as T) != null);
+            return vm;
+        }
+
+        protected static Task OnMain(Action action) => MainThread.InvokeAsync(() => { action(); return Task.CompletedTask; });
+
+        protected static async Task WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.Empty(MainThread.UnhandledExceptions);
+                if (DateTime.UtcNow > until) throw new TimeoutException($"Still waiting; shown: {Shown?.GetType().Name}; dialogs: {string.Join(" | ", PhoneDialogs.Shown)}");
+                await Task.Delay(50);
+            }
+        }
+
+        protected static Task WaitForAlert(string text) => WaitFor(() => PhoneDialogs.Shown.Any(d => $"{d.Title} {d.Message}".Contains(text)));
+
+        /// <summary>Signs the seed user in with email and password, sets the PIN and signs in with it.</summary>
+        protected async Task SignIn(string email = "site.manager@example.com", string password = "Passw0rd!", string pin = "1234")
+        {
+            var login = await Vm<Mobile.ViewModels.LoginPageViewModel>();
+            await OnMain(() => { login.Email = email; login.Password = password; login.LoginCommand.Execute(); });
+            await WaitFor(() => Shown is Mobile.Views.PinSetupPage);
+            await EnterPin(pin, 0);
+            await EnterPin(pin, 1);
+            await WaitFor(() => Shown is Mobile.Views.PinLoginPage);
+            await EnterPin(pin, 0);
+            await WaitFor(() => Shown is Mobile.Views.SitePackListPage);
+        }
+
+        /// <summary>Types the PIN on the n-th PIN pad of the page shown.</summary>
+        protected static Task EnterPin(string pin, int pad) => OnMain(() =>
+            Shown.LogicalChildren.OfType<Element>().SelectMany(Descendants).OfType<FormsPinView.Core.PinView>().ElementAt(pad).EnterPin(pin));
+
+        protected static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
+    }
+}

@@ -1,0 +1,93 @@
+using System.Linq;
+using System.Threading.Tasks;
+using VelneTia.Mobile;
+using VelneTia.Mobile.ViewModels;
+using VelneTia.Mobile.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace VelneTia.Tests
+{
+    public class SignInTests : AppTest
+    {
+        public SignInTests(ServerFixture fixture) : base(fixture) { }
+
+        [Fact]
+        public async Task SignsInSetsPinAndLandsOnSitePackWithProjectInMenu()
+        {
+            await SignIn();
+
+            Assert.Equal(1, App.ProjectId);
+            Assert.False(App.Offline);
+            var menu = (MenuPageViewModel)MainThread.Invoke(() => ((MasterDetailPage)Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage)).BindingContext);
+            Assert.Equal("Riverside Apartments", menu.Project);
+        }
+
+        [Fact]
+        public async Task WrongPasswordShowsIncorrect()
+        {
+            var login = await Vm<LoginPageViewModel>();
+            await OnMain(() => { login.Email = "site.manager@example.com"; login.Password = "nope"; login.LoginCommand.Execute(); });
+            await WaitFor(() => login.ExceptionMessage == "Username or Password is incorrect");
+            Assert.IsType<LoginPage>(Shown);
+        }
+
+        [Fact]
+        public async Task SecondPinThatDiffersShowsIncorrectPin()
+        {
+            var login = await Vm<LoginPageViewModel>();
+            await OnMain(() => { login.Email = "site.manager@example.com"; login.Password = "Passw0rd!"; login.LoginCommand.Execute(); });
+            await WaitFor(() => Shown is PinSetupPage);
+            await EnterPin("1234", 0);
+            await EnterPin("9999", 1);
+            var setup = await Vm<PinSetupPageViewModel>();
+            await WaitFor(() => setup.ExceptionMessage == "Incorrect Pin Entered");
+            Assert.True(setup.IsPinStep1);
+        }
+
+        [Fact]
+        public async Task ForgotPasswordAlertsOnBlankAndSendsTheRequest()
+        {
+            var login = await Vm<LoginPageViewModel>();
+            await OnMain(() => login.ForgotPasswordCommand.Execute());
+            var forgot = await Vm<ForgotPasswordPageViewModel>();
+            await OnMain(() => forgot.SubmitCommand.Execute());
+            await WaitForAlert("Please enter your email address");
+
+            await OnMain(() => { forgot.Email = "foreman@example.com"; forgot.SubmitCommand.Execute(); });
+            await WaitForAlert("You should receive an email to reset your password");
+            Assert.Contains(Store.ForgotPasswordRequests, r => r.Email == "foreman@example.com");
+        }
+
+        [Fact]
+        public async Task PinSignInFallsBackToOfflineWhenTheApiIsUnreachable()
+        {
+            await SignIn();
+            await OnMain(() => ((MenuPageViewModel)Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext).NavigateCommand.Execute("Logout"));
+            await WaitFor(() => Shown is PinLoginPage);
+            await Fixture.Server.StopAsync();
+            await EnterPin("1234", 0);
+            await WaitFor(() => Shown is SitePackListPage);
+            Assert.True(App.Offline);
+        }
+
+        [Fact]
+        public async Task ForgotPinReturnsToLoginAndChoosingAProjectChangesIt()
+        {
+            await SignIn();
+            var menu = (MenuPageViewModel)MainThread.Invoke(() => Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext);
+            await OnMain(() => menu.NavigateCommand.Execute("NavigationPage/Projects"));
+            var projects = await Vm<ProjectsPageViewModel>();
+            await WaitFor(() => projects.Projects != null && projects.Projects.Count == 2);
+            await OnMain(() => projects.ProjectSelectedCommand.Execute(projects.Projects.First(p => p.Id == 2)));
+            await WaitFor(() => App.ProjectId == 2 && menu.Project == "Northgate Office Block");
+
+            await OnMain(() => menu.NavigateCommand.Execute("Logout"));
+            await WaitFor(() => Shown is PinLoginPage);
+            var pin = await Vm<PinLoginPageViewModel>();
+            await OnMain(() => pin.ForgotPinCommand.Execute());
+            await WaitFor(() => Shown is LoginPage);
+        }
+    }
+}
