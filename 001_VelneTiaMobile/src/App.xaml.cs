@@ -144,6 +144,7 @@ namespace VelneTia.Mobile
             containerRegistry.RegisterForNavigation<AddSiteFormPage>("AddSiteForm");
             containerRegistry.RegisterForNavigation<SiteFormInstanceSignaturesPage>("SiteFormInstanceSignatures");
             containerRegistry.RegisterForNavigation<EmailListPage>("Emails");
+            containerRegistry.RegisterForNavigation<AddEmailPage>("AddEmail");
         }
     }
 }

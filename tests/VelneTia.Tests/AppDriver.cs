@@ -56,6 +56,7 @@ namespace VelneTia.Tests
         {
             await Fixture.RestartAsync();
             Directory.CreateDirectory(Path.Combine(Home, ".config"));
+            Directory.CreateDirectory(Path.Combine(Home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
             App.LastSynced = null;
