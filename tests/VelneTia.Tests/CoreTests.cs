@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using SQLite;
+using VelneTia.Mobile;
+using VelneTia.Mobile.Constants;
+using VelneTia.Mobile.Models;
+using VelneTia.Mobile.Services;
+using VelneTia.Mobile.ViewModels;
+using VelneTia.Mobile.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace VelneTia.Tests
+{
+    /// <summary>
+    /// The rules the jobs rest on: the local tables, the last-synced dates, the user switch and
+    /// the session's end.
+    /// </summary>
+    public class CoreTests : AppTest
+    {
+        public CoreTests(ServerFixture fixture) : base(fixture) { }
+
+        static T Resolve<T>() => ((App)Application.Current).Container.Resolve<T>();
+
+        [Fact]
+        public async Task FreshFileGetsEveryTableAndLastSyncKeepsTheNewestPerType()
+        {
+            var lastSync = Resolve<ILastSyncService>();
+            var tables = new SQLiteConnection(System.IO.Path.Combine(Home, "Library", "Databases", "VelneTiaDb.db3"))
+                .Query<TableName>("select name from sqlite_master where type = 'table'").Select(t => t.name).ToList();
+            Assert.Contains("User", tables);
+            Assert.Contains("SiteReportSnag", tables);
+            Assert.Contains("SiteFormInstanceAnswerPhoto", tables);
+
+            await lastSync.UpdateLastSynced(LastSyncType.Site, new DateTime(2026, 1, 1));
+            await lastSync.UpdateLastSynced(LastSyncType.Site, new DateTime(2026, 2, 1));
+            await lastSync.UpdateLastSynced(LastSyncType.Emails, new DateTime(2026, 3, 1));
+            Assert.Equal(new DateTime(2026, 2, 1), (await lastSync.GetLastSynced(LastSyncType.Site)).Synced);
+            await lastSync.DeleteAllLastSynced();
+            Assert.Null(await lastSync.GetLastSynced(LastSyncType.Emails));
+        }
+
+        public class TableName { public string name { get; set; } }
+
+        [Fact]
+        public async Task ExpiredTokenReturnsToLoginWithoutThePin()
+        {
+            await SignIn();
+            lock (Store.Lock) Store.AccessTokens.Clear();
+            await OnMain(() => ((MenuPageViewModel)MainThread.Invoke(() => Menu().BindingContext)).NavigateCommand.Execute("NavigationPage/OpenSnags"));
+            await WaitFor(() => Shown is LoginPage);
+            await Task.Delay(500);
+            Assert.IsType<LoginPage>(Shown);
+        }
+
+        [Fact]
+        public async Task WrongPinIsRefusedAndAnotherUserReplacesTheLocalData()
+        {
+            await SignIn();
+            var menu = (MenuPageViewModel)MainThread.Invoke(() => Menu().BindingContext);
+            await OnMain(() => menu.NavigateCommand.Execute("Logout"));
+            await WaitFor(() => Shown is PinLoginPage);
+            await EnterPin("9999", 0);
+            var pin = await Vm<PinLoginPageViewModel>();
+            await WaitFor(() => pin.ExceptionMessage == "PIN incorrect");
+            Assert.IsType<PinLoginPage>(Shown);
+
+            await OnMain(() => pin.ForgotPinCommand.Execute());
+            await WaitFor(() => Shown is LoginPage);
+            await SignIn("foreman@example.com", "Passw0rd!", "4321");
+            var user = await Resolve<IUserService>().GetCurrentUser();
+            Assert.Equal("foreman@example.com", user.Email);
+            Assert.Equal(new[] { 1 }, App.AssignedProjects);
+        }
+
+        static Page Menu() => Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage);
+    }
+}
