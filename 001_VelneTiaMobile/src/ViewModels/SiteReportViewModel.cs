@@ -1,6 +1,7 @@
 using System;
 using Prism.Commands;
 using Prism.Mvvm;
+using Xamarin.Forms;
 
 namespace VelneTia.Mobile.ViewModels
 {
@@ -25,8 +26,17 @@ namespace VelneTia.Mobile.ViewModels
         public bool ShowOptions
         {
             get { return _showOptions; }
-            set { SetProperty(ref _showOptions, value); }
+            set
+            {
+                SetProperty(ref _showOptions, value);
+                RaisePropertyChanged(nameof(LineBreakMode));
+            }
         }
+
+        /// <summary>
+        /// The name is cut short while the options take up the row.
+        /// </summary>
+        public LineBreakMode LineBreakMode => ShowOptions ? LineBreakMode.TailTruncation : LineBreakMode.WordWrap;
 
         public DelegateCommand ShowOptionsCommand { get; }
 
