@@ -205,6 +205,7 @@ namespace VelneTia.Mobile.ViewModels
                 PPEPhoto photo = await _ppePhotoService.GetPPEPhoto(this.DailyRiskAssessmentId);
                 if (photo != null)
                 {
+                    PPEPhotoSource = ImageSource.FromFile(photo.ImagePath);
                     ShowPPEPhoto = true;
                     IsBusy = false;
                     return;
@@ -376,6 +377,7 @@ namespace VelneTia.Mobile.ViewModels
                 // width, whatever the category flags say.
                 Questions.Add(new QuestionAnswerViewModel
                 {
+                    DocumentAnswerId = Guid.NewGuid(),
                     DocumentQuestion = new DocumentQuestionViewModel { Question = this.EnteredQuestion },
                     ControlMeasuresAvailable = true,
                     NotesControlMeasuresColumnWidth = new GridLength(15, GridUnitType.Star),
