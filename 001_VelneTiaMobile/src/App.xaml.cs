@@ -142,7 +142,9 @@ namespace VelneTia.Mobile
             containerRegistry.RegisterForNavigation<CloseSnagSignaturePage>("CloseSnagSignature");
             containerRegistry.RegisterForNavigation<SiteFormInstancesPage>("SiteFormInstances");
             containerRegistry.RegisterForNavigation<AddSiteFormPage>("AddSiteForm");
+            containerRegistry.RegisterForNavigation<SiteFormInstancePage>("SiteFormInstance");
             containerRegistry.RegisterForNavigation<SiteFormInstanceSignaturesPage>("SiteFormInstanceSignatures");
+            containerRegistry.RegisterForNavigation<SiteFormInstanceSignaturePage>("SiteFormInstanceSignature");
             containerRegistry.RegisterForNavigation<EmailListPage>("Emails");
             containerRegistry.RegisterForNavigation<AddEmailPage>("AddEmail");
         }

@@ -468,7 +468,7 @@ namespace VelneTia.Mobile.ViewModels
         private async Task<SitePackDocumentViewModel> CreateFolder(DirectoryStructureViewModel<SitePackViewModel> folder)
         {
             var allDownloaded = true;
-            if (folder.Files != null && folder.Files.Any())
+            if (folder.Files != null && folder.Files.Any(p => p.FileName != "."))
             {
                 foreach (var file in folder.Files)
                 {

@@ -19,9 +19,8 @@ namespace VelneTia.Mobile.Views
         private SignaturePadView SignatureView;
 
         /// <summary>
-        /// The markup gives the page and the question row template; the rest of the view tree is
-        /// built in code (BuildContent), so every binding path there must match the bound view
-        /// model.
+        /// The markup gives the page and the question row template (QuestionTemplate); the rest is
+        /// built in code by BuildContent.
         /// </summary>
         public SiteFormInstancePage()
         {
@@ -99,6 +98,10 @@ namespace VelneTia.Mobile.Views
             return (T)Application.Current.Resources[key];
         }
 
+        /// <summary>
+        /// Builds the view tree around the markup's row template in code, so every binding path
+        /// below must match the bound view model.
+        /// </summary>
         private void BuildContent()
         {
             Style = GetResource<Style>("PageStyle");
