@@ -49,6 +49,8 @@ namespace VelneTia.Start
                 await Shown<VelneTia.Mobile.Views.PinLoginPage>();
                 EnterPin(args[2], 0);
                 await Shown<VelneTia.Mobile.Views.SitePackListPage>();
+                var menu = MainThread.Invoke(() => Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).OfType<MasterDetailPage>().First());
+                Console.WriteLine($"Menu: {((MenuPageViewModel)MainThread.Invoke(() => menu.BindingContext)).Project}");
             }
 
             if (server != null) await server.StopAsync();
