@@ -1,6 +1,7 @@
 // Stand-in for the app's REST API (not reachable here): the site pack.
 // GET SitePack/Project/{projectId}: a flat list of folders {FolderId, ParentFolder, FolderName,
-// Files}, the first being the root (FolderId 0) with the root files; GET SitePack/ReadDocument/{id}:
+// Files}, the first being the root (FolderId 0, named "." as the app's placeholder: its own parent,
+// so the app skips it as a child) with the root files; GET SitePack/ReadDocument/{id}:
 // the raw PDF.
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +24,7 @@ namespace VelneTia.Stubs.ApiServer
                     IList<SitePackViewModel> In(int folderId) => files.Where(f => f.FolderId == folderId).Cast<SitePackViewModel>().ToList();
                     var tree = new List<DirectoryStructureViewModel<SitePackViewModel>>
                     {
-                        new DirectoryStructureViewModel<SitePackViewModel> { FolderId = 0, ParentFolder = 0, FolderName = "", Files = In(0) }
+                        new DirectoryStructureViewModel<SitePackViewModel> { FolderId = 0, ParentFolder = 0, FolderName = ".", Files = In(0) }
                     };
                     tree.AddRange(store.SitePackFolders.Where(f => f.ProjectId == projectId).Select(f =>
                         new DirectoryStructureViewModel<SitePackViewModel> { FolderId = f.FolderId, ParentFolder = f.ParentFolder, FolderName = f.FolderName, Files = In(f.FolderId) }));

@@ -62,13 +62,24 @@ namespace VelneTia.Tests
             App.LastSynced = null;
             App.LastTapped = null;
             App.Offline = false;
+            // A new phone: no forced return to Login has happened yet.
+            typeof(Mobile.ViewModels.ViewModelBase).GetProperty("ForceLoginDate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, DateTime.MinValue);
             PhoneDialogs.Clear();
             MainThread.ClearUnhandledExceptions();
             new MainActivity().PerformCreate();
+            Resolve<Prism.Events.IEventAggregator>().GetEvent<Mobile.Events.SyncEvent>().Subscribe(p => { if (!p.Syncing) SyncsDone++; });
             await WaitFor(() => Shown is Mobile.Views.LoginPage);
         }
 
         public Task DisposeAsync() => Task.CompletedTask;
+
+        /// <summary>Data syncs finished (the last SyncEvent of a run says Syncing=false).</summary>
+        protected int SyncsDone;
+
+        protected static T Resolve<T>() => ((App)Application.Current).Container.Resolve<T>();
+
+        protected static Mobile.ViewModels.MenuPageViewModel Menu => (Mobile.ViewModels.MenuPageViewModel)MainThread.Invoke(() =>
+            Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext);
 
         protected static Page Shown => MainThread.Invoke(() => PageUtilities.GetCurrentPage(Application.Current.MainPage));
 
@@ -100,12 +111,21 @@ namespace VelneTia.Tests
         {
             var login = await Vm<Mobile.ViewModels.LoginPageViewModel>();
             await OnMain(() => { login.Email = email; login.Password = password; login.LoginCommand.Execute(); });
-            await WaitFor(() => Shown is Mobile.Views.PinSetupPage);
+            var setup = await Vm<Mobile.ViewModels.PinSetupPageViewModel>();
+            await WaitFor(() => setup.IsPinStep1); // the pads show once the page has loaded the user
             await EnterPin(pin, 0);
             await EnterPin(pin, 1);
             await WaitFor(() => Shown is Mobile.Views.PinLoginPage);
             await EnterPin(pin, 0);
             await WaitFor(() => Shown is Mobile.Views.SitePackListPage);
+        }
+
+        /// <summary>Signs in and lets the sign-in's data sync finish.</summary>
+        protected async Task SignInAndSync()
+        {
+            var done = SyncsDone;
+            await SignIn();
+            await WaitFor(() => SyncsDone > done);
         }
 
         /// <summary>Types the PIN on the n-th PIN pad of the page shown.</summary>

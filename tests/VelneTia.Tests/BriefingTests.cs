@@ -18,10 +18,7 @@ namespace VelneTia.Tests
     {
         public BriefingTests(ServerFixture fixture) : base(fixture) { }
 
-        static MenuPageViewModel Menu => (MenuPageViewModel)MainThread.Invoke(() =>
-            Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext);
 
-        static T Service<T>() => ((PrismApplication)Application.Current).Container.Resolve<T>();
 
         /// <summary>Where the app saves a PDF for its viewer (Personal/PDF).</summary>
         static string Pdf(string name) => Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "PDF", name);
@@ -35,17 +32,17 @@ namespace VelneTia.Tests
             await SignIn();
             await OnMain(() => Menu.NavigateCommand.Execute("NavigationPage/TaskBriefs"));
             var list = await Vm<TaskBriefsPageViewModel>();
-            await WaitFor(() => list.TaskBriefs?.Count == 2 && Service<IEmployeeService>().GetEmployees().Result.Count == 3);
+            await WaitFor(() => list.TaskBriefs?.Count == 2 && Resolve<IEmployeeService>().GetEmployees().Result.Count == 3);
             var brief = list.TaskBriefs.Single(b => b.Id == 1);
             await OnMain(() => list.TaskBriefDownloadCommand.Execute(brief));
             await WaitFor(() => brief.Downloaded);
-            Assert.NotEmpty(Service<ITaskBriefApiDocumentService>().GetByTaskBriefId(1).Result.Document);
+            Assert.NotEmpty(Resolve<ITaskBriefApiDocumentService>().GetByTaskBriefId(1).Result.Document);
             await OnMain(() => list.TaskBriefSelectedCommand.Execute(brief));
             var page = await Vm<TaskBriefPageViewModel>();
             await WaitFor(() => page.FileName != null && !page.IsBusy);
             Assert.Equal(Store.SignableBriefs[0].Content, File.ReadAllBytes(Pdf(page.FileName)));
             await OnMain(() => page.StartCommand.Execute());
-            await WaitFor(() => page.Started && Service<ITaskBriefService>().GetTaskBriefByTaskBriefId(1).Result != null);
+            await WaitFor(() => page.Started && Resolve<ITaskBriefService>().GetTaskBriefByTaskBriefId(1).Result != null);
             return page;
         }
 
@@ -117,8 +114,8 @@ namespace VelneTia.Tests
                 sent.SignableBriefSignatures.Select(s => (s.EmployeeId, s.Forename, s.CompletedBy)).ToArray());
             Assert.Equal("CSCS999", sent.SignableBriefSignatures[2].Cscs);
             Assert.All(sent.SignableBriefSignatures, s => Assert.Equal(0x89, s.FileBytes[0]));
-            await WaitFor(() => Service<ITaskBriefService>().GetTaskBriefByTaskBriefId(1).Result == null
-                && Service<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1).Result.Count == 0);
+            await WaitFor(() => Resolve<ITaskBriefService>().GetTaskBriefByTaskBriefId(1).Result == null
+                && Resolve<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1).Result.Count == 0);
         }
 
         [Fact]
@@ -143,7 +140,7 @@ namespace VelneTia.Tests
             await OnMain(() => complete.ScanCommand.Execute());
             await WaitForAlert("No employees match barcode.");
             Assert.IsType<TaskBriefCompletePage>(Shown);
-            Assert.Empty(await Service<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1));
+            Assert.Empty(await Resolve<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1));
         }
 
         [Fact]
@@ -157,11 +154,11 @@ namespace VelneTia.Tests
             var tokens = Store.AccessTokens.ToList();
             await Fixture.Server.StopAsync();
             await CompletedBy(list);
-            var first = (await Service<ITaskBriefService>().GetPendingTaskBriefs()).Single();
+            var first = (await Resolve<ITaskBriefService>().GetPendingTaskBriefs()).Single();
             Assert.True(first.Id == 1 && first.PendingCreated != null);
             // A retry that fails again keeps the first PendingCreated and moves LastTried on.
-            await Service<ISyncService>().SyncPending();
-            var again = (await Service<ITaskBriefService>().GetPendingTaskBriefs()).Single();
+            await Resolve<ISyncService>().SyncPending();
+            var again = (await Resolve<ITaskBriefService>().GetPendingTaskBriefs()).Single();
             Assert.True(again.PendingCreated == first.PendingCreated && again.LastTried > first.LastTried);
 
             // The server comes back (still knowing the app's session); Menu → Sync → Sync.
@@ -174,7 +171,7 @@ namespace VelneTia.Tests
             await OnMain(() => sync.SyncCommand.Execute());
             await WaitFor(() => Store.SignableBriefInstances.Count == 1 && sync.SyncItems?.Count == 0);
             Assert.Equal(new[] { "John", "Sam" }, Store.SignableBriefInstances[0].SignableBriefSignatures.Select(s => s.Forename));
-            Assert.Empty(await Service<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1));
+            Assert.Empty(await Resolve<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1));
         }
 
         [Fact]
@@ -204,7 +201,7 @@ namespace VelneTia.Tests
             await WaitFor(() => list.TaskBriefs?.Count == 1 && !list.IsBusy);
             brief = list.TaskBriefs.Single();
             await OnMain(() => list.TaskBriefDeleteDownloadCommand.Execute(brief));
-            await WaitFor(() => !brief.Downloaded && Service<ITaskBriefApiDocumentService>().GetByTaskBriefId(2).Result == null);
+            await WaitFor(() => !brief.Downloaded && Resolve<ITaskBriefApiDocumentService>().GetByTaskBriefId(2).Result == null);
         }
 
         [Fact]
@@ -230,7 +227,7 @@ namespace VelneTia.Tests
             PhoneDialogs.AlertAnswers.Enqueue(false);
             await OnMain(() => list.EmployeeSignatureSelectedCommand.Execute(list.EmployeeSignatures[0]));
             await WaitForAlert("Do you wish to delete this employee signature?");
-            Assert.Single(await Service<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1));
+            Assert.Single(await Resolve<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1));
             await OnMain(() => list.EmployeeSignatureSelectedCommand.Execute(list.EmployeeSignatures[0]));
             await WaitFor(() => list.EmployeeSignatures.Count == 0 && list.ShowOverlay);
 
@@ -242,8 +239,8 @@ namespace VelneTia.Tests
             PhoneDialogs.AlertAnswers.Enqueue(false);
             await OnMain(() => briefs.TaskBriefSelectedCommand.Execute(briefs.TaskBriefs.Single(b => b.Id == 1)));
             await WaitForAlert("Do you wish to continue the briefing?");
-            await WaitFor(() => Service<ITaskBriefService>().GetTaskBriefByTaskBriefId(1).Result == null
-                && Service<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1).Result.Count == 0);
+            await WaitFor(() => Resolve<ITaskBriefService>().GetTaskBriefByTaskBriefId(1).Result == null
+                && Resolve<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1).Result.Count == 0);
             Assert.False((await Vm<TaskBriefPageViewModel>()).Started);
         }
     }

@@ -22,8 +22,6 @@ namespace VelneTia.Tests
     {
         public CoreTests(ServerFixture fixture) : base(fixture) { }
 
-        static T Resolve<T>() => ((App)Application.Current).Container.Resolve<T>();
-
         [Fact]
         public async Task FreshFileGetsEveryTableAndLastSyncKeepsTheNewestPerType()
         {
@@ -49,7 +47,7 @@ namespace VelneTia.Tests
         {
             await SignIn();
             lock (Store.Lock) Store.AccessTokens.Clear();
-            await OnMain(() => ((MenuPageViewModel)MainThread.Invoke(() => Menu().BindingContext)).NavigateCommand.Execute("NavigationPage/OpenSnags"));
+            await OnMain(() => Menu.NavigateCommand.Execute("NavigationPage/OpenSnags"));
             await WaitFor(() => Shown is LoginPage);
             await Task.Delay(500);
             Assert.IsType<LoginPage>(Shown);
@@ -58,9 +56,9 @@ namespace VelneTia.Tests
         [Fact]
         public async Task WrongPinIsRefusedAndAnotherUserReplacesTheLocalData()
         {
-            await SignIn();
-            var menu = (MenuPageViewModel)MainThread.Invoke(() => Menu().BindingContext);
-            await OnMain(() => menu.NavigateCommand.Execute("Logout"));
+            await SignInAndSync();
+            Assert.Contains(await Resolve<ISnagService>().GetOpenSnags(), s => s.Id == 1);
+            await OnMain(() => Menu.NavigateCommand.Execute("Logout"));
             await WaitFor(() => Shown is PinLoginPage);
             await EnterPin("9999", 0);
             var pin = await Vm<PinLoginPageViewModel>();
@@ -73,8 +71,7 @@ namespace VelneTia.Tests
             var user = await Resolve<IUserService>().GetCurrentUser();
             Assert.Equal("foreman@example.com", user.Email);
             Assert.Equal(new[] { 1 }, App.AssignedProjects);
+            Assert.DoesNotContain(await Resolve<ISnagService>().GetOpenSnags(), s => s.Id == 1);
         }
-
-        static Page Menu() => Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage);
     }
 }

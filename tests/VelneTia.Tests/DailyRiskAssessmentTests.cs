@@ -65,10 +65,10 @@ namespace VelneTia.Tests
             await OnMain(() => { foreach (var q in ppe.Questions) q.YesCommand.Execute(); });
             CrossMedia.NextPhotoPath = PngFile();
             await OnMain(() => ppe.AddPhotoCommand.Execute());
-            await WaitFor(() => Service<IPPEPhotoService>().GetPPEPhoto(ppe.DailyRiskAssessmentId).Result != null && !ppe.IsBusy);
+            await WaitFor(() => Resolve<IPPEPhotoService>().GetPPEPhoto(ppe.DailyRiskAssessmentId).Result != null && !ppe.IsBusy);
             await OnMain(() => ppe.AddPhotoCommand.Execute());
             await WaitFor(() => ppe.ShowPPEPhoto);
-            Assert.Equal(Service<IPPEPhotoService>().GetPPEPhoto(ppe.DailyRiskAssessmentId).Result.ImagePath, ((FileImageSource)ppe.PPEPhotoSource).File);
+            Assert.Equal(Resolve<IPPEPhotoService>().GetPPEPhoto(ppe.DailyRiskAssessmentId).Result.ImagePath, ((FileImageSource)ppe.PPEPhotoSource).File);
             await OnMain(() => { ppe.CloseAddPhotoCommand.Execute(); ppe.SaveCommand.Execute(); });
             await Vm<DailyRiskAssessmentPartAPageViewModel>();
 
@@ -228,7 +228,7 @@ namespace VelneTia.Tests
             await OnMain(() => NavigationOf(Shown.BindingContext).GoBackToRootAsync(null));
             await WaitFor(() => Shown is DailyRiskAssessmentListPage && list.DailyRiskAssessments?.Count == 1 && !list.IsBusy);
             await OnMain(() => list.TapRemoveDailyRiskAssessmentCommand.Execute(list.DailyRiskAssessments[0]));
-            await WaitFor(() => Service<IDailyRiskAssessmentInstanceService>().GetOpenDailyRiskAssessments().Result.Count == 0);
+            await WaitFor(() => Resolve<IDailyRiskAssessmentInstanceService>().GetOpenDailyRiskAssessments().Result.Count == 0);
             PhoneDialogs.Clear();
             await OnMain(() => list.NewdailyRiskAssessmentCommand.Execute(null));
             await WaitForAlert("Would you like to start a new Daily Risk Assessment?");
@@ -266,7 +266,7 @@ namespace VelneTia.Tests
             await Tap(partA.TapCommand, "PPE");
             var ppe = await Questions(3);
             Assert.True(ppe.ShowAddPhoto);
-            var photos = Service<IPPEPhotoService>();
+            var photos = Resolve<IPPEPhotoService>();
             PhoneDialogs.ActionSheetAnswers.Enqueue("Pick from gallery");
             CrossMedia.NextPhotoPath = PngFile();
             await OnMain(() => ppe.AddPhotoCommand.Execute());
@@ -360,13 +360,13 @@ namespace VelneTia.Tests
             await Fixture.Server.StopAsync();
             await OnMain(() => ((CompletedBySignaturePageViewModel)Shown.BindingContext).CompleteCommand.Execute());
             var list = await Vm<DailyRiskAssessmentListPageViewModel>();
-            var drafts = Service<IDailyRiskAssessmentInstanceService>();
+            var drafts = Resolve<IDailyRiskAssessmentInstanceService>();
             await WaitFor(() => drafts.GetPendingDailyRiskAssessments().Result.Count == 1 && list.DailyRiskAssessments?.Count == 0 && !list.IsBusy);
 
             // Back online, sync sends it with both signatures and clears it.
             await Fixture.RestartAsync();
             Store.AccessTokens.AddRange(tokens);
-            await Service<ISyncService>().SyncPending();
+            await Resolve<ISyncService>().SyncPending();
             Assert.Equal(new[] { "Dana Visitor False", "Sam Carter True" },
                 Store.DailyRiskAssessments.Single().DailyRiskAssessmentSignatures.Select(s => $"{s.Forename} {s.Surname} {s.CompletedBy}").OrderBy(n => n));
             Assert.Empty(await drafts.GetPendingDailyRiskAssessments());
@@ -374,10 +374,7 @@ namespace VelneTia.Tests
 
         // ---- steps -------------------------------------------------------------------------
 
-        static MenuPageViewModel Menu => MainThread.Invoke(() => (MenuPageViewModel)Application.Current.MainPage.Navigation.ModalStack
-            .Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext);
 
-        static T Service<T>() => ((App)Application.Current).Container.Resolve<T>();
 
         /// <summary>Signs in and opens the DRA list from the menu.</summary>
         async Task<DailyRiskAssessmentListPageViewModel> OpenList()
@@ -414,7 +411,7 @@ namespace VelneTia.Tests
         }
 
         static Task<System.Collections.Generic.List<Mobile.Models.DailyRiskAssessmentDocumentAnswer>> Answers(int dailyRiskAssessmentId) =>
-            Service<IDailyRiskAssessmentDocumentAnswerService>().GetDailyRiskAssessmentDocumentAnswersByDailyRiskAssessmentId(dailyRiskAssessmentId);
+            Resolve<IDailyRiskAssessmentDocumentAnswerService>().GetDailyRiskAssessmentDocumentAnswersByDailyRiskAssessmentId(dailyRiskAssessmentId);
 
         static Task Tap(ICommand command, string parameter) => OnMain(() => command.Execute(parameter));
 

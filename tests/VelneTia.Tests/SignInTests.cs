@@ -20,8 +20,7 @@ namespace VelneTia.Tests
 
             Assert.Equal(1, App.ProjectId);
             Assert.False(App.Offline);
-            var menu = (MenuPageViewModel)MainThread.Invoke(() => ((MasterDetailPage)Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage)).BindingContext);
-            Assert.Equal("Riverside Apartments", menu.Project);
+            Assert.Equal("Riverside Apartments", Menu.Project);
         }
 
         [Fact]
@@ -64,7 +63,7 @@ namespace VelneTia.Tests
         public async Task PinSignInFallsBackToOfflineWhenTheApiIsUnreachable()
         {
             await SignIn();
-            await OnMain(() => ((MenuPageViewModel)Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext).NavigateCommand.Execute("Logout"));
+            await OnMain(() => Menu.NavigateCommand.Execute("Logout"));
             await WaitFor(() => Shown is PinLoginPage);
             await Fixture.Server.StopAsync();
             await EnterPin("1234", 0);
@@ -76,7 +75,7 @@ namespace VelneTia.Tests
         public async Task ForgotPinReturnsToLoginAndChoosingAProjectChangesIt()
         {
             await SignIn();
-            var menu = (MenuPageViewModel)MainThread.Invoke(() => Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext);
+            var menu = Menu;
             await OnMain(() => menu.NavigateCommand.Execute("NavigationPage/Projects"));
             var projects = await Vm<ProjectsPageViewModel>();
             await WaitFor(() => projects.Projects != null && projects.Projects.Count == 2);

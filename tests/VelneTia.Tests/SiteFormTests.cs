@@ -18,10 +18,7 @@ namespace VelneTia.Tests
     {
         public SiteFormTests(ServerFixture fixture) : base(fixture) { }
 
-        static MenuPageViewModel Menu => (MenuPageViewModel)MainThread.Invoke(() =>
-            Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext);
 
-        static T Resolve<T>() => ((App)Application.Current).Container.Resolve<T>();
 
         /// <summary>Draws a stroke on the signature pad of the page shown.</summary>
         static Task Sign() => OnMain(() => Descendants(Shown).OfType<SignaturePadView>().Single().AddStroke(new Point(5, 5), new Point(40, 20)));
@@ -39,8 +36,7 @@ namespace VelneTia.Tests
         /// <summary>Signs in, waits for the sign-in's sync to bring the forms and opens Site Forms from the menu.</summary>
         async Task<SiteFormInstancesPageViewModel> OpenSiteForms()
         {
-            await SignIn();
-            await WaitFor(() => Resolve<ISiteFormService>().GetSiteForms().Result.Count == 2);
+            await SignInAndSync();
             await OnMain(() => Menu.NavigateCommand.Execute("NavigationPage/SiteFormInstances"));
             var list = await Vm<SiteFormInstancesPageViewModel>();
             await WaitFor(() => list.SiteFormInstances != null && !list.IsBusy);

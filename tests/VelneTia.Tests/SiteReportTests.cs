@@ -19,8 +19,6 @@ namespace VelneTia.Tests
     {
         public SiteReportTests(ServerFixture fixture) : base(fixture) { }
 
-        static MenuPageViewModel Menu => (MenuPageViewModel)MainThread.Invoke(() =>
-            Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext);
 
         /// <summary>The camera hands back a real PNG (a seed image) on its next shot.</summary>
         void NextPhoto()
@@ -30,15 +28,11 @@ namespace VelneTia.Tests
             CrossMedia.NextPhotoPath = path;
         }
 
-        bool _synced;
-
         /// <summary>Signs in and lets the sign-in's data sync finish (its last SyncEvent says Syncing=false),
         /// opens Site Report from the menu and adds a report: lands on its hub.</summary>
         async Task<(SiteReportListPageViewModel list, SiteReportPageViewModel hub)> AddReport()
         {
-            ((App)Application.Current).Container.Resolve<IEventAggregator>().GetEvent<SyncEvent>().Subscribe(p => _synced |= !p.Syncing);
-            await SignIn();
-            await WaitFor(() => _synced);
+            await SignInAndSync();
             await OnMain(() => Menu.NavigateCommand.Execute("NavigationPage/SiteReportList"));
             var list = await Vm<SiteReportListPageViewModel>();
             await WaitFor(() => list.SiteReports != null);

@@ -20,8 +20,6 @@ namespace VelneTia.Tests
     {
         public SnagAndEmailTests(ServerFixture fixture) : base(fixture) { }
 
-        static MenuPageViewModel Menu => (MenuPageViewModel)MainThread.Invoke(() =>
-            Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext);
 
         /// <summary>What the user reads on the page shown: its visible labels, list rows included.</summary>
         static string[] Texts() => MainThread.Invoke(() => Visible(Shown).OfType<Label>().Select(l => l.Text).ToArray());
@@ -31,18 +29,7 @@ namespace VelneTia.Tests
             : new[] { element }.Concat((element is ListView list ? ((ITemplatedItemsView<Cell>)list).TemplatedItems.OfType<ViewCell>().Select(c => (Element)c.View)
                 : element.LogicalChildren).SelectMany(Visible));
 
-        static T Resolve<T>() => ((App)Application.Current).Container.Resolve<T>();
 
-        /// <summary>Signs in and waits for the sign-in's sync to bring the addresses, lists and forms (the last step).</summary>
-        async Task SignInAndSync()
-        {
-            await SignIn();
-            for (var tries = 0; (await Resolve<ISiteFormService>().GetSiteForms()).Count < 2; tries++)
-            {
-                Assert.True(tries < 200, "The sign-in sync did not bring the forms");
-                await Task.Delay(100);
-            }
-        }
 
         async Task<T> OpenMenu<T>(string entry) where T : class
         {
