@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Prism.Events;
 using SQLite;
+using VelneTia.Mobile.Events;
 using VelneTia.Mobile;
 using VelneTia.Mobile.Constants;
 using VelneTia.Mobile.Models;
@@ -60,9 +62,12 @@ namespace VelneTia.Tests
             Assert.Contains(await Resolve<ISnagService>().GetOpenSnags(), s => s.Id == 1);
             await OnMain(() => Menu.NavigateCommand.Execute("Logout"));
             await WaitFor(() => Shown is PinLoginPage);
+            // The banner shows the error until the next reply from the API clears it.
+            var errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            Resolve<IEventAggregator>().GetEvent<ExceptionEvent>().Subscribe(e => errors.Enqueue(e.Message));
             await EnterPin("9999", 0);
             var pin = await Vm<PinLoginPageViewModel>();
-            await WaitFor(() => pin.ExceptionMessage == "PIN incorrect");
+            await WaitFor(() => errors.Contains("PIN incorrect"));
             Assert.IsType<PinLoginPage>(Shown);
 
             await OnMain(() => pin.ForgotPinCommand.Execute());
