@@ -128,6 +128,17 @@ namespace VelneTia.Tests
             await WaitFor(() => SyncsDone > done);
         }
 
+        /// <summary>Draws a stroke on the signature pad of the page shown.</summary>
+        protected static Task Sign() => OnMain(() => Descendants(Shown).OfType<SignaturePad.Forms.SignaturePadView>().Single().AddStroke(new Point(5, 5), new Point(40, 25), new Point(70, 10)));
+
+        /// <summary>The camera or gallery hands back a real PNG (a seed image) next; returns its file.</summary>
+        protected string NextPhoto()
+        {
+            var path = Path.Combine(Home, $"photo-{Guid.NewGuid():N}.png");
+            File.WriteAllBytes(path, Store.Files["muster-plan.png"].Bytes());
+            return Plugin.Media.CrossMedia.NextPhotoPath = path;
+        }
+
         /// <summary>Types the PIN on the n-th PIN pad of the page shown.</summary>
         protected static Task EnterPin(string pin, int pad) => OnMain(() =>
             Shown.LogicalChildren.OfType<Element>().SelectMany(Descendants).OfType<FormsPinView.Core.PinView>().ElementAt(pad).EnterPin(pin));

@@ -23,8 +23,6 @@ namespace VelneTia.Tests
         /// <summary>Where the app saves a PDF for its viewer (Personal/PDF).</summary>
         static string Pdf(string name) => Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "PDF", name);
 
-        /// <summary>Draws a stroke on the signature pad of the page shown.</summary>
-        static Task Sign() => OnMain(() => Descendants(Shown).OfType<SignaturePadView>().Single().AddStroke(new Point(5, 5), new Point(40, 20)));
 
         /// <summary>Signs in, opens Briefings, downloads the scaffolding brief, opens and starts it.</summary>
         async Task<TaskBriefPageViewModel> StartBrief()

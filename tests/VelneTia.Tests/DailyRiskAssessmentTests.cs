@@ -63,7 +63,7 @@ namespace VelneTia.Tests
             await Tap(partA.TapCommand, "PPE");
             var ppe = await Questions(3);
             await OnMain(() => { foreach (var q in ppe.Questions) q.YesCommand.Execute(); });
-            CrossMedia.NextPhotoPath = PngFile();
+            NextPhoto();
             await OnMain(() => ppe.AddPhotoCommand.Execute());
             await WaitFor(() => Resolve<IPPEPhotoService>().GetPPEPhoto(ppe.DailyRiskAssessmentId).Result != null && !ppe.IsBusy);
             await OnMain(() => ppe.AddPhotoCommand.Execute());
@@ -158,7 +158,7 @@ namespace VelneTia.Tests
             await OnMain(() => signatures.CompleteCommand.Execute());
             var completedBy = await Vm<CompletedBySignaturePageViewModel>();
             await WaitFor(() => completedBy.FirstName == "Sam");
-            await Draw();
+            await Sign();
             await OnMain(() => completedBy.CompleteCommand.Execute());
             await WaitForAlert("Do you wish to complete this document?");
             await WaitFor(() => Shown is DailyRiskAssessmentListPage && Store.DailyRiskAssessments.Count == 1);
@@ -268,7 +268,7 @@ namespace VelneTia.Tests
             Assert.True(ppe.ShowAddPhoto);
             var photos = Resolve<IPPEPhotoService>();
             PhoneDialogs.ActionSheetAnswers.Enqueue("Pick from gallery");
-            CrossMedia.NextPhotoPath = PngFile();
+            NextPhoto();
             await OnMain(() => ppe.AddPhotoCommand.Execute());
             await WaitFor(() => photos.GetPPEPhoto(ppe.DailyRiskAssessmentId).Result != null && !ppe.IsBusy);
             var picked = photos.GetPPEPhoto(ppe.DailyRiskAssessmentId).Result.ImagePath;
@@ -280,7 +280,7 @@ namespace VelneTia.Tests
             await OnMain(() => ppe.ReplacePhotoCommand.Execute());
             await WaitFor(() => PhoneDialogs.Shown.Count(d => d.Title == "Photo") == 2 && !ppe.IsBusy);
             Assert.True(ppe.ShowPPEPhoto);
-            CrossMedia.NextPhotoPath = PngFile();
+            NextPhoto();
             await OnMain(() => ppe.ReplacePhotoCommand.Execute());
             await WaitFor(() => !ppe.ShowPPEPhoto && !ppe.IsBusy);
             var replaced = photos.GetPPEPhoto(ppe.DailyRiskAssessmentId).Result;
@@ -345,7 +345,7 @@ namespace VelneTia.Tests
             await OnMain(() => { signature.EmployeeSearch = "JOHN SMITH"; signature.AddCommand.Execute(); });
             await WaitForAlert("Please enter an employee and signature.");
             await OnMain(() => { signature.EmployeeSearch = "Dana"; signature.FirstName = "Dana"; signature.Surname = " "; });
-            await Draw();
+            await Sign();
             PhoneDialogs.Clear();
             await OnMain(() => signature.AddCommand.Execute());
             await WaitForAlert("Please enter an employee and signature.");
@@ -459,19 +459,12 @@ namespace VelneTia.Tests
             var signature = await Vm<SignaturePageViewModel>();
             await WaitFor(() => signature.Employees != null);
             await OnMain(() => signer(signature));
-            await Draw();
+            await Sign();
             await OnMain(() => signature.AddCommand.Execute());
             await WaitFor(() => Shown is SignaturesPage);
         }
 
-        static Task Draw() => OnMain(() => Descendants(Shown).OfType<SignaturePadView>().Single().AddStroke(new Point(5, 5), new Point(40, 25), new Point(70, 10)));
 
-        static string PngFile()
-        {
-            var path = Path.Combine(Path.GetTempPath(), $"ppe-{Guid.NewGuid():N}.png");
-            File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAIAAACQkWg2AAAAFklEQVR42mP4f52BJMQwqmFUw/DVAADcQNYQAY29EwAAAABJRU5ErkJggg=="));
-            return path;
-        }
 
         static async Task<byte[]> Bytes(StreamImageSource source)
         {

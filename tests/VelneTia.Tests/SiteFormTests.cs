@@ -20,16 +20,6 @@ namespace VelneTia.Tests
 
 
 
-        /// <summary>Draws a stroke on the signature pad of the page shown.</summary>
-        static Task Sign() => OnMain(() => Descendants(Shown).OfType<SignaturePadView>().Single().AddStroke(new Point(5, 5), new Point(40, 20)));
-
-        /// <summary>The camera hands back a real PNG (a seed image) on its next shot; returns its file.</summary>
-        string NextPhoto()
-        {
-            var path = Path.Combine(Home, "photo.png");
-            File.WriteAllBytes(path, Store.Files["muster-plan.png"].Bytes());
-            return CrossMedia.NextPhotoPath = path;
-        }
 
         static string LastAlert => PhoneDialogs.Shown.Last(d => d.Kind == DialogKind.Alert).Message;
 

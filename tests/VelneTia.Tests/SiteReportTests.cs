@@ -20,13 +20,6 @@ namespace VelneTia.Tests
         public SiteReportTests(ServerFixture fixture) : base(fixture) { }
 
 
-        /// <summary>The camera hands back a real PNG (a seed image) on its next shot.</summary>
-        void NextPhoto()
-        {
-            var path = Path.Combine(Home, "photo.png");
-            File.WriteAllBytes(path, Store.Files["muster-plan.png"].Bytes());
-            CrossMedia.NextPhotoPath = path;
-        }
 
         /// <summary>Signs in and lets the sign-in's data sync finish (its last SyncEvent says Syncing=false),
         /// opens Site Report from the menu and adds a report: lands on its hub.</summary>
@@ -54,8 +47,6 @@ namespace VelneTia.Tests
             await Vm<T>();
         }
 
-        /// <summary>Draws a stroke on the signature pad of the page shown.</summary>
-        static Task Sign() => OnMain(() => Descendants(Shown).OfType<SignaturePadView>().Single().AddStroke(new Point(5, 5), new Point(40, 20)));
 
         [Fact]
         public async Task ReportWithEverySectionIsSignedSubmittedAndPublished()

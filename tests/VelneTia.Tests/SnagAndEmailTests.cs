@@ -49,20 +49,15 @@ namespace VelneTia.Tests
         {
             await OnMain(() => list.SnagSelectedCommand.Execute(snag));
             var close = await Vm<CloseSnagPageViewModel>();
-            var photo = Path.Combine(Home, "photo.png");
-            File.WriteAllBytes(photo, Store.Files["muster-plan.png"].Bytes());
-            CrossMedia.NextPhotoPath = photo;
+            var photo = NextPhoto();
             await OnMain(() => { close.ClosedOutDetail = detail; close.PhotosCommand.Execute(); });
             await WaitFor(() => close.ImageBytes != null && !close.IsBusy);
             await OnMain(() => close.CloseCommand.Execute());
             var sign = await Vm<CloseSnagSignaturePageViewModel>();
             await WaitFor(() => sign.FirstName != null);
             if (beforeClose != null) await beforeClose();
-            await OnMain(() =>
-            {
-                Descendants(Shown).OfType<SignaturePadView>().Single().AddStroke(new Point(10, 10), new Point(60, 40), new Point(90, 15));
-                sign.CompleteCommand.Execute();
-            });
+            await Sign();
+            await OnMain(() => sign.CompleteCommand.Execute());
             await WaitFor(() => Shown is OpenSnagsPage);
             return File.ReadAllBytes(photo);
         }

@@ -27,7 +27,9 @@ namespace VelneTia.Mobile.Services
             _localStorage = localStorage;
             // All services use the file "VelneTiaDb.db3" in the path that local storage provides,
             // so every service reads and writes the same tables.
-            Connection = new SQLiteAsyncConnection(_localStorage.GetLocalFilePath("VelneTiaDb.db3"));
+            // Without FullMutex the shared connection takes its lock around each call, so writes
+            // from the background sync and from a page don't interleave their transactions.
+            Connection = new SQLiteAsyncConnection(_localStorage.GetLocalFilePath("VelneTiaDb.db3"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
             // CreateTableAsync creates a missing table and adds missing columns to an existing
             // one. Running it again leaves existing rows in place.
             Connection.CreateTableAsync<TaskBrief>().Wait();
