@@ -15,7 +15,7 @@ namespace Prism
 
         protected PrismApplication(IPlatformInitializer initializer = null)
         {
-            _container = new ContainerRegistry();
+            _container = new ContainerRegistry { Application = this };
             _container.RegisterSingleton<IEventAggregator, EventAggregator>();
             _container.RegisterSingleton<IPageDialogService, PageDialogService>();
             initializer?.RegisterTypes(_container);

@@ -35,6 +35,9 @@ namespace Prism.Ioc
 
         internal NavigationRegistry Navigation { get; } = new NavigationRegistry();
 
+        /// <summary>The application this container belongs to: its navigation acts on that app's pages.</summary>
+        internal Application Application { get; set; }
+
         internal IServiceProvider Provider
             => _provider ?? throw new InvalidOperationException("The container is not built yet: resolve after RegisterTypes has run.");
 

@@ -28,8 +28,7 @@ namespace Prism.Navigation
             Page = page;
         }
 
-        private static Application App
-            => Application.Current ?? throw new InvalidOperationException("Application.Current is not set.");
+        private Application App => _container.Application;
 
         // ---- INavigationService -------------------------------------------------------------
 
@@ -57,8 +56,7 @@ namespace Prism.Navigation
         /// <summary>"/A/B/C": navigation names from the root of what is shown down to this page.</summary>
         public string GetNavigationUriPath()
         {
-            var app = Application.Current;
-            var main = app?.MainPage;
+            var main = App.MainPage;
             if (main == null || Page == null) return "/";
             var names = new List<string>();
             if (AppendPath(main, Page, names)) return "/" + string.Join("/", names);
@@ -325,7 +323,7 @@ namespace Prism.Navigation
 
         // ---- lifecycle ----------------------------------------------------------------------
 
-        private static void Shown(List<Page> beforePath, NavigationParameters parameters, Chain chain)
+        private void Shown(List<Page> beforePath, NavigationParameters parameters, Chain chain)
         {
             var after = SwapVisible(beforePath);
             var before = beforePath.LastOrDefault();
@@ -335,7 +333,7 @@ namespace Prism.Navigation
         }
 
         /// <summary>Pages from the top-level page down to the current page.</summary>
-        private static List<Page> VisiblePath()
+        private List<Page> VisiblePath()
         {
             var path = new List<Page>();
             Element element = CurrentPage();
@@ -350,7 +348,7 @@ namespace Prism.Navigation
         /// <summary>Forms sends no Appearing/Disappearing without a platform renderer, so they are sent here:
         /// Disappearing on the pages no longer on the visible path (innermost first), Appearing on
         /// those now on it (outermost first; Forms ignores a repeated call). Returns the current page.</summary>
-        private static Page SwapVisible(List<Page> beforePath)
+        private Page SwapVisible(List<Page> beforePath)
         {
             var afterPath = VisiblePath();
             for (int i = beforePath.Count - 1; i >= 0; i--)
@@ -385,7 +383,7 @@ namespace Prism.Navigation
 
         // ---- page tree helpers --------------------------------------------------------------
 
-        private static Page CurrentPage() => PageUtilities.GetCurrentPage(Application.Current?.MainPage);
+        private Page CurrentPage() => PageUtilities.GetCurrentPage(App.MainPage);
 
         /// <summary>The NavigationPage whose stack holds the page (directly or through a container).</summary>
         private static NavigationPage ParentNavigationPage(Page page)

@@ -20,6 +20,14 @@ namespace Prism.Services
     /// be platform-enabled, so whoever answers them (the platform, or a test) gets them at once.</summary>
     public class PageDialogService : IPageDialogService
     {
+        private readonly Application _application;
+
+        /// <summary>Dialogs go to the pages of the application that the container belongs to.</summary>
+        public PageDialogService(Prism.Ioc.IContainerProvider container)
+        {
+            _application = ((Prism.Ioc.ContainerRegistry)container).Application;
+        }
+
         public Task DisplayAlertAsync(string title, string message, string cancelButton)
             => DisplayAlertAsync(title, message, null, cancelButton);
 
@@ -39,8 +47,8 @@ namespace Prism.Services
                 return args.Result.Task;
             });
 
-        private static Page CurrentPage()
-            => PageUtilities.GetCurrentPage(Application.Current?.MainPage)
+        private Page CurrentPage()
+            => PageUtilities.GetCurrentPage(_application.MainPage)
                ?? throw new InvalidOperationException("There is no page to show the dialog on.");
     }
 }
