@@ -109,8 +109,7 @@ namespace VelneTia.Tests
         /// <summary>Signs the seed user in with email and password, sets the PIN and signs in with it.</summary>
         protected async Task SignIn(string email = "site.manager@example.com", string password = "Passw0rd!", string pin = "1234")
         {
-            var login = await Vm<Mobile.ViewModels.LoginPageViewModel>();
-            await OnMain(() => { login.Email = email; login.Password = password; login.LoginCommand.Execute(); });
+            await Login(email, password);
             var setup = await Vm<Mobile.ViewModels.PinSetupPageViewModel>();
             await WaitFor(() => setup.IsPinStep1); // the pads show once the page has loaded the user
             await EnterPin(pin, 0);
@@ -118,6 +117,20 @@ namespace VelneTia.Tests
             await WaitFor(() => Shown is Mobile.Views.PinLoginPage);
             await EnterPin(pin, 0);
             await WaitFor(() => Shown is Mobile.Views.SitePackListPage);
+        }
+
+        /// <summary>Types the email and password on the Login page and taps Login. The page fills the
+        /// email from the stored user once it has loaded; the typing is done after that, as a person's would.</summary>
+        protected async Task Login(string email, string password)
+        {
+            var login = await Vm<Mobile.ViewModels.LoginPageViewModel>();
+            do
+            {
+                await OnMain(() => { login.Email = email; login.Password = password; });
+                await Task.Delay(200);
+            }
+            while (MainThread.Invoke(() => login.Email) != email);
+            await OnMain(() => login.LoginCommand.Execute());
         }
 
         /// <summary>Signs in and lets the sign-in's data sync finish.</summary>

@@ -26,8 +26,8 @@ namespace VelneTia.Tests
         [Fact]
         public async Task WrongPasswordShowsIncorrect()
         {
+            await Login("site.manager@example.com", "nope");
             var login = await Vm<LoginPageViewModel>();
-            await OnMain(() => { login.Email = "site.manager@example.com"; login.Password = "nope"; login.LoginCommand.Execute(); });
             await WaitFor(() => login.ExceptionMessage == "Username or Password is incorrect");
             Assert.IsType<LoginPage>(Shown);
         }
@@ -35,12 +35,11 @@ namespace VelneTia.Tests
         [Fact]
         public async Task SecondPinThatDiffersShowsIncorrectPin()
         {
-            var login = await Vm<LoginPageViewModel>();
-            await OnMain(() => { login.Email = "site.manager@example.com"; login.Password = "Passw0rd!"; login.LoginCommand.Execute(); });
-            await WaitFor(() => Shown is PinSetupPage);
+            await Login("site.manager@example.com", "Passw0rd!");
+            var setup = await Vm<PinSetupPageViewModel>();
+            await WaitFor(() => setup.IsPinStep1);
             await EnterPin("1234", 0);
             await EnterPin("9999", 1);
-            var setup = await Vm<PinSetupPageViewModel>();
             await WaitFor(() => setup.ExceptionMessage == "Incorrect Pin Entered");
             Assert.True(setup.IsPinStep1);
         }
