@@ -21,7 +21,9 @@ namespace Prism
             initializer?.RegisterTypes(_container);
             RegisterTypes(_container);
             _container.Build();
-            NavigationService = new PageNavigationService(_container, null);
+            var navigationService = new PageNavigationService(_container, null);
+            NavigationService = navigationService;
+            ModalPopped += (sender, e) => navigationService.OnPopped(e.Modal);
             OnInitialized();
         }
 

@@ -91,6 +91,10 @@ namespace VelneTia.Tests
             return vm;
         }
 
+        /// <summary>The navigation bar's back arrow, or the phone's back button on a modal page.</summary>
+        protected static Task Back() => MainThread.InvokeAsync(() => Shown.Parent is NavigationPage bar && bar.Navigation.NavigationStack.Count > 1
+            ? (Task)bar.PopAsync() : Application.Current.MainPage.Navigation.PopModalAsync());
+
         protected static Task OnMain(Action action) => MainThread.InvokeAsync(() => { action(); return Task.CompletedTask; });
 
         protected static async Task WaitFor(Func<bool> condition, int seconds = 20)

@@ -225,7 +225,9 @@ namespace VelneTia.Tests
             await Vm<SignaturesPageViewModel>();
 
             // Deleting it from the list leaves no open DRA, so a new one can be started.
-            await OnMain(() => NavigationOf(Shown.BindingContext).GoBackToRootAsync(null));
+            await Back();
+            await Vm<DailyRiskAssessmentPageViewModel>();
+            await Back();
             await WaitFor(() => Shown is DailyRiskAssessmentListPage && list.DailyRiskAssessments?.Count == 1 && !list.IsBusy);
             await OnMain(() => list.TapRemoveDailyRiskAssessmentCommand.Execute(list.DailyRiskAssessments[0]));
             await WaitFor(() => Resolve<IDailyRiskAssessmentInstanceService>().GetOpenDailyRiskAssessments().Result.Count == 0);
@@ -385,13 +387,6 @@ namespace VelneTia.Tests
             await WaitFor(() => list.DailyRiskAssessments != null);
             return list;
         }
-
-        /// <summary>A view model's navigation service (the one its page's back arrow uses).</summary>
-        static INavigationService NavigationOf(object viewModel) => (INavigationService)typeof(ViewModelBase)
-            .GetProperty("_navigationService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewModel);
-
-        /// <summary>The back arrow of the page shown.</summary>
-        static Task Back() => OnMain(() => NavigationOf(Shown.BindingContext).GoBackAsync());
 
         /// <summary>From the menu, a new DRA with Riverside Block A and its brickwork; returns the hub.</summary>
         async Task<DailyRiskAssessmentPageViewModel> StartWithSite()

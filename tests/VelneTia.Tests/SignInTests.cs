@@ -21,6 +21,7 @@ namespace VelneTia.Tests
             Assert.Equal(1, App.ProjectId);
             Assert.False(App.Offline);
             Assert.Equal("Riverside Apartments", Menu.Project);
+            Assert.Equal("Site Pack", Shown.Title);
         }
 
         [Fact]

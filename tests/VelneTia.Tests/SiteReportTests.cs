@@ -43,7 +43,7 @@ namespace VelneTia.Tests
         /// <summary>The navigation bar's back arrow.</summary>
         async Task Back<T>() where T : class
         {
-            await OnMain(() => ((NavigationPage)Shown.Parent).PopAsync());
+            await Back();
             await Vm<T>();
         }
 
@@ -179,7 +179,6 @@ namespace VelneTia.Tests
             Assert.IsType<SiteReportPage>(Shown);
 
             await Back<SiteReportListPageViewModel>();
-            await OnMain(() => list.RefreshSiteReportsCommand.Execute());
             await WaitFor(() => list.SiteReports.Count == 1);
             PhoneDialogs.AlertAnswers.Enqueue(false);
             await OnMain(() => list.DeleteSiteReportCommand.Execute(list.SiteReports[0]));
@@ -268,7 +267,7 @@ namespace VelneTia.Tests
             await OnMain(() => list.SiteReportSelectedCommand.Execute(list.SiteReports[0]));
             hub = await Vm<SiteReportPageViewModel>();
             Assert.True(hub.Published);
-            Assert.EndsWith("(Readonly)", hub.Title);
+            Assert.EndsWith("(Readonly)", Shown.Title);
         }
 
         [Fact]
@@ -293,6 +292,7 @@ namespace VelneTia.Tests
             await WaitFor(() => add.Activities != null && !add.IsBusy);
             Assert.Equal(new[] { "Install formwork" }, add.Activities.Select(a => a.ActivityName));
             await Back<SiteReportActivityInstancesPageViewModel>();
+            await WaitFor(() => activities.SiteReportActivityInstances?.Count == 1 && !activities.IsBusy);
 
             await OnMain(() => activities.DeleteCommand.Execute(activities.SiteReportActivityInstances[0]));
             await WaitForAlert("Are you sure you wish to delete this activity?");

@@ -131,7 +131,7 @@ namespace VelneTia.Tests
             await WaitForAlert("Do you wish to submit this document?");
             await WaitFor(() => !sign.IsBusy);
             Assert.IsType<CloseSnagSignaturePage>(Shown);
-            await OnMain(() => ((NavigationPage)Shown.Parent).PopAsync());
+            await Back();
             await Vm<CloseSnagPageViewModel>();
             await OnMain(() => close.BackCommand.Execute());
             await WaitForAlert("Any unsaved progress will be lost");

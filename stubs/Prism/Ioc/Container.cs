@@ -38,6 +38,9 @@ namespace Prism.Ioc
         /// <summary>The application this container belongs to: its navigation acts on that app's pages.</summary>
         internal Application Application { get; set; }
 
+        /// <summary>Pops under way that the navigation service itself started.</summary>
+        internal int ServicePops { get; set; }
+
         internal IServiceProvider Provider
             => _provider ?? throw new InvalidOperationException("The container is not built yet: resolve after RegisterTypes has run.");
 

@@ -109,7 +109,7 @@ namespace Prism.Navigation
                 foreach (var modal in app.MainPage.Navigation.ModalStack.Reverse().ToList())
                 {
                     Collect(modal, old);
-                    await app.MainPage.Navigation.PopModalAsync(false);
+                    await ServicePop(() => app.MainPage.Navigation.PopModalAsync(false));
                 }
                 Collect(app.MainPage, old);
             }
@@ -159,7 +159,7 @@ namespace Prism.Navigation
                 var chain = await BuildChainAsync(segments, parameters);
                 var removed = new List<Page>();
                 Collect(top, removed);
-                await App.MainPage.Navigation.PopModalAsync(false);
+                await ServicePop(() => App.MainPage.Navigation.PopModalAsync(false));
                 await App.MainPage.Navigation.PushModalAsync(chain.Root, false);
                 Shown(modalBeforePath, parameters, chain);
                 foreach (var page in removed) Destroy(page);
@@ -204,24 +204,20 @@ namespace Prism.Navigation
             if (isTopModal && (useModalNavigation == true || !canPop))
             {
                 Collect(top, removed);
-                await app.MainPage.Navigation.PopModalAsync(false);
+                await ServicePop(() => app.MainPage.Navigation.PopModalAsync(false));
             }
             else if (canPop && useModalNavigation != true)
             {
                 var popped = navigationPage.CurrentPage;
                 Collect(popped, removed);
-                await navigationPage.PopAsync(false);
+                await ServicePop(() => navigationPage.PopAsync(false));
             }
             else
             {
                 return false;
             }
 
-            var after = SwapVisible(beforePath);
-            var before = beforePath.LastOrDefault();
-            if (before != null && before != after) Notify(before, a => a.OnNavigatedFrom(parameters));
-            if (after != null) Notify(after, a => a.OnNavigatedTo(parameters));
-            foreach (var page in removed) Destroy(page);
+            WentBack(beforePath, removed, parameters);
             return true;
         }
 
@@ -232,12 +228,34 @@ namespace Prism.Navigation
             var beforePath = VisiblePath();
             var removed = new List<Page>();
             foreach (var page in navigationPage.Navigation.NavigationStack.Skip(1)) Collect(page, removed);
-            await navigationPage.PopToRootAsync(false);
+            await ServicePop(() => navigationPage.PopToRootAsync(false));
+            WentBack(beforePath, removed, parameters);
+        }
+
+        /// <summary>The page left gets OnNavigatedFrom, the page now shown OnNavigatedTo; the pages removed are destroyed.</summary>
+        private void WentBack(List<Page> beforePath, List<Page> removed, NavigationParameters parameters)
+        {
             var after = SwapVisible(beforePath);
             var before = beforePath.LastOrDefault();
             if (before != null && before != after) Notify(before, a => a.OnNavigatedFrom(parameters));
             if (after != null) Notify(after, a => a.OnNavigatedTo(parameters));
             foreach (var page in removed) Destroy(page);
+        }
+
+        private async Task ServicePop(Func<Task> pop)
+        {
+            _container.ServicePops++;
+            try { await pop(); } finally { _container.ServicePops--; }
+        }
+
+        /// <summary>A pop this service did not start (a NavigationPage's back arrow, the phone's back
+        /// button on a modal page) is a go-back as GoBackAsync makes it.</summary>
+        internal void OnPopped(Page popped)
+        {
+            if (_container.ServicePops > 0) return;
+            var removed = new List<Page>();
+            Collect(popped, removed);
+            WentBack(PathTo(PageUtilities.GetCurrentPage(popped)), removed, new NavigationParameters());
         }
 
         // ---- building pages -----------------------------------------------------------------
@@ -303,6 +321,7 @@ namespace Prism.Navigation
                 : (Page)ActivatorUtilities.CreateInstance(provider, entry.ViewType);
             NavigationNames.Remove(page);
             NavigationNames.Add(page, name);
+            if (page is NavigationPage navigationPage) navigationPage.Popped += (sender, e) => OnPopped(e.Page);
 
             var viewModelType = entry.ViewModelType ?? FindViewModelType(entry.ViewType);
             if (viewModelType != null)
@@ -333,10 +352,11 @@ namespace Prism.Navigation
         }
 
         /// <summary>Pages from the top-level page down to the current page.</summary>
-        private List<Page> VisiblePath()
+        private List<Page> VisiblePath() => PathTo(CurrentPage());
+
+        private static List<Page> PathTo(Element element)
         {
             var path = new List<Page>();
-            Element element = CurrentPage();
             while (element is Page page)
             {
                 path.Insert(0, page);
