@@ -63,7 +63,7 @@ namespace VelneTia.Tests
             await Tap(partA.TapCommand, "PPE");
             var ppe = await Questions(3);
             await OnMain(() => { foreach (var q in ppe.Questions) q.YesCommand.Execute(); });
-            NextPhoto();
+            var photo = NextPhoto();
             await OnMain(() => ppe.AddPhotoCommand.Execute());
             await WaitFor(() => Resolve<IPPEPhotoService>().GetPPEPhoto(ppe.DailyRiskAssessmentId).Result != null && !ppe.IsBusy);
             await OnMain(() => ppe.AddPhotoCommand.Execute());
@@ -149,6 +149,12 @@ namespace VelneTia.Tests
             await Vm<DailyRiskAssessmentPartBPageViewModel>();
             await Back();
 
+            // Site details saved again unchanged keep the hazards and control measures entered.
+            await Tap((await Vm<DailyRiskAssessmentPageViewModel>()).TapCommand, "SiteDetails");
+            var site = await Vm<SiteDetailsandActivitiesPageViewModel>();
+            await WaitFor(() => site.SelectedSite != null && site.SelectedWorkActivities.Count == 2 && !site.IsBusy);
+            await OnMain(() => site.SaveCommand.Execute(null));
+
             // Two signatures (an employee found by name, a visitor by first name and surname), then completed by the user.
             await Tap((await Vm<DailyRiskAssessmentPageViewModel>()).TapCommand, "Sig");
             await AddSignature(s => s.EmployeeSearch = "john smith");
@@ -174,7 +180,7 @@ namespace VelneTia.Tests
             Assert.Equal("Yes ", unevenSent.HazardAnswer);
             Assert.Equal(new[] { "Exclusion zone set up", "Matting laid" }, unevenSent.ControlMeasures.OrderBy(m => m));
             Assert.Equal("No ", answers["Site Hazards"].Single(a => a.HazardQuestion == "Loose materials").HazardAnswer);
-            Assert.Contains(answers["PPE"], a => a.HazardQuestion == "Photo");
+            Assert.Equal(File.ReadAllBytes(photo), answers["PPE"].Single(a => a.HazardQuestion == "Photo").Image);
             Assert.Equal(3, answers["PPE"].Count(a => a.HazardAnswer == "Yes "));
             Assert.Contains(answers["Applicable Hazards Working at Height"], a => a.HazardQuestion == "Harness inspected" && a.HazardAnswer == "Yes");
             Assert.Contains(answers["Applicable Hazards Working at Height"], a => a.HazardQuestion == "Scaffold tag checked" && a.HazardAnswer == "No");

@@ -5,6 +5,7 @@ using VelneTia.Mobile.Models;
 using VelneTia.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -209,7 +210,11 @@ namespace VelneTia.Mobile.Services
                 // missing group shows up as a null Value.
                 if (ppeDocumentQuestions.Value != null)
                 {
-                    var image = new byte[0];
+                    byte[] image;
+                    using (var stream = File.OpenRead(ppePhoto.ImagePath))
+                    {
+                        image = await ImageConverter.ReadFully(stream);
+                    }
                     ppeDocumentQuestions.Value.Add(new DailyRiskAssessmentDocumentAnswerViewModel
                     {
                         HazardQuestion = "Photo",

@@ -138,6 +138,9 @@ namespace VelneTia.Mobile.Services
             }
         }
 
+        public Task DeleteAllDailyRiskAssessmentWorkActivityByDailyAssessmentId(int dailyRiskAssessmentId)
+            => DeleteManyAsync(p => p.DailyRiskAssessmentId == dailyRiskAssessmentId);
+
         public async Task DeleteManyDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(int dailyRiskAssessmentId)
         {
             // Only this assessment's activities are removed, but the two calls below clear every

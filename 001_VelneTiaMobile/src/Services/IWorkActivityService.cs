@@ -16,6 +16,6 @@ namespace VelneTia.Mobile.Services
         /// <summary>
         /// Removes every activity link for a risk assessment, as before saving a new set.
         /// </summary>
-        Task DeleteManyDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(int id);
+        Task DeleteAllDailyRiskAssessmentWorkActivityByDailyAssessmentId(int id);
     }
 }

@@ -220,7 +220,7 @@ namespace VelneTia.Mobile.ViewModels
             await _dailyRiskAssessmentInstanceService.UpdateDailyRiskAssessmentInstance(SelectedDailyRiskAssessment);
 
             //Delete DRA Work Activities
-            await _workActivityService.DeleteManyDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(SelectedDailyRiskAssessment.LocalId);
+            await _workActivityService.DeleteAllDailyRiskAssessmentWorkActivityByDailyAssessmentId(SelectedDailyRiskAssessment.LocalId);
             //Add to DRA Work Activities Table
             foreach (var wa in SelectedWorkActivities)
             {
