@@ -96,7 +96,6 @@ namespace VelneTia.Mobile
             containerRegistry.RegisterForNavigation<ProjectsPage>("Projects");
             containerRegistry.RegisterForNavigation<SyncPage>("Sync");
             containerRegistry.RegisterForNavigation<SitePackListPage>("SitePackList");
-            containerRegistry.RegisterForNavigation<SitePackPage>("SitePack");
             containerRegistry.RegisterForNavigation<PdfPage>("Pdf");
             containerRegistry.RegisterForNavigation<PhotoPage>("Photo");
             containerRegistry.RegisterForNavigation<PhotoViewPage>("PhotoView");

@@ -19,17 +19,11 @@ namespace Xamarin.Forms
         static readonly object _gate = new object();
         static HeadlessPlatformServices _services;
 
-        public static bool IsInitialized { get; private set; }
-
-        /// <summary>The activity Init was last called with.</summary>
-        public static global::Android.Content.Context Context { get; private set; }
-
         /// <summary>Safe to call again: the services are installed once and kept.</summary>
         public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
         {
             lock (_gate)
             {
-                Context = activity;
                 if (_services == null)
                 {
                     _services = new HeadlessPlatformServices();
@@ -40,7 +34,6 @@ namespace Xamarin.Forms
                 }
                 // Device.PlatformServices throws while unset, so it is set every time.
                 Device.PlatformServices = _services;
-                IsInitialized = true;
             }
         }
 

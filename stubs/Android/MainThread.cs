@@ -16,7 +16,6 @@ namespace Xamarin.Forms.Platform.Android
         static readonly ConcurrentQueue<Exception> _unhandled = new ConcurrentQueue<Exception>();
         static readonly HashSet<Timer> _timers = new HashSet<Timer>();
         static readonly Thread _thread;
-        static int _pending;
 
         static MainThread()
         {
@@ -25,8 +24,6 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         public static bool IsMainThread => Thread.CurrentThread == _thread;
-
-        public static SynchronizationContext SynchronizationContext => _context;
 
         /// <summary>Exceptions that escaped work run on the main thread (an async void handler's, say); a phone would crash on them.</summary>
         public static IReadOnlyCollection<Exception> UnhandledExceptions => _unhandled.ToArray();
@@ -37,7 +34,6 @@ namespace Xamarin.Forms.Platform.Android
         public static void Post(Action action)
         {
             if (action == null) throw new ArgumentNullException(nameof(action));
-            Interlocked.Increment(ref _pending);
             _queue.Add(action);
         }
 
@@ -70,19 +66,6 @@ namespace Xamarin.Forms.Platform.Android
             return done.Task;
         }
 
-        /// <summary>Waits until the main thread has nothing queued or running (timers not yet due do not count).</summary>
-        public static bool WaitIdle(TimeSpan timeout)
-        {
-            if (IsMainThread) throw new InvalidOperationException("WaitIdle would block the main thread it waits for.");
-            var until = DateTime.UtcNow + timeout;
-            while (Volatile.Read(ref _pending) > 0)
-            {
-                if (DateTime.UtcNow > until) return false;
-                Thread.Sleep(2);
-            }
-            return true;
-        }
-
         /// <summary>Device.StartTimer: calls back on the main thread after each interval while it returns true.</summary>
         internal static void StartTimer(TimeSpan interval, Func<bool> callback)
         {
@@ -108,7 +91,6 @@ namespace Xamarin.Forms.Platform.Android
                     _unhandled.Enqueue(e);
                     Console.Error.WriteLine("Unhandled exception on the main thread: " + e);
                 }
-                finally { Interlocked.Decrement(ref _pending); }
             }
         }
 

@@ -16,7 +16,6 @@ namespace Xamarin.Forms.Platform.Android
     public sealed class ShownDialog
     {
         public DialogKind Kind { get; internal set; }
-        public Page Page { get; internal set; }
         public string Title { get; internal set; }
         /// <summary>The alert's message; null for an action sheet.</summary>
         public string Message { get; internal set; }
@@ -24,8 +23,6 @@ namespace Xamarin.Forms.Platform.Android
         public IReadOnlyList<string> Buttons { get; internal set; }
         /// <summary>The text of the button the user pressed (null: the action sheet was dismissed).</summary>
         public string Answer { get; internal set; }
-        /// <summary>Alerts: true when accepted.</summary>
-        public bool? Accepted { get; internal set; }
 
         public override string ToString() => $"{Kind} '{Title}' '{Message}' [{string.Join(", ", Buttons)}] -> {Answer}";
     }
@@ -44,9 +41,6 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>Every dialog shown so far, oldest first.</summary>
         public static IReadOnlyList<ShownDialog> Shown => _shown.ToArray();
-
-        /// <summary>Raised on the thread that showed the dialog, after it is logged.</summary>
-        public static event Action<ShownDialog> DialogShown;
 
         /// <summary>Empties the log and both answer queues.</summary>
         public static void Clear()
@@ -70,14 +64,12 @@ namespace Xamarin.Forms.Platform.Android
             var dialog = new ShownDialog
             {
                 Kind = DialogKind.Alert,
-                Page = page,
                 Title = args.Title,
                 Message = args.Message,
                 Buttons = new[] { args.Accept, args.Cancel }.Where(b => b != null).ToArray(),
-                Accepted = accepted,
                 Answer = accepted ? args.Accept : args.Cancel,
             };
-            Show(dialog);
+            _shown.Enqueue(dialog);
             // The user taps later, on the main thread.
             MainThread.Post(() => args.SetResult(accepted));
         }
@@ -89,8 +81,8 @@ namespace Xamarin.Forms.Platform.Android
             var answer = ActionSheetAnswers.TryDequeue(out var queued)
                 ? queued
                 : (args.Buttons?.FirstOrDefault(b => b != null) ?? buttons.FirstOrDefault());
-            var dialog = new ShownDialog { Kind = DialogKind.ActionSheet, Page = page, Title = args.Title, Buttons = buttons, Answer = answer };
-            Show(dialog);
+            var dialog = new ShownDialog { Kind = DialogKind.ActionSheet, Title = args.Title, Buttons = buttons, Answer = answer };
+            _shown.Enqueue(dialog);
             if (answer != null && !buttons.Contains(answer))
             {
                 var error = new InvalidOperationException($"The action sheet '{args.Title}' has no button '{answer}' (it has: {string.Join(", ", buttons)}).");
@@ -98,12 +90,6 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             }
             MainThread.Post(() => args.SetResult(answer));
-        }
-
-        static void Show(ShownDialog dialog)
-        {
-            _shown.Enqueue(dialog);
-            DialogShown?.Invoke(dialog);
         }
     }
 }

@@ -3,7 +3,7 @@
 // Appearing sent, as a phone does) and the renderers: for each element on the shown pages whose
 // type an [assembly: ExportRenderer] names, it creates that renderer (with the activity as its
 // Context), sets its Element and Control, and forwards the element's PropertyChanged to
-// OnElementPropertyChanged. Platform.GetRenderer / Platform.Renderers expose them to tests.
+// OnElementPropertyChanged. Platform.GetRenderer exposes them to tests.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -86,9 +86,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             lock (_gate) return element != null && _renderers.TryGetValue(element, out var r) ? r : null;
         }
-
-        /// <summary>The renderers of the elements now on the shown pages.</summary>
-        public static IReadOnlyList<IVisualElementRenderer> Renderers { get { lock (_gate) return _renderers.Values.ToArray(); } }
 
         internal static void Attach(Xamarin.Forms.Application app, global::Android.Content.Context context)
         {

@@ -1,9 +1,9 @@
 // Stand-in for the app's REST API (not reachable here): the daily risk assessment's reads and its
 // POST. GET DocumentQuestionCategory, DocumentQuestionCategory/ApplicableHazards (categories named
-// "Applicable Hazards …" with their questions), DocumentQuestion,
-// DocumentQuestion/DocumentQuestionCategory/{id}, EmergencyArrangementDocument/Site/{siteId},
-// EmergencyArrangementDocument/ReadDocument/{id} (raw image), WorkActivity/Site/{siteId} (a guessed
-// path: the app's WorkActivityService is missing); POST DailyRiskAssessmentInstance (kept in Store).
+// "Applicable Hazards …" with their questions), DocumentQuestion/DocumentQuestionCategory/{id},
+// EmergencyArrangementDocument/Site/{siteId}, EmergencyArrangementDocument/ReadDocument/{id} (raw
+// image), WorkActivity/Site/{siteId} (a guessed path: the first commit names no URL for it); POST
+// DailyRiskAssessmentInstance (kept in Store).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,12 +39,6 @@ namespace VelneTia.Stubs.ApiServer
             {
                 lock (store.Lock)
                     return Api.Json(Categories(c => c.Name != null && c.Name.StartsWith("Applicable Hazard")));
-            });
-
-            api.MapGet("/DocumentQuestion", () =>
-            {
-                lock (store.Lock)
-                    return Api.Json(store.DocumentQuestions.Where(q => !q.Deleted).ToList());
             });
 
             api.MapGet("/DocumentQuestion/DocumentQuestionCategory/{categoryId:int}", (int categoryId) =>

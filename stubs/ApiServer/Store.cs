@@ -117,19 +117,6 @@ namespace VelneTia.Stubs.ApiServer
         /// <summary>Soft delete: the row is served with Deleted:true where includeDeleted is asked.</summary>
         public void Delete(BaseViewModel row) => Change(row, r => r.Deleted = true);
 
-        /// <summary>Adds a row with the next free Id (when it has none) and a creation stamp.</summary>
-        public T Add<T>(List<T> list, T row) where T : BaseViewModel
-        {
-            lock (Lock)
-            {
-                if (row.Id == 0) row.Id = NextId(list);
-                row.DateTimeCreated = Now;
-                row.DateTimeChanged = null;
-                list.Add(row);
-                return row;
-            }
-        }
-
         public static int NextId<T>(IEnumerable<T> list) where T : BaseViewModel => list.Select(r => r.Id).DefaultIfEmpty(0).Max() + 1;
 
         public UserRow UserByEmail(string email) =>
@@ -138,13 +125,7 @@ namespace VelneTia.Stubs.ApiServer
         public UserRow UserById(string id) =>
             Users.FirstOrDefault(u => string.Equals(u.Id, id, StringComparison.OrdinalIgnoreCase));
 
-        /// <summary>Snags whose action owner is this user and that are neither closed nor deleted.</summary>
-        public List<SiteReportSnagsViewModel> OpenSnagsOf(string userId)
-        {
-            lock (Lock)
-                return Snags.Where(s => IsOpenFor(s, userId)).ToList();
-        }
-
+        /// <summary>The snag's action owner is this user and it is neither closed nor deleted.</summary>
         public static bool IsOpenFor(SiteReportSnagsViewModel snag, string userId) =>
             !snag.Deleted && snag.CloseDate == null && Guid.TryParse(userId, out var id) && snag.ActionOwnerId == id;
     }

@@ -47,8 +47,6 @@ namespace Plugin.Media.Abstractions
         /// <summary>The photo in the device's album (gallery), or null when it was not saved there.</summary>
         public string AlbumPath { get; }
 
-        public Stream GetStream() => File.OpenRead(Path);
-
         /// <summary>The photo upright; the stand-in's photos are taken upright, so its bytes as they are.</summary>
         public Stream GetStreamWithImageRotatedForExternalStorage() => File.OpenRead(Path);
     }
@@ -74,7 +72,7 @@ namespace Plugin.Media
         }
 
         /// <summary>Where the "phone" keeps its photos: the app's copies and the album. Default: a temp folder.</summary>
-        public static string StorageFolder { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "VelneTiaMedia");
+        public static string StorageFolder { get; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "VelneTiaMedia");
 
         internal static string TakeNextPhoto()
         {

@@ -35,9 +35,6 @@ namespace FormsPinView.Core
         public Color RippleColor { get => (Color)GetValue(RippleColorProperty); set => SetValue(RippleColorProperty, value); }
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
 
-        /// <summary>How many digits are entered so far (the filled dots).</summary>
-        public int EnteredCount => _entered.Count;
-
         /// <summary>
         /// Stands in for a keypad tap. When PinLength digits are in, the Validator is called with
         /// them: true runs SuccessCommand, false (or no Validator) runs ErrorCommand; then the
@@ -47,12 +44,10 @@ namespace FormsPinView.Core
         {
             if (digit < '0' || digit > '9') throw new ArgumentException("A PIN digit is 0-9.", nameof(digit));
             _entered.Add(digit);
-            OnPropertyChanged(nameof(EnteredCount));
             if (_entered.Count < PinLength) return;
 
             var pin = _entered.ToArray();
             _entered.Clear();
-            OnPropertyChanged(nameof(EnteredCount));
             var ok = Validator?.Invoke(pin) ?? false;
             var command = ok ? SuccessCommand : ErrorCommand;
             if (command != null && command.CanExecute(null)) command.Execute(null);

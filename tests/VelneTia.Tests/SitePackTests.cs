@@ -111,16 +111,5 @@ namespace VelneTia.Tests
             await Tap(list, "Level 1");
             await Listed(list, "Level 1 plan.pdf");
         }
-
-        [Fact]
-        public async Task TheOlderSitePackViewUnderItsNavigationNameShowsTheProjectsTree()
-        {
-            await SignIn();
-            var menu = (MenuPageViewModel)MainThread.Invoke(() => Application.Current.MainPage.Navigation.ModalStack.Concat(new[] { Application.Current.MainPage }).First(p => p is MasterDetailPage).BindingContext);
-            await OnMain(() => menu.NavigateCommand.Execute("NavigationPage/SitePack"));
-            await Vm<SitePackPageViewModel>();
-            await WaitFor(() => MainThread.Invoke(() => string.Join(",", Descendants(Shown).OfType<DirectoryView>().Single()
-                .LogicalChildren.SelectMany(Descendants).OfType<Label>().Where(l => l.IsVisible).Select(l => l.Text))) == "Drawings,Permits,Site rules.pdf");
-        }
     }
 }

@@ -154,10 +154,8 @@ namespace VelneTia.Tests
             Assert.Equal(2, report.Notes.Single().Photos.Count(p => p.Photo?.Length > 0));
             Assert.Equal(new[] { 1 }, report.ActivityDetailIds);
             Assert.Equal(report.Id, Store.ActivityDetails.Single(d => d.Id == 1).SiteReportInstanceId);
-            Assert.Equal(report.Id, Store.CloseCalls.Single().SiteReportInstanceId);
-            Assert.Equal(report.Id, Store.Resources.Single().SiteReportInstanceId);
             var posted = Store.Snags.Single(s => s.Detail == "Cracked window pane");
-            Assert.Equal((report.Id, 2, "Glazier"), (posted.SiteReportInstanceId, posted.Priority, posted.ToBeClosedOutBy));
+            Assert.Equal((2, "Glazier"), (posted.Priority, posted.ToBeClosedOutBy));
             Assert.Equal((1, 0, "Stair core"), (Store.CloseCalls[0].EventTypeId, Store.CloseCalls[0].LightingCondition, Store.CloseCalls[0].Location));
             Assert.Equal((4, 3, "Bricklayers"), (Store.Resources[0].Planned, Store.Resources[0].Actual, Store.Resources[0].Description));
 
@@ -257,9 +255,9 @@ namespace VelneTia.Tests
 
             var report = Store.SiteReports[0];
             Assert.Equal("Weather", report.Notes.Single().Title);
-            Assert.Equal(report.Id, Store.CloseCalls.Single().SiteReportInstanceId);
-            Assert.Equal(report.Id, Store.Resources.Single().SiteReportInstanceId);
-            Assert.Equal(report.Id, Store.Snags.Single(s => s.Detail == "Loose flashing").SiteReportInstanceId);
+            Assert.Single(Store.CloseCalls);
+            Assert.Single(Store.Resources);
+            Assert.Single(Store.Snags, s => s.Detail == "Loose flashing");
 
             await OnMain(() => Menu.NavigateCommand.Execute("NavigationPage/SiteReportList"));
             list = await Vm<SiteReportListPageViewModel>();

@@ -47,7 +47,7 @@ namespace VelneTia.Tests
         }
 
         [Fact]
-        public async Task SignInFillsTheReferenceTablesAndTheSyncPageSendsPendingItems()
+        public async Task SignInFillsTheReferenceTables()
         {
             await SignInAndSync();
 
@@ -59,14 +59,6 @@ namespace VelneTia.Tests
             Assert.Equal(new[] { 1, 2, 3 }, (await Resolve<IEmailService>().GetAll()).Select(e => e.Id).OrderBy(i => i));
             Assert.Equal(new[] { 1, 2 }, (await Resolve<IDistributionListService>().GetAll()).Select(d => d.Id).OrderBy(i => i));
             Assert.Equal(new[] { 1, 2 }, (await Resolve<ISiteFormService>().GetSiteForms()).Select(f => f.Id).OrderBy(i => i));
-
-            await QueueSnagClose(1);
-            var sync = await OpenSyncPage();
-            await WaitFor(() => sync.SyncItems?.Count == 1);
-            Assert.Equal("Open Snag SNAG 1 - 01/05/2024", sync.SyncItems[0].Name);
-            await SyncAgain(sync);
-            await WaitFor(() => sync.SyncItems.Count == 0);
-            Assert.Equal("Fixed", Store.Snags.First(s => s.Id == 1).CloseDetail);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 // Stand-in for Prism 7.0 (Prism.Core), written from the app's callers.
 using System;
-using System.Linq.Expressions;
 
 namespace Prism.Commands
 {
@@ -24,12 +23,6 @@ namespace Prism.Commands
         protected override void ExecuteCore(object parameter) => Execute(Cast(parameter));
 
         protected override bool CanExecuteCore(object parameter) => CanExecute(Cast(parameter));
-
-        public DelegateCommand<T> ObservesProperty<TProperty>(Expression<Func<TProperty>> propertyExpression)
-        {
-            ObservesPropertyInternal(propertyExpression);
-            return this;
-        }
 
         private static T Cast(object parameter) => parameter == null ? default(T) : (T)parameter;
     }

@@ -7,7 +7,7 @@ namespace Prism.Common
     public static class PageUtilities
     {
         /// <summary>The page the user sees: top of the modal stack first, then down through
-        /// MasterDetailPage.Detail, NavigationPage.CurrentPage and TabbedPage.CurrentPage.</summary>
+        /// MasterDetailPage.Detail, and NavigationPage.CurrentPage.</summary>
         public static Page GetCurrentPage(Page mainPage)
         {
             if (mainPage == null) return null;
@@ -22,7 +22,6 @@ namespace Prism.Common
                 Page next = null;
                 if (page is MasterDetailPage md) next = md.Detail;
                 else if (page is NavigationPage np) next = np.CurrentPage;
-                else if (page is TabbedPage tp) next = tp.CurrentPage;
                 if (next == null || next == page) return page;
                 page = next;
             }

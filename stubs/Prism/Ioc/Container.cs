@@ -10,15 +10,11 @@ namespace Prism.Ioc
 {
     public interface IContainerRegistry
     {
-        IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
-        IContainerRegistry Register<T>();
         IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
         IContainerRegistry RegisterSingleton<T>();
-        IContainerRegistry RegisterInstance<T>(T instance);
         /// <summary>Registers a page for navigation under <paramref name="name"/> (default: the type name);
         /// its view model is found by naming convention (Views.XPage → ViewModels.XPageViewModel).</summary>
         IContainerRegistry RegisterForNavigation<TView>(string name = null) where TView : Page;
-        IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page;
     }
 
     public interface IContainerProvider
@@ -56,20 +52,6 @@ namespace Prism.Ioc
             if (_provider != null) throw new InvalidOperationException("Registrations are closed once the container is built.");
         }
 
-        public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom
-        {
-            EnsureOpen();
-            _services.AddTransient(typeof(TFrom), typeof(TTo));
-            return this;
-        }
-
-        public IContainerRegistry Register<T>()
-        {
-            EnsureOpen();
-            _services.AddTransient(typeof(T));
-            return this;
-        }
-
         public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom
         {
             EnsureOpen();
@@ -84,24 +66,10 @@ namespace Prism.Ioc
             return this;
         }
 
-        public IContainerRegistry RegisterInstance<T>(T instance)
-        {
-            EnsureOpen();
-            _services.AddSingleton(typeof(T), instance);
-            return this;
-        }
-
         public IContainerRegistry RegisterForNavigation<TView>(string name = null) where TView : Page
         {
             EnsureOpen();
-            Navigation.Add(name ?? typeof(TView).Name, typeof(TView), null);
-            return this;
-        }
-
-        public IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page
-        {
-            EnsureOpen();
-            Navigation.Add(name ?? typeof(TView).Name, typeof(TView), typeof(TViewModel));
+            Navigation.Add(name ?? typeof(TView).Name, typeof(TView));
             return this;
         }
 
@@ -116,17 +84,15 @@ namespace Prism.Ioc
     {
         internal sealed class Entry
         {
-            public string Name;
             public Type ViewType;
-            public Type ViewModelType; // null: found by naming convention
         }
 
         private readonly Dictionary<string, Entry> _byName = new Dictionary<string, Entry>(StringComparer.Ordinal);
         private readonly Dictionary<Type, string> _nameByType = new Dictionary<Type, string>();
 
-        internal void Add(string name, Type view, Type viewModel)
+        internal void Add(string name, Type view)
         {
-            _byName[name] = new Entry { Name = name, ViewType = view, ViewModelType = viewModel };
+            _byName[name] = new Entry { ViewType = view };
             if (!_nameByType.ContainsKey(view)) _nameByType[view] = name;
         }
 

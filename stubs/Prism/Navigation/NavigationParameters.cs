@@ -10,8 +10,6 @@ namespace Prism.Navigation
     {
         private readonly List<KeyValuePair<string, object>> _entries = new List<KeyValuePair<string, object>>();
 
-        public NavigationParameters() { }
-
         /// <summary>Value stored under the key, or null when absent.</summary>
         public object this[string key]
         {
@@ -23,21 +21,7 @@ namespace Prism.Navigation
             }
         }
 
-        public int Count => _entries.Count;
-
-        public IEnumerable<string> Keys
-        {
-            get { foreach (var e in _entries) yield return e.Key; }
-        }
-
         public void Add(string key, object value) => _entries.Add(new KeyValuePair<string, object>(key, value));
-
-        public bool ContainsKey(string key)
-        {
-            foreach (var e in _entries)
-                if (string.Equals(e.Key, key, StringComparison.Ordinal)) return true;
-            return false;
-        }
 
         /// <summary>True when the key is present and its value is (or converts to) T.</summary>
         public bool TryGetValue<T>(string key, out T value)

@@ -288,7 +288,7 @@ namespace Prism.Navigation
             return chain;
         }
 
-        private static bool IsContainer(Page page) => page is NavigationPage || page is MasterDetailPage || page is MultiPage<Page>;
+        private static bool IsContainer(Page page) => page is NavigationPage || page is MasterDetailPage;
 
         private static async Task<Page> ComposeAsync(List<Page> pages, int index, List<string> segments)
         {
@@ -323,7 +323,7 @@ namespace Prism.Navigation
             NavigationNames.Add(page, name);
             if (page is NavigationPage navigationPage) navigationPage.Popped += (sender, e) => OnPopped(e.Page);
 
-            var viewModelType = entry.ViewModelType ?? FindViewModelType(entry.ViewType);
+            var viewModelType = FindViewModelType(entry.ViewType);
             if (viewModelType != null)
             {
                 var pageNavigation = new PageNavigationService(_container, page);
@@ -389,15 +389,13 @@ namespace Prism.Navigation
             if (page.BindingContext is IDestructible vmDestructible && !ReferenceEquals(vmDestructible, page)) vmDestructible.Destroy();
         }
 
-        /// <summary>The page and every page it holds (NavigationPage stack, MasterDetail Detail, tabs).</summary>
+        /// <summary>The page and every page it holds (NavigationPage stack, MasterDetail Detail).</summary>
         private static void Collect(Page page, List<Page> into)
         {
             if (page == null || into.Contains(page)) return;
             if (page is NavigationPage np)
                 foreach (var child in np.Navigation.NavigationStack.Reverse()) Collect(child, into);
             else if (page is MasterDetailPage md) Collect(md.Detail, into);
-            else if (page is MultiPage<Page> mp)
-                foreach (var child in mp.Children) Collect(child, into);
             into.Add(page);
         }
 
