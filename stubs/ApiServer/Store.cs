@@ -26,8 +26,8 @@ namespace VelneTia.Stubs.ApiServer
 
         public TimeSpan AccessTokenLifetime { get; set; } = TimeSpan.FromHours(1);
 
-        /// <summary>Rows changed up to this long before lastSynced are sent again (the client stamps
-        /// its lastSynced after the reply arrives).</summary>
+        /// <summary>Rows changed up to this long before lastSynced are sent again (slack for the
+        /// client's and the server's clocks).</summary>
         public TimeSpan SyncSlack { get; set; } = TimeSpan.FromSeconds(2);
 
         /// <summary>HMAC key of the access tokens' signature (the client does not check it).</summary>

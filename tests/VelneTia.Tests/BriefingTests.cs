@@ -157,7 +157,7 @@ namespace VelneTia.Tests
             // A retry that fails again keeps the first PendingCreated and moves LastTried on.
             await Resolve<ISyncService>().SyncPending();
             var again = (await Resolve<ITaskBriefService>().GetPendingTaskBriefs()).Single();
-            Assert.True(again.PendingCreated == first.PendingCreated && again.LastTried > first.LastTried);
+            Assert.True(again.PendingCreated == first.PendingCreated && again.LastTried > first.LastTried && again.End == first.End);
 
             // The server comes back (still knowing the app's session); Menu → Sync → Sync.
             await Fixture.RestartAsync();
@@ -169,6 +169,7 @@ namespace VelneTia.Tests
             await OnMain(() => sync.SyncCommand.Execute());
             await WaitFor(() => Store.SignableBriefInstances.Count == 1 && sync.SyncItems?.Count == 0);
             Assert.Equal(new[] { "John", "Sam" }, Store.SignableBriefInstances[0].SignableBriefSignatures.Select(s => s.Forename));
+            Assert.Equal(first.End.ToUniversalTime(), Store.SignableBriefInstances[0].EndDateTime);
             Assert.Empty(await Resolve<IEmployeeSignatureService>().GetEmployeeSignaturesBySignableBriefId(1));
         }
 

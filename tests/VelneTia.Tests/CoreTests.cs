@@ -53,6 +53,8 @@ namespace VelneTia.Tests
             await WaitFor(() => Shown is LoginPage);
             await Task.Delay(500);
             Assert.IsType<LoginPage>(Shown);
+            // The API's 401 while the app holds its token is thrown, not read as a result.
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => Resolve<IApiService>().Get<object>("Project"));
         }
 
         [Fact]
@@ -72,7 +74,12 @@ namespace VelneTia.Tests
 
             await OnMain(() => pin.ForgotPinCommand.Execute());
             await WaitFor(() => Shown is LoginPage);
+            lock (Store.Lock) Store.DistributionLists.RemoveAll(d => d.Id == 2); // gone from the API since the last user's sync
+            var done = SyncsDone;
+            App.LastSynced = null; // as 30 s passing would
             await SignIn("foreman@example.com", "Passw0rd!", "4321");
+            await WaitFor(() => SyncsDone > done);
+            Assert.Equal(new[] { 1 }, (await Resolve<IDistributionListService>().GetAll()).Select(d => d.Id));
             var user = await Resolve<IUserService>().GetCurrentUser();
             Assert.Equal("foreman@example.com", user.Email);
             Assert.Equal(new[] { 1 }, App.AssignedProjects);

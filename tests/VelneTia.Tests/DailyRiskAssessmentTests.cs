@@ -226,6 +226,10 @@ namespace VelneTia.Tests
             site = await Vm<SiteDetailsandActivitiesPageViewModel>();
             await WaitFor(() => site.SelectedSite?.Name == "Riverside Block A" && site.SelectedWorkActivities.Count == 1 && site.WorkActivities?.Count == 1);
             Assert.Equal(("Brickwork", "Scaffolding erection"), (site.SelectedWorkActivities[0].Name, site.WorkActivities[0].Name));
+            // Another site starts with none of the first site's activities chosen.
+            await OnMain(() => site.SelectedSite = site.Sites.Single(s => s.Name == "Riverside Block B"));
+            await WaitFor(() => site.WorkActivities?.Count == 1 && !site.IsBusy);
+            Assert.Empty(site.SelectedWorkActivities);
             await Back();
             await Tap((await Vm<DailyRiskAssessmentPageViewModel>()).TapCommand, "Sig");
             await Vm<SignaturesPageViewModel>();
@@ -254,7 +258,7 @@ namespace VelneTia.Tests
             await OnMain(() => hazards.SaveControlMeasuresCommand.Execute());
             foreach (var added in new[] { "Loose materials", "Low beams" })
                 await OnMain(() => { hazards.AddCommand.Execute(); hazards.EnteredQuestion = added; hazards.EnterQuestionCommand.Execute(); Question(hazards, added).YesCommand.Execute(); });
-            await OnMain(() => hazards.SaveCommand.Execute());
+            await OnMain(() => { Question(hazards, "Low beams").Notes = "Stair core"; hazards.SaveCommand.Execute(); });
             await Vm<DailyRiskAssessmentPartAPageViewModel>();
 
             await Tap(partA.TapCommand, "SiteHazards");
@@ -263,6 +267,7 @@ namespace VelneTia.Tests
             Assert.Equal((false, true, false), (uneven.Yes, uneven.No, uneven.NA));
             Assert.Equal("Banksman in place", uneven.ControlMeasures.Single().DocumentQuestion.Question);
             Assert.True(Question(hazards, "Loose materials").Yes && Question(hazards, "Low beams").Yes);
+            Assert.Equal("Stair core", Question(hazards, "Low beams").Notes);
             var power = Question(hazards, "Overhead power lines");
             Assert.False(power.Yes || power.No || power.NA);
         }
@@ -309,12 +314,14 @@ namespace VelneTia.Tests
             await OnMain(() => { applicable.HazardSelectedCommand.Execute(excavations.DocumentQuestions.Single(q => q.Name == "Trench support in place")); applicable.BackCommand.Execute(); applicable.SaveCommand.Execute(); });
             await Vm<DailyRiskAssessmentPartAPageViewModel>();
             Assert.Equal(3, (await Answers(applicable.DailyRiskAssessmentId)).Count(a => a.Key == "Applicable Hazards Excavations"));
+            // A control added to the hazard since the save has no answer of its own.
+            lock (Store.Lock) Store.DocumentQuestions.Add(new VelneTia.ViewModels.DocumentQuestionViewModel { Id = 21, DocumentQuestionCategoryId = 8, Question = "Spoil kept back from the edge" });
 
             await Tap(partA.TapCommand, "ApplicableHazards");
             applicable = await Vm<ApplicableHazardsPageViewModel>();
             await WaitFor(() => applicable.ApplicableHazards?.Count == 2 && !applicable.IsBusy);
             excavations = applicable.ApplicableHazards.Single(h => h.Name == "Excavations");
-            Assert.Equal((true, true, "Controls (1)"), (excavations.Selected, excavations.HasControls, excavations.HazardsTitle));
+            Assert.Equal((true, true, "Controls (1)", 3), (excavations.Selected, excavations.HasControls, excavations.HazardsTitle, excavations.DocumentQuestions.Count));
             await OnMain(() => { applicable.ApplicableHazardSelectedCommand.Execute(excavations); applicable.SaveCommand.Execute(); });
             await Vm<DailyRiskAssessmentPartAPageViewModel>();
             Assert.Empty(await Answers(applicable.DailyRiskAssessmentId));
@@ -371,13 +378,25 @@ namespace VelneTia.Tests
             var drafts = Resolve<IDailyRiskAssessmentInstanceService>();
             await WaitFor(() => drafts.GetPendingDailyRiskAssessments().Result.Count == 1 && list.DailyRiskAssessments?.Count == 0 && !list.IsBusy);
 
-            // Back online, sync sends it with both signatures and clears it.
+            // Back online, a new DRA is started with a control measure on a site hazard; sync sends the
+            // pending one with both signatures and clears it, and only it.
             await Fixture.RestartAsync();
             Store.AccessTokens.AddRange(tokens);
+            await OnMain(() => list.NewdailyRiskAssessmentCommand.Execute(null));
+            await Tap((await Vm<DailyRiskAssessmentPageViewModel>()).TapCommand, "SiteDetails");
+            await ChooseSite(await Vm<SiteDetailsandActivitiesPageViewModel>(), "Riverside Block A", "Brickwork");
+            await Tap((await PartA(await Vm<DailyRiskAssessmentPageViewModel>())).TapCommand, "SiteHazards");
+            var hazards = await Questions(2);
+            await OnMain(() => { hazards.ShowControlMeasuresCommand.Execute(Question(hazards, "Uneven ground")); hazards.AddControlMeasuresCommand.Execute(); });
+            await Pick(await ControlMeasures(), "Banksman in place");
+            await WaitFor(() => Shown is QuestionsPage && hazards.ControlMeasures?.Count == 1);
+            await OnMain(() => { hazards.SaveControlMeasuresCommand.Execute(); hazards.SaveCommand.Execute(); });
+            await Vm<DailyRiskAssessmentPartAPageViewModel>();
             await Resolve<ISyncService>().SyncPending();
             Assert.Equal(new[] { "Dana Visitor False", "Sam Carter True" },
                 Store.DailyRiskAssessments.Single().DailyRiskAssessmentSignatures.Select(s => $"{s.Forename} {s.Surname} {s.CompletedBy}").OrderBy(n => n));
             Assert.Empty(await drafts.GetPendingDailyRiskAssessments());
+            Assert.Equal("Banksman in place", (await Answers(hazards.DailyRiskAssessmentId)).Single(a => a.HazardQuestion == "Uneven ground").ControlMeasures.Single());
         }
 
         // ---- steps -------------------------------------------------------------------------

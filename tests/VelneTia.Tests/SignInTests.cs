@@ -69,6 +69,27 @@ namespace VelneTia.Tests
             await EnterPin("1234", 0);
             await WaitFor(() => Shown is SitePackListPage);
             Assert.True(App.Offline);
+            // The refresh that got no reply keeps the token for when the API is back.
+            Assert.False(string.IsNullOrEmpty(Resolve<Mobile.Services.IApiService>().GetRefreshToken()));
+        }
+
+        [Fact]
+        public async Task UsePinBeforeAnySignInOpensPinSetupAndAnAdminSetsItsPinAsASupervisor()
+        {
+            var login = await Vm<LoginPageViewModel>();
+            await OnMain(() => login.PinLoginCommand.Execute());
+            await WaitFor(() => Shown is PinSetupPage);
+            await Back();
+            await WaitFor(() => Shown is LoginPage);
+
+            // Setting the PIN keeps the server's Admin role as the Supervisor it signed in as.
+            await Login("admin@example.com", "Passw0rd!");
+            var setup = await Vm<PinSetupPageViewModel>();
+            await WaitFor(() => setup.IsPinStep1);
+            await EnterPin("1234", 0);
+            await EnterPin("1234", 1);
+            await WaitFor(() => Shown is PinLoginPage);
+            Assert.Equal(("Supervisor", "Supervisor"), (App.Role, (await Resolve<Mobile.Services.IUserService>().GetCurrentUser()).Role));
         }
 
         [Fact]

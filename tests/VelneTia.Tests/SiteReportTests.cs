@@ -87,6 +87,16 @@ namespace VelneTia.Tests
             await OnMain(() => closeCalls.AddCommand.Execute());
             var closeCall = await Vm<SiteReportCloseCallPageViewModel>();
             await WaitFor(() => closeCall.EventTypes?.Count == 3 && !closeCall.IsBusy);
+            // A photo from the camera, then replaced on the photo page with another.
+            NextPhoto();
+            await OnMain(() => closeCall.PhotosCommand.Execute());
+            await WaitFor(() => closeCall.ImageBytes != null && !closeCall.IsBusy);
+            var replacement = NextPhoto();
+            File.AppendAllBytes(replacement, new byte[] { 0 });
+            await OnMain(() => closeCall.PhotosCommand.Execute());
+            var photo = await Vm<PhotoPageViewModel>();
+            await OnMain(() => photo.ReplaceCommand.Execute());
+            await WaitFor(() => Shown is SiteReportCloseCallPage && !closeCall.IsBusy);
             await OnMain(() => closeCall.SaveCommand.Execute());
             await WaitForAlert("Location\nEvent type\nDescription of events\nLighting conditions\nPossible consequences\nImmediate action\nSuggestions to prevent reoccurance");
             await OnMain(() =>
@@ -157,6 +167,7 @@ namespace VelneTia.Tests
             var posted = Store.Snags.Single(s => s.Detail == "Cracked window pane");
             Assert.Equal((2, "Glazier"), (posted.Priority, posted.ToBeClosedOutBy));
             Assert.Equal((1, 0, "Stair core"), (Store.CloseCalls[0].EventTypeId, Store.CloseCalls[0].LightingCondition, Store.CloseCalls[0].Location));
+            Assert.Equal(File.ReadAllBytes(replacement), Store.CloseCalls[0].Image);
             Assert.Equal((4, 3, "Bricklayers"), (Store.Resources[0].Planned, Store.Resources[0].Actual, Store.Resources[0].Description));
 
             await OnMain(() => Menu.NavigateCommand.Execute("NavigationPage/OpenSnags"));

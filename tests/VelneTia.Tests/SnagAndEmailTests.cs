@@ -172,6 +172,7 @@ namespace VelneTia.Tests
             Assert.Contains("Invalid email address", Texts());
             await OnMain(() => { add.NewEmail = "office@example.com"; add.CreateNewEmailCommand.Execute(); });
             Assert.DoesNotContain("Invalid email address", Texts());
+            await OnMain(() => add.Search = "office"); // picks hidden by the search are still added
             await AddPicked(add);
             await WaitFor(() => emails.EmailTypes.Count == 3);
             Assert.Equal(new[] { "Quantity Surveyor - qs@example.com", "Site Management", "Site Office - office@example.com" }, Texts().Intersect(emails.EmailTypes.Select(e => e.DisplayName)));

@@ -5,8 +5,10 @@ using Prism.Events;
 using Prism.Ioc;
 using VelneTia.Mobile;
 using VelneTia.Mobile.Events;
+using VelneTia.Mobile.Models;
 using VelneTia.Mobile.Services;
 using VelneTia.Mobile.ViewModels;
+using VelneTia.Stubs.ApiServer;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -59,6 +61,23 @@ namespace VelneTia.Tests
             Assert.Equal(new[] { 1, 2, 3 }, (await Resolve<IEmailService>().GetAll()).Select(e => e.Id).OrderBy(i => i));
             Assert.Equal(new[] { 1, 2 }, (await Resolve<IDistributionListService>().GetAll()).Select(d => d.Id).OrderBy(i => i));
             Assert.Equal(new[] { 1, 2 }, (await Resolve<ISiteFormService>().GetSiteForms()).Select(f => f.Id).OrderBy(i => i));
+
+            // An activity held locally from an earlier day gets today's row of its own.
+            using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(Home, "Library", "Databases", "VelneTiaDb.db3")))
+            {
+                var detail = db.Table<SiteReportActivityDetail>().Single(a => a.ActivityId == 1);
+                detail.Date = detail.Date.AddDays(-1);
+                db.Update(detail);
+            }
+            await Resolve<ISiteReportActivityDetailService>().SyncSiteReportActivityDetials();
+            Assert.Contains(await Resolve<ISiteReportActivityDetailService>().GetSiteReportDetailsForDate(DateTime.UtcNow), a => a.ActivityId == 1);
+
+            // A brief added and deleted on the server since the last sync is not stored.
+            var briefs = Resolve<ITaskBriefApiDocumentService>();
+            await briefs.SyncTaskBriefApiDocuments();
+            lock (Store.Lock) Store.SignableBriefs.Add(new SignableBriefRow { Id = 3, ProjectId = 1, SignableBriefTypeId = 1, FileName = "Old brief.pdf", Deleted = true, DateTimeCreated = Store.Now });
+            await briefs.SyncTaskBriefApiDocuments();
+            Assert.Null(await briefs.GetByTaskBriefId(3));
         }
 
         [Fact]
@@ -66,10 +85,17 @@ namespace VelneTia.Tests
         {
             await SignInAndSync();
             var sync = await OpenSyncPage();
+            Store.SyncSlack = TimeSpan.Zero;
             Store.Change(Store.Sites[0], s => s.Name = "Riverside Block A (East)");
             Store.Delete(Store.Sites[1]);
             lock (Store.Lock) Store.Sites[2].Name = "Northgate Yard"; // changed without a stamp: no incremental read carries it
 
+            // A sync whose site read fails (the API answers 500) leaves the changes to the next one.
+            await Task.Delay(1100);
+            var sites = Store.Sites;
+            lock (Store.Lock) Store.Sites = null;
+            await SyncAgain(sync);
+            lock (Store.Lock) Store.Sites = sites;
             await SyncAgain(sync);
             Assert.Equal("Riverside Block A (East),Northgate Main Site", await Sites());
 

@@ -48,8 +48,10 @@ namespace VelneTia.Mobile.Controls
 				return;
 			}
 			// Must run before LoadDirectory, which reads DirectoryLocation.Last() and would throw
-			// on an empty list. The first call seeds the path with root 0.
-			ChangeDirectory(false);
+			// on an empty list. The first call seeds the path with root 0; a later one keeps the
+			// path.
+			if (DirectoryLocation.Any() == false)
+				ChangeDirectory(false);
 			LoadDirectory();
 			this.lblNoDocuments.IsVisible = false;
 		}
@@ -228,7 +230,7 @@ namespace VelneTia.Mobile.Controls
 				// At root 0, back does nothing, so the path never empties.
 				if(currentDir != 0)
 				{
-					DirectoryLocation.Remove(DirectoryLocation.Last());
+					DirectoryLocation.RemoveAt(DirectoryLocation.Count - 1);
 				}
 			}
 			else

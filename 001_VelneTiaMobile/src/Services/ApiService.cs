@@ -189,7 +189,14 @@ namespace VelneTia.Mobile.Services
 						.Publish(new Exception("A connection is required to log in."));
 				}
 
-				// Errors are published as events and the caller sees null or default, not an
+				// A request that got no reply is not a refusal: it throws, so the caller keeps both
+				// tokens for the next try.
+				if (ex is TaskCanceledException || ex is HttpRequestException)
+				{
+					throw new UnauthorizedPinException(ex.Message);
+				}
+
+				// Other errors are published as events and the caller sees null or default, not an
 				// exception, except for UnauthorizedAccessException.
 				return default(TReturnType);
 			}
@@ -455,13 +462,14 @@ namespace VelneTia.Mobile.Services
 					throw new UnauthorizedAccessException("Token expired, please log back in.");
 				}
 
-				// A 401 with a token publishes the expiry event but throws nothing, so execution
-				// falls through and the error body is deserialized as the result type.
+				// A 401 with a token publishes the expiry event and throws, as a missing token does.
 				if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
 				{
 					_eventAggregator
 						.GetEvent<RefreshTokenInvalidEvent>()
 						.Publish(new Exception("Your access token has expired, please log back in."));
+
+					throw new UnauthorizedAccessException("Token expired, please log back in.");
 				}
 				else if (e != null)
 				{
@@ -531,10 +539,11 @@ namespace VelneTia.Mobile.Services
 				if (checkExpiry)
 				{
 					// The refresh runs synchronously on a pool thread and replaces _token before
-					// the header is added below, so the header carries the new token.
+					// the header is added below, so the header carries the new token. Its
+					// exception is rethrown as it is, not wrapped.
 					if (IsTokenExpired(_token))
 					{
-						var refreshTokenTask = Task.Run(async () => await RefreshAccessTokenAsync()).Result;
+						var refreshTokenTask = Task.Run(async () => await RefreshAccessTokenAsync()).GetAwaiter().GetResult();
 					}
 				}
 
@@ -575,8 +584,7 @@ namespace VelneTia.Mobile.Services
 			//Call failed
 			if (!response.IsSuccessStatusCode)
 			{
-				// Interpolating a byte array yields the type name, not the body.
-				throw new Exception($"{content}");
+				throw new Exception(Encoding.UTF8.GetString(content));
 			}
 
 			return content;

@@ -143,11 +143,18 @@ namespace VelneTia.Mobile.Services
 
         public async Task DeleteManyDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(int dailyRiskAssessmentId)
         {
-            // Only this assessment's activities are removed, but the two calls below clear every
-            // hazard and control measure in the store.
+            // Only this assessment's activities are removed, with the hazards and control measures
+            // of those activities; each is replaced by an empty set.
+            var dailyRiskAssessmentWorkActivities = await GetDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(dailyRiskAssessmentId);
             await DeleteManyAsync(p => p.DailyRiskAssessmentId == dailyRiskAssessmentId);
-            await _hazardService.DeleteAll();
-            await _controlMeasureService.DeleteAll();
+            foreach (var dailyRiskAssessmentWorkActivity in dailyRiskAssessmentWorkActivities)
+            {
+                foreach (var hazard in dailyRiskAssessmentWorkActivity.HazardControlMeasures)
+                {
+                    await _controlMeasureService.AddControlMeasuresByDailyRiskAssessmentWorkActivity(dailyRiskAssessmentWorkActivity.WorkActivityId, hazard.Key, new List<ControlMeasure>());
+                }
+                await _hazardService.AddHazardsByActivity(dailyRiskAssessmentWorkActivity.WorkActivityId, new List<Hazard>());
+            }
         }
     }
 

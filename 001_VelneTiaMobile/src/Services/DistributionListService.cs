@@ -64,6 +64,8 @@ namespace VelneTia.Mobile.Services
                     lastSync = lastSynced.Synced;
                 }
 
+                // Taken before the request, so a change made while it runs is asked for again.
+                var synced = DateTime.UtcNow;
                 var items = new List<DistributionListViewModel>();
                 // With no earlier sync the full set is requested; otherwise only changes since
                 // then. Deleted items are included both ways so local copies can be removed.
@@ -77,6 +79,8 @@ namespace VelneTia.Mobile.Services
                 else { items = await _apiService.Get<List<DistributionListViewModel>>($"distributionlist/sync?includeDeleted=true"); }
 
                 await ProcessSynced(items);
+                // Stored once every item is applied; a failed request (a null reply) keeps the old time.
+                if (items != null) await _lastSyncService.UpdateLastSynced(Constants.LastSyncType.DistributionLists, synced);
 
                 SyncComplete();
             }
@@ -88,11 +92,7 @@ namespace VelneTia.Mobile.Services
 
         private async Task ProcessSynced(List<DistributionListViewModel> items)
         {
-            // The new sync time is stored before any item is applied, so a failure partway through
-            // still moves the mark forward and the remaining items are not requested again.
-            await _lastSyncService.UpdateLastSynced(Constants.LastSyncType.DistributionLists, DateTime.UtcNow);
-
-            // An empty or null response still counts as a completed sync.
+            // An empty response still counts as a completed sync.
             if (items == null || !items.Any()) { return; }
 
             foreach (var item in items)

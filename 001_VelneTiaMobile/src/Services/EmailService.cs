@@ -64,6 +64,8 @@ namespace VelneTia.Mobile.Services
                     lastSync = lastSynced.Synced;
                 }
 
+                // Taken before the request, so a change made while it runs is asked for again.
+                var synced = DateTime.UtcNow;
                 var items = new List<EmailViewModel>();
                 if (lastSync != null)
                 {
@@ -74,6 +76,8 @@ namespace VelneTia.Mobile.Services
                 else { items = await _apiService.Get<List<EmailViewModel>>($"email/sync?includeDeleted=true"); }
 
                 await ProcessSynced(items);
+                // Stored once every item is applied; a failed request (a null reply) keeps the old time.
+                if (items != null) await _lastSyncService.UpdateLastSynced(Constants.LastSyncType.Emails, synced);
 
                 SyncComplete();
             }
@@ -85,10 +89,6 @@ namespace VelneTia.Mobile.Services
 
         private async Task ProcessSynced(List<EmailViewModel> items)
         {
-            // Stored before items are applied, so a failure partway through skips the rest on the
-            // next sync.
-            await _lastSyncService.UpdateLastSynced(Constants.LastSyncType.Emails, DateTime.UtcNow);
-
             if (items == null || !items.Any()) { return; }
 
             foreach (var item in items)

@@ -178,6 +178,11 @@ namespace VelneTia.Mobile.Services
             await Connection.DeleteAllAsync<SiteReportNotePhoto>();
             await Connection.DeleteAllAsync<Project>();
             await Connection.DeleteAllAsync<EmailAddress>();
+            await Connection.DeleteAllAsync<DistributionList>();
+            await Connection.DeleteAllAsync<SiteFormSync>();
+            await Connection.DeleteAllAsync<SiteReportActivity>();
+            await Connection.DeleteAllAsync<SiteReportActivityDetail>();
+            await Connection.DeleteAllAsync<SiteReportActivityInstance>();
         }
     }
 }

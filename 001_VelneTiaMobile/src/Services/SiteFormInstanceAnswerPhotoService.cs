@@ -30,13 +30,13 @@ namespace VelneTia.Mobile.Services
         }
 
         /// <summary>
-        /// Replaces the answer's photos. The incoming photos must already carry this
-        /// InstanceAnswerId, because it is not set here. The old rows are deleted before the
-        /// insert, so a failed insert leaves the answer with no photos.
+        /// Replaces the answer's photos, each stamped with the answer id. The old rows are deleted
+        /// before the insert, so a failed insert leaves the answer with no photos.
         /// </summary>
         public async Task UpdateSiteFormInstanceAnswerPhotos(int siteFormInstanceAnswerId, List<SiteFormInstanceAnswerPhoto> photos)
         {
             await DeleteManyAsync(p => p.InstanceAnswerId == siteFormInstanceAnswerId);
+            photos.ForEach(p => p.InstanceAnswerId = siteFormInstanceAnswerId);
             await InsertAllAsync(photos);
         }
 

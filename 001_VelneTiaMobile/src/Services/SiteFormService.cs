@@ -91,6 +91,8 @@ namespace VelneTia.Mobile.Services
                 }
 
 
+                // Taken before the request, so a form changed while it runs is asked for again.
+                var synced = DateTime.UtcNow;
                 var ids = new List<int>();
                 if (lastSync != null)
                 {
@@ -103,9 +105,10 @@ namespace VelneTia.Mobile.Services
                 {
                     ids = await _apiService.Get<List<int>>($"FormBuilder/Forms/SyncIds");
                 }
-                // The sync time is only stored once the id request has succeeded, so a failed
-                // request keeps the previous time and the same window is asked for again.
+                // The sync time is only stored once every id is queued, so a failed request (a null
+                // reply) or queuing keeps the previous time and the same window is asked for again.
                 await SaveFormsToSync(ids);
+                if (ids != null) await _lastSyncService.UpdateLastSynced(LastSyncType.SiteForm, synced);
                 SyncComplete();
             }
             catch (Exception msg)
@@ -116,10 +119,7 @@ namespace VelneTia.Mobile.Services
 
         private async Task SaveFormsToSync(List<int> formIds)
         {
-            // The time is taken after the server replied, so a form changed between that reply and
-            // this line falls outside the next window.
-            await _lastSyncService.UpdateLastSynced(LastSyncType.SiteForm, DateTime.UtcNow);
-            // An empty or null id list still advances the last-sync time.
+            // An empty id list still advances the last-sync time.
             if (formIds == null || !formIds.Any())
             {
                 return;

@@ -82,8 +82,9 @@ namespace VelneTia.Mobile.Services
 
                 foreach (var serversiteReportActivity in siteReportActivities)
                 {
-                    // Matches on ActivityId alone, with no owner, project or date filter.
-                    var localSiteReportActivty = await GetAsync(p => p.ActivityId == serversiteReportActivity.Id);
+                    // Matches today's row of the activity, as the local list above; a row of an
+                    // earlier day is left as it is.
+                    var localSiteReportActivty = await GetAsync(p => p.ActivityId == serversiteReportActivity.Id && p.OwnerId == userid && p.ProjectId == App.ProjectId && p.Date == DateTime.UtcNow.Date);
 
                     if (localSiteReportActivty != null)
                     {

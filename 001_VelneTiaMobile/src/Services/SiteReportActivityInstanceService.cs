@@ -98,11 +98,12 @@ namespace VelneTia.Mobile.Services
         public async Task SyncSiteReportActivityInstance(int localId)
         {
             var siteReportActivityInstance = await GetAsync(p => p.LocalId == localId);
+            // An unknown localId, such as a deleted entry's, sends nothing.
+            if (siteReportActivityInstance == null)
+                return;
 
             try
             {
-                // If no row matches localId, the null here ends up in the catch and then in
-                // SyncFailed.
                 var viewmodel = ConvertToSiteReportActivityDetailViewModel(siteReportActivityInstance);
 
                 // A null reply counts as a failure and keeps the entry queued.

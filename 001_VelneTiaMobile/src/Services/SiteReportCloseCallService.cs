@@ -101,6 +101,9 @@ namespace VelneTia.Mobile.Services
         public async Task SendSiteReportCloseCall(int localId)
         {
             var siteReportCloseCall = await GetAsync(p => p.LocalId == localId);
+            // An unknown localId, such as a deleted close call's, sends nothing.
+            if (siteReportCloseCall == null)
+                return;
 
             try
             {

@@ -50,6 +50,8 @@ namespace VelneTia.Mobile.Services
                 if (checkSync != null)
                     lastSync = checkSync.Synced;
 
+                // Taken before the request, so a change made while it runs is asked for again.
+                var synced = DateTime.UtcNow;
                 List<SiteReportEventTypeViewModel> eventTypes = new List<SiteReportEventTypeViewModel>();
 
                 // After the first sync, only changes since the last sync are requested.
@@ -68,6 +70,8 @@ namespace VelneTia.Mobile.Services
                 }
 
                 await ProcessSynced(eventTypes);
+                // Stored once every row is applied; a failed request (a null reply) keeps the old time.
+                if (eventTypes != null) await _lastSyncService.UpdateLastSynced(LastSyncType.SiteReportEventType, synced);
 
                 SyncComplete();
             }
@@ -79,11 +83,7 @@ namespace VelneTia.Mobile.Services
 
         private async Task ProcessSynced(List<SiteReportEventTypeViewModel> eventTypes)
         {
-            // The sync time is saved before any rows are applied. If applying fails partway, later
-            // incremental syncs will not request those changes again.
-            await _lastSyncService.UpdateLastSynced(LastSyncType.SiteReportEventType, DateTime.UtcNow);
-
-            // An empty or null reply still moves the sync time forward.
+            // An empty reply still moves the sync time forward.
             if (eventTypes == null || !eventTypes.Any())
                 return;
 

@@ -86,6 +86,9 @@ namespace VelneTia.Mobile.Services
         public async Task SendSiteReportResource(int localId)
         {
             var siteReportResource = await GetAsync(p => p.LocalId == localId);
+            // An unknown localId, such as a deleted resource's, sends nothing.
+            if (siteReportResource == null)
+                return;
 
             try
             {

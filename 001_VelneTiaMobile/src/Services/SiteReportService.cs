@@ -252,8 +252,9 @@ namespace VelneTia.Mobile.Services
 
         /// <summary>
         /// Sends one report. Any outcome other than a non-null server reply leaves the report
-        /// Pending so it can be retried later. MapSiteReport runs outside the try, so an exception
-        /// there reaches the caller without marking the report as failed.
+        /// Pending so it can be retried later; once the server holds it, it is not queued again.
+        /// MapSiteReport runs outside the try, so an exception there reaches the caller without
+        /// marking the report as failed.
         /// </summary>
         public async Task SendSiteReport(int id)
         {
@@ -282,9 +283,8 @@ namespace VelneTia.Mobile.Services
                     // id.
                     await _siteReportActivityInstanceService.UpdateSiteReportActivityInstancesWithAcutalSiteReportId(siteReport.LocalId, siteReport.SiteReportServerId);
 
-                    // This sends every pending activity instance, not only this report's. If it
-                    // throws, the catch marks the report as failed even though the server already
-                    // has it, and the next retry posts it again.
+                    // This sends every pending activity instance, not only this report's; those
+                    // that fail stay queued on their own.
                     await SendPendingSiteReportActivityInstances();
 
                     await SyncComplete(siteReport);
@@ -297,7 +297,11 @@ namespace VelneTia.Mobile.Services
             }
             catch (Exception ex)
             {
-                await SyncFailed(siteReport);
+                // A report the server already holds is complete; a retry would post it twice.
+                if (siteReport.SiteReportServerId.HasValue)
+                    await SyncComplete(siteReport);
+                else
+                    await SyncFailed(siteReport);
                 _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
             }
         }

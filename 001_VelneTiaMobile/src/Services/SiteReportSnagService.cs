@@ -87,12 +87,13 @@ namespace VelneTia.Mobile.Services
         }
 
         /// <summary>
-        /// GetAsync is not null-checked, so an unknown localId fails inside the try and goes to
-        /// SyncFailed with a null snag.
+        /// An unknown localId, such as a deleted snag's, sends nothing.
         /// </summary>
         public async Task SendSiteReportSnag(int localId)
         {
             var siteReportSnag = await GetAsync(p => p.LocalId == localId);
+            if (siteReportSnag == null)
+                return;
 
             try
             {

@@ -45,6 +45,8 @@ namespace VelneTia.Mobile.Services
                     lastSync = lastSyncData.Synced;
                 }
 
+                // Taken before the request, so a change made while it runs is asked for again.
+                var synced = DateTime.UtcNow;
                 var sites = new List<SiteViewModel>();
 
                 if (lastSync.HasValue)
@@ -62,6 +64,9 @@ namespace VelneTia.Mobile.Services
                 }
 
                 await ProcessSynced(sites);
+                // Stored once every site is applied, also for an empty list; a failed request (a null
+                // reply) keeps the old time.
+                if (sites != null) await _lastSyncService.UpdateLastSynced(LastSyncType.Site, synced);
                 SyncComplete();
             }
             catch (Exception ex)
@@ -72,11 +77,6 @@ namespace VelneTia.Mobile.Services
 
         private async Task ProcessSynced(List<SiteViewModel> sites)
         {
-            // The sync time is recorded before the sites are applied. If applying fails partway,
-            // the next sync only asks for changes after this time, so the sites that were missed
-            // are not fetched again. It is also recorded when the list is empty or null.
-            await _lastSyncService.UpdateLastSynced(LastSyncType.Site, DateTime.UtcNow);
-
             if (sites == null || !sites.Any())
             {
                 return;

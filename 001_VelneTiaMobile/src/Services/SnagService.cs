@@ -124,6 +124,8 @@ namespace VelneTia.Mobile.Services
                     lastSync = lastsynced.Synced;
                 }
 
+                // Taken before the request, so a change made while it runs is asked for again.
+                var synced = DateTime.UtcNow;
                 List<SiteReportSnagsViewModel> openSnags = new List<SiteReportSnagsViewModel>();
                 if (lastSync.HasValue)
                 {
@@ -140,6 +142,8 @@ namespace VelneTia.Mobile.Services
                     openSnags = await _apiService.Get<List<SiteReportSnagsViewModel>>($"SiteReport/Snags/Open?includeDeleted=true");
                 }
                 await ProcessSynced(openSnags);
+                // Stored once every snag is processed; a failed request (a null reply) keeps the old time.
+                if (openSnags != null) await _lastSyncService.UpdateLastSynced(LastSyncType.OpenSnag, synced);
                 SyncComplete();
             }
             catch (Exception ex)
@@ -150,9 +154,6 @@ namespace VelneTia.Mobile.Services
 
         private async Task ProcessSynced(List<SiteReportSnagsViewModel> openSnags)
         {
-            // The sync time is recorded before any row is processed, even when the list is empty.
-            // Server changes made during this sync fall after the stamp and are fetched next time.
-            await _lastSyncService.UpdateLastSynced(LastSyncType.OpenSnag, DateTime.UtcNow);
             if (openSnags == null || !openSnags.Any()) return;
             foreach (var openSnag in openSnags)
             {
@@ -183,9 +184,11 @@ namespace VelneTia.Mobile.Services
             existingOpenSnag.Reference = openSnag.Reference;
             existingOpenSnag.DateTaken = openSnag.DateTaken;
             existingOpenSnag.Detail = openSnag.Detail;
-            // Each update fetches the image again; a failed fetch overwrites the stored image with
-            // an empty array.
-            existingOpenSnag.Image = await GetSnagImage(openSnag.Id);
+            // Each update fetches the image again; a failed fetch (an empty array) keeps the stored
+            // image.
+            var image = await GetSnagImage(openSnag.Id);
+            if (image != null && image.Length > 0)
+                existingOpenSnag.Image = image;
             existingOpenSnag.Location = openSnag.Location;
             existingOpenSnag.Notes = openSnag.Notes;
             existingOpenSnag.Priority = openSnag.Priority;

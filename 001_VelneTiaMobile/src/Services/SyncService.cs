@@ -115,32 +115,40 @@ namespace VelneTia.Mobile.Services
             // The steps run one after another, and the progress messages follow that order.
             Device.BeginInvokeOnMainThread(async () =>
             {
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload{Syncing = true, Message = "Syncing Projects"});
-                await _projectService.SyncProjects();
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Sites" });
-                await _siteService.SyncSites();
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Site Report Questions" });
-                await _siteReportQuestionService.SyncSiteReportQuestions();
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Site Report Activities" });
-                await _siteReportActivityDetialService.SyncSiteReportActivityDetials();
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Event Types" });
-                await _siteReportEventTypeService.SyncEventTypes();
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Open Snags" });
-                // SyncOpenSnags catches its own errors, so a failure here does not stop the later
-                // steps.
-                await _snagService.SyncOpenSnags();
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Emails" });
-                await _emailService.Sync();
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Distribution Lists" });
-                await _distributionListService.Sync();
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Site Forms" });
-                await _siteFormService.GetSiteFormsToSync();
-                await _siteFormService.SyncSiteForms();
-                // If an earlier await throws, this final event and the reset below are skipped.
-                // _syncing then stays true and later calls to SyncData return without doing
-                // anything.
-                _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload{Syncing = false, Message = string.Empty});
-                _syncing = false;
+                try
+                {
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload{Syncing = true, Message = "Syncing Projects"});
+                    await _projectService.SyncProjects();
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Sites" });
+                    await _siteService.SyncSites();
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Site Report Questions" });
+                    await _siteReportQuestionService.SyncSiteReportQuestions();
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Site Report Activities" });
+                    await _siteReportActivityDetialService.SyncSiteReportActivityDetials();
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Event Types" });
+                    await _siteReportEventTypeService.SyncEventTypes();
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Open Snags" });
+                    // SyncOpenSnags catches its own errors, so a failure here does not stop the later
+                    // steps.
+                    await _snagService.SyncOpenSnags();
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Emails" });
+                    await _emailService.Sync();
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Distribution Lists" });
+                    await _distributionListService.Sync();
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Site Forms" });
+                    await _siteFormService.GetSiteFormsToSync();
+                    await _siteFormService.SyncSiteForms();
+                }
+                catch (Exception ex)
+                {
+                    _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
+                }
+                finally
+                {
+                    // Also after a step that throws, so the banner clears and later syncs run.
+                    _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload{Syncing = false, Message = string.Empty});
+                    _syncing = false;
+                }
             });
         }
 

@@ -46,6 +46,8 @@ namespace VelneTia.Mobile.Services
                     lastSync = lastSyncDate.Synced;
                 }
 
+                // Taken before the request, so a change made while it runs is asked for again.
+                var synced = DateTime.UtcNow;
                 var taskBriefs = new List<SignableBriefViewModel>();
 
                 var briefingTypes = await _apiService.Get<List<SignableBriefTypeViewModel>>(
@@ -77,6 +79,8 @@ namespace VelneTia.Mobile.Services
                 // Errors from here on, including the missing type above, are published as an
                 // ExceptionEvent and never reach the caller.
                 await ProcessSyncedForms(taskBriefs);
+                // Stored once every record is written; a failed request (a null reply) keeps the old time.
+                if (taskBriefs != null) await _lastSyncService.UpdateLastSynced(LastSyncType.TaskBrief, synced);
 
                 SyncComplete();
             }
@@ -88,11 +92,6 @@ namespace VelneTia.Mobile.Services
 
         private async Task ProcessSyncedForms(List<SignableBriefViewModel> taskBriefApiDocuments)
         {
-            // The timestamp is stored before any record is written, so if a later insert or update
-            // throws, the next sync asks only for changes after this point and the failed items
-            // are not fetched again.
-            await _lastSyncService.UpdateLastSynced(LastSyncType.TaskBrief, DateTime.UtcNow);
-
             // A null or empty list is a normal result of an incremental sync and leaves local data
             // untouched.
             if (taskBriefApiDocuments == null || !taskBriefApiDocuments.Any())
@@ -137,6 +136,12 @@ namespace VelneTia.Mobile.Services
 
         private async Task ProcessNewSyncedForm(SignableBriefViewModel taskBriefApiDocument)
         {
+            // A document deleted on the server that was never held locally is skipped.
+            if (taskBriefApiDocument.Deleted)
+            {
+                return;
+            }
+
             var bytes = new byte[0];
             await InsertAsync(new TaskBriefApiDocument
             {

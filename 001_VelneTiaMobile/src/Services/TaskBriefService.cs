@@ -105,8 +105,9 @@ namespace VelneTia.Mobile.Services
         {
             var taskBrief = await GetTaskBriefByTaskBriefId(id);
             // The end time is saved before validation and sending, so even a failed attempt keeps
-            // the time the brief was closed.
-            taskBrief.End = DateTime.Now;
+            // the time the brief was closed. A retry keeps the first stamp.
+            if (taskBrief.End == default(DateTime))
+                taskBrief.End = DateTime.Now;
 
             await UpdateTaskBrief(taskBrief);
 

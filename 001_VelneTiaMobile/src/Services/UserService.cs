@@ -48,11 +48,28 @@ namespace VelneTia.Mobile.Services
         {
             try
             {
+                // The details are read first, so a failed read stores no new PIN.
+                var userDetails = await GetUserDetails(user.Email);
+
+                if (userDetails == null)
+                {
+                    throw new Exception("Cannot retrieve user details");
+                }
+
+                if (userDetails.Projects == null || !userDetails.Projects.Any())
+                {
+                    throw new Exception("No projects assigned to this user");
+                }
+
+                // As at sign-in, the server's Admin role is handled locally as Supervisor.
+                if (userDetails.Role == "Admin")
+                {
+                    userDetails.Role = "Supervisor";
+                }
+
                 user.Salt = GetSalt();
                 user.HashedPin = Hash(pin, user.Salt);
                 await UpdateAsync(user);
-
-                var userDetails = await GetUserDetails(user.Email);
 
                 // The role id stored locally is reused, while the new salt replaces the previous
                 // one.

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;
+using VelneTia.Mobile.Events;
 using VelneTia.Mobile.Models;
 using VelneTia.Mobile.Services;
 
@@ -67,24 +68,30 @@ namespace VelneTia.Mobile.ViewModels
         }
 
         /// <summary>
-        /// async void so it can back a DelegateCommand. Exceptions from the load are not observed
-        /// by the caller.
+        /// async void so it can back a DelegateCommand; the load publishes its own errors.
         /// </summary>
         private async void RefreshActivities() => await LoadActivities();
 
         /// <summary>
         /// If the assessment is not found, the previous Activities list is kept rather than
-        /// cleared.
+        /// cleared; a failed lookup is published as an ExceptionEvent.
         /// </summary>
         private async Task LoadActivities()
         {
             IsBusy = true;
 
-            var assessment = await _dailyRiskAssessmentInstanceService.GetDailyRiskAssessmentById(DailyRiskAssessmentId);
-
-            if (assessment != null)
+            try
             {
-                Activities = assessment.DailyRiskAssessmentWorkActivities;
+                var assessment = await _dailyRiskAssessmentInstanceService.GetDailyRiskAssessmentById(DailyRiskAssessmentId);
+
+                if (assessment != null)
+                {
+                    Activities = assessment.DailyRiskAssessmentWorkActivities;
+                }
+            }
+            catch (Exception ex)
+            {
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
             }
 
             IsBusy = false;

@@ -161,7 +161,7 @@ namespace VelneTia.Mobile.ViewModels
             var parameters = new NavigationParameters
             {
                 { "ActivityId", WorkActivity.WorkActivityId },
-                { "Hazards", WorkActivity.HazardControlMeasures.Select(p => p.Key).ToList() }
+                { "Hazards", WorkActivity.HazardControlMeasures?.Select(p => p.Key).ToList() ?? new List<string>() }
             };
 
             await _navigationService.NavigateAsync("AddHazards", parameters);

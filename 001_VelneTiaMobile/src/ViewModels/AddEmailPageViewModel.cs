@@ -24,7 +24,7 @@ namespace VelneTia.Mobile.ViewModels
         #region - Fields -
 
         private string _search;
-        private List<EmailDistributionTypeViewModel> _emailDistributionTypesMaster;
+        private List<EmailDistributionTypeViewModel> _emailDistributionTypesMaster = new List<EmailDistributionTypeViewModel>();
         private ObservableCollection<EmailDistributionTypeViewModel> _emailDistributionTypes;
         private bool _showOverlay;
         private bool _showCreateEmail;
@@ -173,9 +173,9 @@ namespace VelneTia.Mobile.ViewModels
         }
 
         /// <summary>
-        /// Reads the shown list, so items selected and then hidden by a search are not counted.
+        /// Reads the full list, so items selected and then hidden by a search are counted.
         /// </summary>
-        private void HaveItems() => HasItemsSelected = EmailDistributionTypes != null && EmailDistributionTypes.Any(p => p.Selected);
+        private void HaveItems() => HasItemsSelected = _emailDistributionTypesMaster.Any(p => p.Selected);
 
         /// <summary>
         /// Acts as a toggle and serves both opening and closing the panel. It dims the background
@@ -192,9 +192,8 @@ namespace VelneTia.Mobile.ViewModels
         }
 
         /// <summary>
-        /// A valid new address is added to the shown list, already selected, but not saved through
-        /// the email service. It is not added to the master list, so a later search change drops it
-        /// from the list.
+        /// A valid new address is added to the shown and the full list, already selected, but not
+        /// saved through the email service.
         /// </summary>
         private void CreateNewEmail()
         {
@@ -206,13 +205,15 @@ namespace VelneTia.Mobile.ViewModels
             {
                 ShowError(false);
 
-                EmailDistributionTypes.Add(new EmailDistributionTypeViewModel
+                var newEmail = new EmailDistributionTypeViewModel
                 {
                     Type = EmailDistributionType.Email,
                     Name = NewName,
                     Value = NewEmail,
                     Selected = true
-                });
+                };
+                _emailDistributionTypesMaster.Add(newEmail);
+                EmailDistributionTypes.Add(newEmail);
 
                 HaveItems();
                 CancelNewEmail();
@@ -282,8 +283,8 @@ namespace VelneTia.Mobile.ViewModels
             IsBusy = true;
 
             // The query runs when ToList is called below, so it picks up the current selection
-            // state.
-            var selectedEmails = EmailDistributionTypes.Where(p => p.Selected);
+            // state, of items hidden by a search too.
+            var selectedEmails = _emailDistributionTypesMaster.Where(p => p.Selected);
 
             var parameters = new NavigationParameters
             {
@@ -459,8 +460,7 @@ namespace VelneTia.Mobile.ViewModels
         {
             if (string.IsNullOrWhiteSpace(Search))
             {
-                // This runs before the master list is loaded if Search changes early. The
-                // ObservableCollection constructor throws on a null list.
+                // Before the lists load, the master list is still empty.
                 EmailDistributionTypes = new ObservableCollection<EmailDistributionTypeViewModel>(_emailDistributionTypesMaster);
                 return;
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using VelneTia.Mobile.Events;
 using VelneTia.Mobile.Models;
 using VelneTia.Mobile.Services;
 using VelneTia.ViewModels;
@@ -34,7 +35,7 @@ namespace VelneTia.Mobile.ViewModels
         /// these same objects, so a tick made while a search is active survives clearing the
         /// search.
         /// </summary>
-        private List<HazardSelectedViewModel> AllHazards { get; set; }
+        private List<HazardSelectedViewModel> AllHazards { get; set; } = new List<HazardSelectedViewModel>();
 
         #region Properties
         public string SearchHazards
@@ -77,13 +78,21 @@ namespace VelneTia.Mobile.ViewModels
         private async void Add()
         {
             IsBusy = true;
-            // Only the question text is saved, so two hazards with the same wording cannot be told
-            // apart.
-            var checkedHazards = AllHazards.Where(p => p.Selected).Select(p => new Hazard(){ ActivityId = this.ActivityId, HazardQuestion = p.DocumentQuestion.Question }).ToList();
-            await _hazardService.AddHazardsByActivity(ActivityId, checkedHazards);
-            var parameters = new NavigationParameters();
-            parameters.Add("ActivityId", ActivityId);
-            await _navigationService.GoBackAsync(parameters);
+            try
+            {
+                // Only the question text is saved, so two hazards with the same wording cannot be
+                // told apart.
+                var checkedHazards = AllHazards.Where(p => p.Selected).Select(p => new Hazard(){ ActivityId = this.ActivityId, HazardQuestion = p.DocumentQuestion.Question }).ToList();
+                await _hazardService.AddHazardsByActivity(ActivityId, checkedHazards);
+                var parameters = new NavigationParameters();
+                parameters.Add("ActivityId", ActivityId);
+                await _navigationService.GoBackAsync(parameters);
+            }
+            catch (Exception ex)
+            {
+                // A failed save keeps the page open, with the error shown.
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
+            }
             IsBusy = false;
         }
 

@@ -134,7 +134,10 @@ namespace VelneTia.Mobile.ViewModels
             if(_siteReport is null)
             {
                 if(!parameters.TryGetValue("SiteReport", out SiteReport report))
+                {
+                    IsBusy = false;
                     return;
+                }
 
                 _siteReport = report;
             }

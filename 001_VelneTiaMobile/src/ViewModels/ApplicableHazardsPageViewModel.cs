@@ -144,9 +144,9 @@ namespace VelneTia.Mobile.ViewModels
                         answersToLocate.Add(applicableHazard.DocumentAnswerId);
                         if (applicableHazard.DocumentQuestions != null)
                         {
-                            // Removes the main row and every control row that belongs to the
-                            // hazard.
-                            answersToLocate.AddRange(applicableHazard.DocumentQuestions.Select(p => p.DocumentAnswerId));
+                            // Removes the main row and every saved control row that belongs to
+                            // the hazard; a control added since the last save has no row.
+                            answersToLocate.AddRange(applicableHazard.DocumentQuestions.Where(p => p.DocumentAnswerId.HasValue).Select(p => p.DocumentAnswerId));
                         }
 
                         foreach (var documentAnswerId in answersToLocate)

@@ -196,7 +196,7 @@ namespace VelneTia.Mobile.ViewModels
                 using (var ms = new MemoryStream())
                 {
                     // The rotated stream is used so the stored bytes are upright.
-                    photo.GetStreamWithImageRotatedForExternalStorage().CopyTo(ms);
+                    using (var rotated = photo.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(ms);
                     ImageBytes = ms.ToArray();
                 }
                 // The accent colour shows that a photo is attached.
@@ -230,7 +230,7 @@ namespace VelneTia.Mobile.ViewModels
                 AlbumPath = photo.AlbumPath;
                 using (var ms = new MemoryStream())
                 {
-                    photo.GetStreamWithImageRotatedForExternalStorage().CopyTo(ms);
+                    using (var rotated = photo.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(ms);
                     ImageBytes = ms.ToArray();
                 }
                 CameraIconColor = (Color)Application.Current.Resources["AccentColor"];

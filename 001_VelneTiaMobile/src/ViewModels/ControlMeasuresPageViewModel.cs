@@ -60,7 +60,7 @@ namespace VelneTia.Mobile.ViewModels
          /// Master list. After loading or filtering, FilteredControlMeasures holds the same item
          /// instances, so a change to Selected shows in both.
          /// </summary>
-         private List<ControlMeasureSelectedViewModel> AllControlMeasures { get; set; }
+         private List<ControlMeasureSelectedViewModel> AllControlMeasures { get; set; } = new List<ControlMeasureSelectedViewModel>();
 
         public ObservableCollection<ControlMeasureSelectedViewModel> FilteredControlMeasures
         {

@@ -109,6 +109,7 @@ public class EmailListPageViewModel : ViewModelBase
 			// Removes in place, so the bound list updates without reassigning EmailTypes.
 			EmailTypes.Remove(e);
 			UpdateOverlayDisplay();
+			HaveItems();
 			IsBusy = false;
 		}
 	}

@@ -142,8 +142,9 @@ namespace VelneTia.Mobile.ViewModels
 
             var currentUser = await _userService.GetCurrentUser();
 
-            // Any non-null HashedPin, even an empty one, leads to PIN login here.
-            if (currentUser.HashedPin != null)
+            // Any non-null HashedPin, even an empty one, leads to PIN login here; with no stored
+            // user, PIN setup opens.
+            if (currentUser?.HashedPin != null)
             {
                 await _navigationService.NavigateAsync("PinLogin", null, true, true);
             }

@@ -62,9 +62,9 @@ namespace VelneTia.Mobile.ViewModels
 
             var data = documentBytes;
 
-            // Lower-cases the name, turns spaces into hyphens and adds ".pdf", e.g. "Fire Plan"
-            // becomes "fire-plan.pdf".
-            FileName = emergencyArrangementDocument.FileName.ToLower().Replace(' ', '-') + ".pdf";
+            // Lower-cases the name, turns spaces, slashes and colons into hyphens and ends it in one
+            // ".pdf", as for site pack documents, e.g. "Fire Plan" becomes "fire-plan.pdf".
+            FileName = emergencyArrangementDocument.FileName.ToLower().Replace(' ', '-').Replace('/', '-').Replace(':', '-').Replace(".pdf", "") + ".pdf";
 
 			_localStorage.Save(FileName, data);
 

@@ -95,7 +95,7 @@ namespace VelneTia.Mobile.ViewModels
                 {
                     // The rotated stream is copied into bytes so the photo can later be shown from
                     // memory rather than from the file.
-                    file.GetStreamWithImageRotatedForExternalStorage().CopyTo(ms);
+                    using (var rotated = file.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(ms);
                     PhotoPath.Bytes = ms.ToArray();
                 }
 

@@ -167,6 +167,7 @@ namespace VelneTia.Mobile.ViewModels
             if (user == null)
             {
                 await _navigationService.NavigateAsync("/Login");
+                return;
             }
 
             // If initialisation fails, the user stays here with the busy flag off.

@@ -563,18 +563,18 @@ namespace VelneTia.Mobile.ViewModels
                 foreach (var existingAnswer in existingAnswers)
                 {
                     var categoryQuestion = categoryQuestions.FirstOrDefault(p => p.Question == existingAnswer.HazardQuestion);
+                    var notes = string.Empty;
+                    // HazardAnswer has the form "<choice> <notes>", as written by GetAnswer.
+                    // For example, "Yes scaffold tagged" gives the notes "scaffold tagged".
+                    // For an empty string, IndexOf returns -1, so Remove(0, 0) leaves the
+                    // notes empty.
+                    if (existingAnswer.HazardAnswer.Split(' ').Length > 0)
+                    {
+                        notes = existingAnswer.HazardAnswer.Remove(0, existingAnswer.HazardAnswer.IndexOf(' ') + 1);
+                    }
+
                     if (categoryQuestion != null)
                     {
-                        var notes = string.Empty;
-                        // HazardAnswer has the form "<choice> <notes>", as written by GetAnswer.
-                        // For example, "Yes scaffold tagged" gives the notes "scaffold tagged".
-                        // For an empty string, IndexOf returns -1, so Remove(0, 0) leaves the
-                        // notes empty.
-                        if (existingAnswer.HazardAnswer.Split(' ').Length > 0)
-                        {
-                            notes = existingAnswer.HazardAnswer.Remove(0, existingAnswer.HazardAnswer.IndexOf(' ') + 1);
-                        }
-
                         questions.Add(new QuestionAnswerViewModel
                         {
                             DocumentAnswerId = existingAnswer.DocumentAnswerId,
@@ -608,6 +608,7 @@ namespace VelneTia.Mobile.ViewModels
                             Yes = existingAnswer.HazardAnswer.StartsWith("Yes"),
                             No = existingAnswer.HazardAnswer.StartsWith("No"),
                             NA = existingAnswer.HazardAnswer.StartsWith("NA"),
+                            Notes = notes,
                             ControlMeasuresAvailable = showControlMeasures,
                             NotesAvailable = showNotes,
                             ControlMeasures = existingAnswer.ControlMeasures != null ? new List<ControlMeasureSelectedViewModel>(

@@ -194,9 +194,8 @@ namespace VelneTia.Mobile.ViewModels
                 barcode = result != null ? result.Text : string.Empty;
             }
 
-            // Only null is skipped here, so an empty barcode from a cancelled scan still goes to
-            // the lookup and can raise the "no match" alert.
-            if (barcode != null)
+            // An empty barcode from a cancelled scan is skipped, as null is.
+            if (!string.IsNullOrEmpty(barcode))
             {
                 Employee employee = await _employeeService.GetEmployee(barcode);
                 if (employee == null)

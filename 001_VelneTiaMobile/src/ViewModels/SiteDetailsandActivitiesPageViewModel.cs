@@ -97,8 +97,9 @@ namespace VelneTia.Mobile.ViewModels
         }
 
         /// <summary>
-        /// Choosing a site loads that site's activities. Any activities already stored for the
-        /// assessment are then moved from the available list into the selected one.
+        /// Choosing a site loads that site's activities and empties the selected list. Those of the
+        /// activities already stored for the assessment that belong to the site are then moved from
+        /// the available list into the selected one.
         /// </summary>
         private async void SiteDetailsandActivitiesPageViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -111,6 +112,7 @@ namespace VelneTia.Mobile.ViewModels
                     {
                         WorkActivities.Clear();
                     }
+                    SelectedWorkActivities.Clear();
 
                     var workActivies = await _workActivityService.GetWorkActivitiesBySite(SelectedSite.Id);
                     WorkActivities = new ObservableCollection<WorkActivityViewModel>(workActivies);
@@ -123,13 +125,12 @@ namespace VelneTia.Mobile.ViewModels
                     {
                         foreach (var wa in dailyRiskAssessmentWorkActivity)
                         {
-                            // Null if the stored activity does not belong to this site, and that
-                            // null is still added to the selected list.
+                            // Null if the stored activity does not belong to this site; it is
+                            // then left out.
                             var selectedWorkActivity = WorkActivities.FirstOrDefault(p => p.Id == wa.WorkActivityId);
+                            if (selectedWorkActivity == null)
+                                continue;
 
-                            // The selected list is never cleared on a site change, so activities
-                            // from an earlier site stay, and stored ones are added again each time
-                            // a site is chosen.
                             SelectedWorkActivities.Add(selectedWorkActivity);
                             WorkActivities.Remove(selectedWorkActivity);
                         }

@@ -213,7 +213,7 @@ namespace VelneTia.Mobile.ViewModels
                 {
                     // The rotated stream is copied into memory so the photo bytes are held with
                     // the answer, independent of the file at Path.
-                    mediaFile.GetStreamWithImageRotatedForExternalStorage().CopyTo(stream);
+                    using (var rotated = mediaFile.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(stream);
                     path.Bytes = stream.ToArray();
                 }
 
@@ -243,7 +243,7 @@ namespace VelneTia.Mobile.ViewModels
                 };
                 using (var stream = new MemoryStream())
                 {
-                    mediaFile.GetStreamWithImageRotatedForExternalStorage().CopyTo(stream);
+                    using (var rotated = mediaFile.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(stream);
                     path.Bytes = stream.ToArray();
                 }
 

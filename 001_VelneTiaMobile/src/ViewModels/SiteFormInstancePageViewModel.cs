@@ -334,10 +334,8 @@ namespace VelneTia.Mobile.ViewModels
             // SiteFormInstance.Answers.
             await LoadSiteFormInstance();
 
-            await Task.Run(() =>
-            {
-                LoadQuestionAnswers();
-            });
+            // On the main thread, as the bound answer list is filled.
+            LoadQuestionAnswers();
 
 
             IsBusy = false;

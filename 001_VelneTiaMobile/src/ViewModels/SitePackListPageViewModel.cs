@@ -278,9 +278,8 @@ namespace VelneTia.Mobile.ViewModels
                 }
             }
             ShowBack = CurrentDocument.FolderId > 0;
-            // Loading runs on a worker thread; the property setters then raise change
-            // notifications from that thread.
-            await Task.Run(() => LoadSitePackView());
+            // Loading stays on the main thread, where the bound properties change.
+            await LoadSitePackView();
             IsBusy = false;
         }
 
@@ -336,7 +335,7 @@ namespace VelneTia.Mobile.ViewModels
                     }
                 }
                 ShowBack = CurrentDocument.FolderId > 0;
-                await Task.Run(() => LoadSitePackView());
+                await LoadSitePackView();
             }
             else if (document.File)
             {

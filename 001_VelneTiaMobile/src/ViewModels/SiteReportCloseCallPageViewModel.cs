@@ -232,10 +232,10 @@ namespace VelneTia.Mobile.ViewModels
                 if (photoPath.Identifier != Title)
                     return;
 
-                // Only path and album come from the message. The displayed image is rebuilt from
-                // the current ImageBytes.
+                // The displayed image is rebuilt from the replaced bytes.
                 ImagePath = photoPath.Path;
                 AlbumPath = photoPath.AlbumPath;
+                ImageBytes = photoPath.Bytes;
 
                 UpdateDisplayImage();
 
@@ -254,8 +254,8 @@ namespace VelneTia.Mobile.ViewModels
         private void UpdateDisplayImage()
         {
             // The factory opens a new MemoryStream over ImageBytes each time the source is read,
-            // so the image can be loaded repeatedly.
-            PhotoTakenSource = ImageSource.FromStream(() => new MemoryStream(ImageBytes));
+            // so the image can be loaded repeatedly; with no bytes there is no image.
+            PhotoTakenSource = ImageBytes == null ? null : ImageSource.FromStream(() => new MemoryStream(ImageBytes));
         }
 
         private async void PhotosPressed()
@@ -326,7 +326,7 @@ namespace VelneTia.Mobile.ViewModels
                     {
                         // Bytes are read from the rotated stream, and ImageBytes is what gets
                         // displayed and saved with the record.
-                        file.GetStreamWithImageRotatedForExternalStorage().CopyTo(ms);
+                        using (var rotated = file.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(ms);
                         ImageBytes = ms.ToArray();
                     }
 

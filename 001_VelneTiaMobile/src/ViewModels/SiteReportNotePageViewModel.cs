@@ -174,7 +174,7 @@ namespace VelneTia.Mobile.ViewModels
                 byte[] bytes = new byte[0];
                 using (var memoryStream = new MemoryStream())
                 {
-                    file.GetStreamWithImageRotatedForExternalStorage().CopyTo(memoryStream);
+                    using (var rotated = file.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(memoryStream);
                     bytes = memoryStream.ToArray();
                 }
 
@@ -207,7 +207,7 @@ namespace VelneTia.Mobile.ViewModels
                 byte[] bytes = new byte[0];
                 using (var memoryStream = new MemoryStream())
                 {
-                    file.GetStreamWithImageRotatedForExternalStorage().CopyTo(memoryStream);
+                    using (var rotated = file.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(memoryStream);
                     bytes = memoryStream.ToArray();
                 }
 

@@ -163,6 +163,7 @@ namespace VelneTia.Mobile.ViewModels
 
                 ImagePath = photoPath.Path;
                 AlbumPath = photoPath.AlbumPath;
+                ImageBytes = photoPath.Bytes;
                 // This is a one-shot subscription. It is dropped after the first accepted update,
                 // and PhotosPressed subscribes again on the next view.
                 UnsubscribeMessenger();
@@ -314,7 +315,7 @@ namespace VelneTia.Mobile.ViewModels
                     // The bytes are read through the rotated stream so the stored image keeps its
                     // upright orientation. They are held so the answer carries the image content,
                     // not just a path.
-                    file.GetStreamWithImageRotatedForExternalStorage().CopyTo(memoryStream);
+                    using (var rotated = file.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(memoryStream);
                     ImageBytes = memoryStream.ToArray();
                 }
 
@@ -354,7 +355,7 @@ namespace VelneTia.Mobile.ViewModels
 
                 using (var memoryStream = new System.IO.MemoryStream())
                 {
-                    file.GetStreamWithImageRotatedForExternalStorage().CopyTo(memoryStream);
+                    using (var rotated = file.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(memoryStream);
                     ImageBytes = memoryStream.ToArray();
                 }
 

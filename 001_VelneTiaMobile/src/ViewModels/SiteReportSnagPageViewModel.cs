@@ -267,7 +267,7 @@ namespace VelneTia.Mobile.ViewModels
 
                     using (var ms = new MemoryStream())
                     {
-                        file.GetStreamWithImageRotatedForExternalStorage().CopyTo(ms);
+                        using (var rotated = file.GetStreamWithImageRotatedForExternalStorage()) rotated.CopyTo(ms);
                         ImageBytes = ms.ToArray();
                     }
 

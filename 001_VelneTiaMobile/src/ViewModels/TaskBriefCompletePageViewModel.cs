@@ -233,7 +233,8 @@ namespace VelneTia.Mobile.ViewModels
                 barCodeResult = result != null ? result.Text : string.Empty;
             }
 
-            if (barCodeResult != null)
+            // An empty result from a cancelled scan is skipped.
+            if (!string.IsNullOrEmpty(barCodeResult))
             {
                 Employee employee = await _employeeService.GetEmployee(barCodeResult);
 
