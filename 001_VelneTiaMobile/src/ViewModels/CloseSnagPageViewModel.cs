@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -7,6 +8,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;
 using Prism.Services;
+using VelneTia.Mobile.Events;
 using VelneTia.Mobile.Models;
 using VelneTia.Mobile.Services;
 using Xamarin.Forms;
@@ -203,8 +205,9 @@ namespace VelneTia.Mobile.ViewModels
                 CameraIconColor = (Color)Application.Current.Resources["AccentColor"];
                 UpdateDisplayImage();
             }
-            catch
+            catch (Exception ex)
             {
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 IsBusy = false;
             }
         }
@@ -236,8 +239,9 @@ namespace VelneTia.Mobile.ViewModels
                 CameraIconColor = (Color)Application.Current.Resources["AccentColor"];
                 UpdateDisplayImage();
             }
-            catch
+            catch (Exception ex)
             {
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 IsBusy = false;
             }
         }

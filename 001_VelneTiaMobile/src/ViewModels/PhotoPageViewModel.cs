@@ -6,6 +6,7 @@ using Prism.Services;
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using VelneTia.Mobile.Events;
 using VelneTia.Mobile.Models;
 using VelneTia.Mobile.Services;
 using Plugin.Media;
@@ -106,8 +107,9 @@ namespace VelneTia.Mobile.ViewModels
                 IsBusy = false;
                 
             }
-            catch
+            catch (Exception ex)
             {
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 IsBusy = false;
                 return;
             }

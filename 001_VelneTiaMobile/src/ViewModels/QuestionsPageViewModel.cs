@@ -11,6 +11,7 @@ namespace VelneTia.Mobile.ViewModels
     using Prism.Services;
     using VelneTia.Mobile.Services;
     using VelneTia.Mobile.Models;
+    using VelneTia.Mobile.Events;
     using System.IO;
     using VelneTia.ViewModels;
     using Xamarin.Forms;
@@ -188,8 +189,9 @@ namespace VelneTia.Mobile.ViewModels
 
                 IsBusy = false;
             }
-            catch
+            catch (Exception ex)
             {
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 IsBusy = false;
             }
         }
@@ -235,8 +237,9 @@ namespace VelneTia.Mobile.ViewModels
 
                 IsBusy = false;
             }
-            catch
+            catch (Exception ex)
             {
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 IsBusy = false;
             }
         }

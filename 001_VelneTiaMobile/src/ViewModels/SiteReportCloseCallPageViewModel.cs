@@ -4,6 +4,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;
 using Prism.Services;
+using VelneTia.Mobile.Events;
 using VelneTia.Mobile.Models;
 using VelneTia.Mobile.Services;
 using System;
@@ -338,10 +339,11 @@ namespace VelneTia.Mobile.ViewModels
 
                 IsBusy = false;
             }
-            catch
+            catch (Exception ex)
             {
-                // Any exception from the dialog, navigation or media plugin ends here, and only
-                // the busy flag is reset.
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
+                // Any exception from the dialog, navigation or media plugin ends here: it is shown
+                // and the busy flag is reset.
                 IsBusy = false;
             }
         }
