@@ -26,12 +26,12 @@ namespace VelneTia.Tests
         public async Task StartsFillsInSignsAndSendsADailyRiskAssessment()
         {
             var list = await OpenList();
-            await OnMain(() => list.NewdailyRiskAssessmentCommand.Execute(null));
+            await OnMain(() => list.NewDailyRiskAssessmentCommand.Execute(null));
             await WaitForAlert("Would you like to start a new Daily Risk Assessment?");
             await Vm<DailyRiskAssessmentPageViewModel>();
             await Back();
             await WaitFor(() => Shown is DailyRiskAssessmentListPage && list.DailyRiskAssessments?.Count == 1);
-            await OnMain(() => list.NewdailyRiskAssessmentCommand.Execute(null));
+            await OnMain(() => list.NewDailyRiskAssessmentCommand.Execute(null));
             await WaitForAlert("Submit previous DRA before creating a new one");
             await OnMain(() => list.DailyRiskAssessmentClickCommand.Execute(list.DailyRiskAssessments[0]));
             var hub = await Vm<DailyRiskAssessmentPageViewModel>();
@@ -197,7 +197,7 @@ namespace VelneTia.Tests
         public async Task SiteDetailsComeFirstNeedASiteAndAnActivityAndTheDraCanBeDeleted()
         {
             var list = await OpenList();
-            await OnMain(() => list.NewdailyRiskAssessmentCommand.Execute(null));
+            await OnMain(() => list.NewDailyRiskAssessmentCommand.Execute(null));
             var hub = await Vm<DailyRiskAssessmentPageViewModel>();
             foreach (var section in new[] { "B", "Sig" })
             {
@@ -242,7 +242,7 @@ namespace VelneTia.Tests
             await OnMain(() => list.TapRemoveDailyRiskAssessmentCommand.Execute(list.DailyRiskAssessments[0]));
             await WaitFor(() => Resolve<IDailyRiskAssessmentInstanceService>().GetOpenDailyRiskAssessments().Result.Count == 0);
             PhoneDialogs.Clear();
-            await OnMain(() => list.NewdailyRiskAssessmentCommand.Execute(null));
+            await OnMain(() => list.NewDailyRiskAssessmentCommand.Execute(null));
             await WaitForAlert("Would you like to start a new Daily Risk Assessment?");
         }
 
@@ -382,7 +382,7 @@ namespace VelneTia.Tests
             // pending one with both signatures and clears it, and only it.
             await Fixture.RestartAsync();
             Store.AccessTokens.AddRange(tokens);
-            await OnMain(() => list.NewdailyRiskAssessmentCommand.Execute(null));
+            await OnMain(() => list.NewDailyRiskAssessmentCommand.Execute(null));
             await Tap((await Vm<DailyRiskAssessmentPageViewModel>()).TapCommand, "SiteDetails");
             await ChooseSite(await Vm<SiteDetailsandActivitiesPageViewModel>(), "Riverside Block A", "Brickwork");
             await Tap((await PartA(await Vm<DailyRiskAssessmentPageViewModel>())).TapCommand, "SiteHazards");
@@ -417,7 +417,7 @@ namespace VelneTia.Tests
         async Task<DailyRiskAssessmentPageViewModel> StartWithSite()
         {
             var list = await OpenList();
-            await OnMain(() => list.NewdailyRiskAssessmentCommand.Execute(null));
+            await OnMain(() => list.NewDailyRiskAssessmentCommand.Execute(null));
             var hub = await Vm<DailyRiskAssessmentPageViewModel>();
             await Tap(hub.TapCommand, "SiteDetails");
             await ChooseSite(await Vm<SiteDetailsandActivitiesPageViewModel>(), "Riverside Block A", "Brickwork");

@@ -69,7 +69,7 @@ namespace VelneTia.Tests
                 detail.Date = detail.Date.AddDays(-1);
                 db.Update(detail);
             }
-            await Resolve<ISiteReportActivityDetailService>().SyncSiteReportActivityDetials();
+            await Resolve<ISiteReportActivityDetailService>().SyncSiteReportActivityDetails();
             Assert.Contains(await Resolve<ISiteReportActivityDetailService>().GetSiteReportDetailsForDate(DateTime.UtcNow), a => a.ActivityId == 1);
 
             // A brief added and deleted on the server since the last sync is not stored.

@@ -66,7 +66,7 @@ namespace VelneTia.Mobile.Services
             return new List<DailyRiskAssessmentWorkActivity>();
         }
 
-        public async Task<DailyRiskAssessmentWorkActivity> GetDailyRiskAssessmentWorkActivitiy(int workActivityId)
+        public async Task<DailyRiskAssessmentWorkActivity> GetDailyRiskAssessmentWorkActivity(int workActivityId)
         {
             // Looked up by WorkActivityId, not LocalId; if several rows share the id, only the one
             // GetAsync returns is used.

@@ -10,7 +10,7 @@ namespace VelneTia.Mobile.Services
     {
         Task UpdateDailyRiskAssessmentWorkActivity(DailyRiskAssessmentWorkActivity dailyRiskAssessmentWorkActivity);
         Task<List<DailyRiskAssessmentWorkActivity>> GetDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(int dailyRiskAssessmentId);
-        Task<DailyRiskAssessmentWorkActivity> GetDailyRiskAssessmentWorkActivitiy(int workActivityId);
+        Task<DailyRiskAssessmentWorkActivity> GetDailyRiskAssessmentWorkActivity(int workActivityId);
         Task DeleteManyDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(int dailyRiskAssessmentId);
     }
 }

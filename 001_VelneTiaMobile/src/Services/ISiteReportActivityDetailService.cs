@@ -12,6 +12,6 @@ namespace VelneTia.Mobile.Services
         /// </summary>
         Task<List<SiteReportActivityDetail>> GetSiteReportDetailsForDate(DateTime date);
         Task DeleteSiteReportActivityDetailsForActivity(int activityId);
-        Task SyncSiteReportActivityDetials();
+        Task SyncSiteReportActivityDetails();
     }
 }

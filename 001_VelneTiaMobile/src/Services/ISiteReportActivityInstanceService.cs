@@ -29,6 +29,6 @@ namespace VelneTia.Mobile.Services
         /// Once a report gets a server id, its instances still hold the local report id; this swaps
         /// it in. The server id may be null.
         /// </summary>
-        Task UpdateSiteReportActivityInstancesWithAcutalSiteReportId(int LocalSiteReportId, int? ServerSiteReportId);
+        Task UpdateSiteReportActivityInstancesWithActualSiteReportId(int LocalSiteReportId, int? ServerSiteReportId);
     }
 }

@@ -35,7 +35,7 @@ namespace VelneTia.Mobile.Services
             _siteReportActivityInstanceService = siteReportActivityInstanceService;
         }
 
-        public async Task SyncSiteReportActivityDetials()
+        public async Task SyncSiteReportActivityDetails()
         {
             try
             {
@@ -67,48 +67,48 @@ namespace VelneTia.Mobile.Services
                     await _siteReportActivityInstanceService.DeleteManyAsync(p => p.OwnerId == userid && p.ProjectId == App.ProjectId && p.Date == DateTime.UtcNow.Date);
                 }
 
-                var localActivies = await GetManyAsync(p => p.OwnerId == userid && p.ProjectId == App.ProjectId && p.Date == DateTime.UtcNow.Date);
+                var localActivities = await GetManyAsync(p => p.OwnerId == userid && p.ProjectId == App.ProjectId && p.Date == DateTime.UtcNow.Date);
 
-                foreach (var localactivity in localActivies)
+                foreach (var localActivity in localActivities)
                 {
                     // Local rows whose activity no longer comes back from the server are deleted
                     // along with their instances.
-                    if (!siteReportActivities.Where(p => p.Id == localactivity.ActivityId).Any())
+                    if (!siteReportActivities.Where(p => p.Id == localActivity.ActivityId).Any())
                     {
-                        await DeleteAsync(localactivity);
-                        await _siteReportActivityInstanceService.DeleteSiteReportActivityInstance(localactivity.ActivityId);
+                        await DeleteAsync(localActivity);
+                        await _siteReportActivityInstanceService.DeleteSiteReportActivityInstance(localActivity.ActivityId);
                     }
                 }
 
-                foreach (var serversiteReportActivity in siteReportActivities)
+                foreach (var serverSiteReportActivity in siteReportActivities)
                 {
                     // Matches today's row of the activity, as the local list above; a row of an
                     // earlier day is left as it is.
-                    var localSiteReportActivty = await GetAsync(p => p.ActivityId == serversiteReportActivity.Id && p.OwnerId == userid && p.ProjectId == App.ProjectId && p.Date == DateTime.UtcNow.Date);
+                    var localSiteReportActivity = await GetAsync(p => p.ActivityId == serverSiteReportActivity.Id && p.OwnerId == userid && p.ProjectId == App.ProjectId && p.Date == DateTime.UtcNow.Date);
 
-                    if (localSiteReportActivty != null)
+                    if (localSiteReportActivity != null)
                     {
-                        localSiteReportActivty.Total = serversiteReportActivity.Total;
-                        localSiteReportActivty.Unit = serversiteReportActivity.Unit;
-                        localSiteReportActivty.Actual = serversiteReportActivity.Actual;
-                        localSiteReportActivty.ActivityName = serversiteReportActivity.ActivityName;
-                        localSiteReportActivty.ActivityDescription = serversiteReportActivity.ActivityDescription;
+                        localSiteReportActivity.Total = serverSiteReportActivity.Total;
+                        localSiteReportActivity.Unit = serverSiteReportActivity.Unit;
+                        localSiteReportActivity.Actual = serverSiteReportActivity.Actual;
+                        localSiteReportActivity.ActivityName = serverSiteReportActivity.ActivityName;
+                        localSiteReportActivity.ActivityDescription = serverSiteReportActivity.ActivityDescription;
 
-                        await UpdateAsync(localSiteReportActivty);
+                        await UpdateAsync(localSiteReportActivity);
 
 
                         //Update Instances with new data
-                        var instances = await _siteReportActivityInstanceService.GetSiteReportActivityInstancesByActivityId(localSiteReportActivty.ActivityId);
+                        var instances = await _siteReportActivityInstanceService.GetSiteReportActivityInstancesByActivityId(localSiteReportActivity.ActivityId);
 
                         foreach (var instance in instances)
                         {
                             // Instances take the server's Total as Planned. The update call also
                             // marks each one as PendingUpdate, so it is sent again on the next
                             // push.
-                            instance.Planned = serversiteReportActivity.Total;
-                            instance.Unit = serversiteReportActivity.Unit;
-                            instance.Name = serversiteReportActivity.ActivityName;
-                            instance.Description = serversiteReportActivity.ActivityDescription;
+                            instance.Planned = serverSiteReportActivity.Total;
+                            instance.Unit = serverSiteReportActivity.Unit;
+                            instance.Name = serverSiteReportActivity.ActivityName;
+                            instance.Description = serverSiteReportActivity.ActivityDescription;
                             await _siteReportActivityInstanceService.UpdateSiteReportActivityInstance(instance);
                         }
                     }
@@ -116,15 +116,15 @@ namespace VelneTia.Mobile.Services
                     {
                         await InsertAsync(new SiteReportActivityDetail()
                         {
-                            ActivityId = serversiteReportActivity.Id,
-                            Date = serversiteReportActivity.Date,
-                            ProjectId = serversiteReportActivity.ProjectId,
-                            Total = serversiteReportActivity.Total,
-                            Unit = serversiteReportActivity.Unit,
-                            Actual = serversiteReportActivity.Actual,
-                            OwnerId = serversiteReportActivity.OwnerId,
-                            ActivityName = serversiteReportActivity.ActivityName,
-                            ActivityDescription = serversiteReportActivity.ActivityDescription
+                            ActivityId = serverSiteReportActivity.Id,
+                            Date = serverSiteReportActivity.Date,
+                            ProjectId = serverSiteReportActivity.ProjectId,
+                            Total = serverSiteReportActivity.Total,
+                            Unit = serverSiteReportActivity.Unit,
+                            Actual = serverSiteReportActivity.Actual,
+                            OwnerId = serverSiteReportActivity.OwnerId,
+                            ActivityName = serverSiteReportActivity.ActivityName,
+                            ActivityDescription = serverSiteReportActivity.ActivityDescription
                         });
                     }
                 }

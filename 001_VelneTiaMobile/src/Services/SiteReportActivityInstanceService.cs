@@ -170,7 +170,7 @@ namespace VelneTia.Mobile.Services
             return await GetManyAsync(p => p.PendingUpdate);
         }
 
-        public async Task UpdateSiteReportActivityInstancesWithAcutalSiteReportId(int LocalSiteReportId, int? ServerSiteReportId)
+        public async Task UpdateSiteReportActivityInstancesWithActualSiteReportId(int LocalSiteReportId, int? ServerSiteReportId)
         {
             // With no server report id, nothing is changed and nothing is queued.
             if (ServerSiteReportId.HasValue)

@@ -281,7 +281,7 @@ namespace VelneTia.Mobile.Services
                     // The activity instances must be repointed to the server id before the pending
                     // instances are sent, or they would go out still referencing the local report
                     // id.
-                    await _siteReportActivityInstanceService.UpdateSiteReportActivityInstancesWithAcutalSiteReportId(siteReport.LocalId, siteReport.SiteReportServerId);
+                    await _siteReportActivityInstanceService.UpdateSiteReportActivityInstancesWithActualSiteReportId(siteReport.LocalId, siteReport.SiteReportServerId);
 
                     // This sends every pending activity instance, not only this report's; those
                     // that fail stay queued on their own.

@@ -22,7 +22,7 @@ namespace VelneTia.Mobile.Services
         private ITaskBriefApiDocumentService _taskBriefApiDocumentService { get; }
         private ISiteService _siteService { get; }
         private ISiteReportQuestionService _siteReportQuestionService { get; }
-        private ISiteReportActivityDetailService _siteReportActivityDetialService { get; }
+        private ISiteReportActivityDetailService _siteReportActivityDetailService { get; }
         private ISiteReportEventTypeService _siteReportEventTypeService { get; }
         private ISnagService _snagService { get; }
         private IProjectService _projectService { get; }
@@ -36,7 +36,7 @@ namespace VelneTia.Mobile.Services
         /// </summary>
         private bool _syncing { get; set; }
 
-        public SyncService(ITaskBriefService taskBriefService, IDailyRiskAssessmentInstanceService dailyRiskAssessmentInstanceService, ISiteReportService siteReportService, ISiteFormService siteFormService, ITaskBriefApiDocumentService taskBriefApiDocumentService, ISiteService siteService, ISiteReportQuestionService siteReportQuestionService, ISiteReportEventTypeService siteReportEventTypeService, ISnagService snagService, ISiteReportActivityDetailService siteReportActivityDetialService, IProjectService projectService, IEmailService emailService, IDistributionListService distributionListService, IEventAggregator eventAggregator)
+        public SyncService(ITaskBriefService taskBriefService, IDailyRiskAssessmentInstanceService dailyRiskAssessmentInstanceService, ISiteReportService siteReportService, ISiteFormService siteFormService, ITaskBriefApiDocumentService taskBriefApiDocumentService, ISiteService siteService, ISiteReportQuestionService siteReportQuestionService, ISiteReportEventTypeService siteReportEventTypeService, ISnagService snagService, ISiteReportActivityDetailService siteReportActivityDetailService, IProjectService projectService, IEmailService emailService, IDistributionListService distributionListService, IEventAggregator eventAggregator)
         {
             _taskBriefService = taskBriefService;
             _dailyRiskAssessmentInstanceService = dailyRiskAssessmentInstanceService;
@@ -51,7 +51,7 @@ namespace VelneTia.Mobile.Services
             _emailService = emailService;
             _distributionListService = distributionListService;
             _eventAggregator = eventAggregator;
-            _siteReportActivityDetialService = siteReportActivityDetialService;
+            _siteReportActivityDetailService = siteReportActivityDetailService;
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace VelneTia.Mobile.Services
         {
             var pendingTaskBriefs = await _taskBriefService.GetPendingTaskBriefs();
             var pendingDailyRiskAssessments = await _dailyRiskAssessmentInstanceService.GetPendingDailyRiskAssessments();
-            var pendinSiteReports = await _siteReportService.GetPendingSiteReports();
+            var pendingSiteReports = await _siteReportService.GetPendingSiteReports();
             var pendingSiteReportCloseCalls = await _siteReportService.GetPendingSiteReportCloseCalls();
             var pendingSiteReportSnags = await _siteReportService.GetPendingSiteReportSnags();
             var pendingSiteReportResources = await _siteReportService.GetPendingSiteReportResources();
@@ -73,7 +73,7 @@ namespace VelneTia.Mobile.Services
             var pending = pendingTaskBriefs.Select(p => new SyncItem {Name = "Task Brief" , Created = p.PendingCreated, LastTried = p.LastTried}).ToList();
             // StartDateTime.Value throws if a pending daily risk assessment has no start date.
             pending.AddRange(pendingDailyRiskAssessments.Select(p => new SyncItem { Name = $"Daily Risk Assessment {p.StartDateTime.Value.ToLongDateString()}", Created = p.PendingCreated, LastTried = p.LastTried}).ToList());
-            pending.AddRange(pendinSiteReports.Select(p => new SyncItem { Name = $"Site Report {p.Reference}", Created = p.PendingCreated, LastTried = p.LastTried}).ToList());
+            pending.AddRange(pendingSiteReports.Select(p => new SyncItem { Name = $"Site Report {p.Reference}", Created = p.PendingCreated, LastTried = p.LastTried}).ToList());
             pending.AddRange(pendingSiteReportCloseCalls.Select(p => new SyncItem { Name = $"Close Call {p.Reference}", Created = p.PendingCreated, LastTried = p.LastTried }).ToList());
             pending.AddRange(pendingSiteReportSnags.Select(p => new SyncItem { Name = $"Snag {p.Reference}", Created = p.PendingCreated, LastTried = p.LastTried }).ToList());
             pending.AddRange(pendingSiteReportResources.Select(p => new SyncItem { Name = $"Resource {p.Reference}", Created = p.PendingCreated, LastTried = p.LastTried }).ToList());
@@ -124,7 +124,7 @@ namespace VelneTia.Mobile.Services
                     _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Site Report Questions" });
                     await _siteReportQuestionService.SyncSiteReportQuestions();
                     _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Site Report Activities" });
-                    await _siteReportActivityDetialService.SyncSiteReportActivityDetials();
+                    await _siteReportActivityDetailService.SyncSiteReportActivityDetails();
                     _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Event Types" });
                     await _siteReportEventTypeService.SyncEventTypes();
                     _eventAggregator.GetEvent<SyncEvent>().Publish(new SyncPayload { Syncing = true, Message = "Syncing Open Snags" });

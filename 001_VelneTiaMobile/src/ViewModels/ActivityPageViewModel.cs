@@ -195,7 +195,7 @@ namespace VelneTia.Mobile.ViewModels
         {
             IsBusy = true;
 
-            var activity = await _dailyRiskAssessmentWorkActivityService.GetDailyRiskAssessmentWorkActivitiy(activityId);
+            var activity = await _dailyRiskAssessmentWorkActivityService.GetDailyRiskAssessmentWorkActivity(activityId);
 
             if (activity != null)
             {

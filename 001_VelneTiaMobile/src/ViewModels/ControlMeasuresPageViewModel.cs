@@ -313,7 +313,7 @@ namespace VelneTia.Mobile.ViewModels
 
             if (ActivityId.HasValue)
             {
-                var activity = await this._dailyRiskAssessmentWorkActivityService.GetDailyRiskAssessmentWorkActivitiy(ActivityId.Value);
+                var activity = await this._dailyRiskAssessmentWorkActivityService.GetDailyRiskAssessmentWorkActivity(ActivityId.Value);
                 // An activity that isn't found gives "Activity: " with an empty name. AppendLine
                 // leaves a trailing newline in the title.
                 titleBuilder.AppendLine($"Activity: {activity?.Name}");

@@ -18,8 +18,8 @@ namespace VelneTia.Mobile.ViewModels
     {
         private readonly IDailyRiskAssessmentInstanceService _dailyRiskAssessmentInstanceService;
         private readonly IPageDialogService _pageDialogService;
-        private ICommand _newdailyRiskAssessmentCommand;
-        private ICommand _refreshcommand;
+        private ICommand _newDailyRiskAssessmentCommand;
+        private ICommand _refreshCommand;
         private ObservableCollection<DailyRiskAssessment> dailyRiskAssessments;
 
         public DailyRiskAssessmentListPageViewModel(
@@ -34,8 +34,8 @@ namespace VelneTia.Mobile.ViewModels
             _dailyRiskAssessmentInstanceService = dailyRiskAssessmentInstanceService;
             DailyRiskAssessmentClickCommand = new DelegateCommand<object>(OnDailyRiskAssessmentClickCommand);
             TapRemoveDailyRiskAssessmentCommand = new DelegateCommand<DailyRiskAssessment>(OnTapRemoveDailyRiskAssessmentCommand);
-            _newdailyRiskAssessmentCommand = new Command(OnNewdailyRiskAssessmentCommand);
-            _refreshcommand = new Command(RefreshDailyRiskAssessments);
+            _newDailyRiskAssessmentCommand = new Command(OnNewDailyRiskAssessmentCommand);
+            _refreshCommand = new Command(RefreshDailyRiskAssessments);
         }
 
         public DelegateCommand<object> DailyRiskAssessmentClickCommand { get; }
@@ -52,9 +52,9 @@ namespace VelneTia.Mobile.ViewModels
             }
         }
 
-        public ICommand NewdailyRiskAssessmentCommand => _newdailyRiskAssessmentCommand;
+        public ICommand NewDailyRiskAssessmentCommand => _newDailyRiskAssessmentCommand;
 
-        public ICommand RefreshCommand => _refreshcommand;
+        public ICommand RefreshCommand => _refreshCommand;
 
         public ObservableCollection<DailyRiskAssessment> DailyRiskAssessments
         {
@@ -62,7 +62,7 @@ namespace VelneTia.Mobile.ViewModels
             set => SetProperty(ref dailyRiskAssessments, value);
         }
 
-        private async void OnNewdailyRiskAssessmentCommand(object obj)
+        private async void OnNewDailyRiskAssessmentCommand(object obj)
         {
             // Also refused while the list is still null, before the first refresh has filled it.
             if (dailyRiskAssessments == null || dailyRiskAssessments.Any())

@@ -114,8 +114,8 @@ namespace VelneTia.Mobile.ViewModels
                     }
                     SelectedWorkActivities.Clear();
 
-                    var workActivies = await _workActivityService.GetWorkActivitiesBySite(SelectedSite.Id);
-                    WorkActivities = new ObservableCollection<WorkActivityViewModel>(workActivies);
+                    var workActivities = await _workActivityService.GetWorkActivitiesBySite(SelectedSite.Id);
+                    WorkActivities = new ObservableCollection<WorkActivityViewModel>(workActivities);
 
                     // Needs SelectedDailyRiskAssessment to be set already. OnNavigatedTo loads it
                     // before it sets SelectedSite.

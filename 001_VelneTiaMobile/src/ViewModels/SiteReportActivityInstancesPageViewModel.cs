@@ -111,7 +111,7 @@ namespace VelneTia.Mobile.ViewModels
 
             // Activity details are synced on every load, which covers first navigation, refresh,
             // delete and coming back from a child page.
-            await _siteReportActivityDetailService.SyncSiteReportActivityDetials();
+            await _siteReportActivityDetailService.SyncSiteReportActivityDetails();
 
             SiteReportActivityInstances = await _siteReportService.GetSiteReportActivityInstances(_siteReport.LocalId);
 
@@ -125,11 +125,11 @@ namespace VelneTia.Mobile.ViewModels
             if (IsBusy)
                 return;
 
-            if (item is SiteReportActivityInstance activityIntance && CanExecute())
+            if (item is SiteReportActivityInstance activityInstance && CanExecute())
             {
                 IsBusy = true;
 
-                await LoadSiteReportActivityInstance(activityIntance);
+                await LoadSiteReportActivityInstance(activityInstance);
 
                 IsBusy = false;
             }
