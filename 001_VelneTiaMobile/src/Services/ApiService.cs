@@ -49,7 +49,7 @@ namespace VelneTia.Mobile.Services
 		/// </summary>
 		public async Task<bool> AuthenticatePost<TReturnType>(string email, string password, CancellationToken cancellationToken = default(CancellationToken))
 		{
-			var p = new Dictionary<string, string>()
+			var formData = new Dictionary<string, string>()
 			{
 				{"client_id", "YOUR_CLIENT_ID" },
 				{"client_secret", "YOUR_CLIENT_SECRET" },
@@ -59,7 +59,7 @@ namespace VelneTia.Mobile.Services
 				{"scope", "fieldcheck-core fieldcheck-identity-manage offline_access"}
 			};
 
-			var ret = await PostToken<Token>(p, _authenticationUrl, cancellationToken);
+			var ret = await PostToken<Token>(formData, _authenticationUrl, cancellationToken);
 
 			if (ret != null)
 			{
@@ -82,7 +82,7 @@ namespace VelneTia.Mobile.Services
 
 			if (!string.IsNullOrWhiteSpace(refreshToken))
 			{
-				var p = new Dictionary<string, string>()
+				var formData = new Dictionary<string, string>()
 					{
 						{"client_id", "YOUR_CLIENT_ID" },
 						{"client_secret", "YOUR_CLIENT_SECRET" },
@@ -93,7 +93,7 @@ namespace VelneTia.Mobile.Services
 
 				try
 				{
-					ret = await PostRefreshToken<Token>(p, _authenticationUrl, cancellationToken);
+					ret = await PostRefreshToken<Token>(formData, _authenticationUrl, cancellationToken);
 
 					if (ret != null)
 					{
@@ -130,12 +130,12 @@ namespace VelneTia.Mobile.Services
 
 		public async Task ForgotPasswordPost<TReturnType>(string email, CancellationToken cancellationToken = default(CancellationToken))
 		{
-			var p = new Dictionary<string, string>()
+			var formData = new Dictionary<string, string>()
 			{
 				{"Email", email }
 			};
 
-			await Post<Token>(p, _forgotPasswordUrl, cancellationToken);
+			await Post<Token>(formData, _forgotPasswordUrl, cancellationToken);
 		}
 
 		/// <summary>
@@ -158,9 +158,8 @@ namespace VelneTia.Mobile.Services
 			{
 				throw;
 			}
-			catch (RetryRequestException e)
+			catch (RetryRequestException)
 			{
-				var message = e.Message;
 				// A retry falls back to the general form post, which does check expiry and may
 				// refresh first.
 				return await Post<TReturnType>(postData, url, cancellationToken);
@@ -218,9 +217,8 @@ namespace VelneTia.Mobile.Services
 			{
 				throw;
 			}
-			catch (RetryRequestException e)
+			catch (RetryRequestException)
 			{
-				var message = e.Message;
 				// Retries without limit for as long as RetryRequestException keeps being thrown.
 				return await Post<TReturnType>(postData, url, cancellationToken);
 			}
@@ -269,9 +267,8 @@ namespace VelneTia.Mobile.Services
 			{
 				throw;
 			}
-			catch (RetryRequestException e)
+			catch (RetryRequestException)
 			{
-				var message = e.Message;
 				return await Post<TReturnType>(postData, url, cancellationToken);
 			}
 			catch (Exception ex)
@@ -318,9 +315,8 @@ namespace VelneTia.Mobile.Services
 			{
 				throw;
 			}
-			catch (RetryRequestException e)
+			catch (RetryRequestException)
 			{
-				var message = e.Message;
 				return await Post<TReturnType>(postData, method, cancellationToken);
 			}
 			catch (Exception ex)
@@ -357,9 +353,8 @@ namespace VelneTia.Mobile.Services
 			{
 				throw;
 			}
-			catch (RetryRequestException e)
+			catch (RetryRequestException)
 			{
-				var message = e.Message;
 				return await Put<TReturnType>(putData, method, cancellationToken);
 			}
 			catch (Exception ex)
@@ -395,9 +390,8 @@ namespace VelneTia.Mobile.Services
 			{
 				throw;
 			}
-			catch (RetryRequestException e)
+			catch (RetryRequestException)
 			{
-				var message = e.Message;
 				return await Get<TReturnType>(method, cancellationToken);
 			}
 			catch (Exception ex)
@@ -543,7 +537,7 @@ namespace VelneTia.Mobile.Services
 					// exception is rethrown as it is, not wrapped.
 					if (IsTokenExpired(_token))
 					{
-						var refreshTokenTask = Task.Run(async () => await RefreshAccessTokenAsync()).GetAwaiter().GetResult();
+						Task.Run(async () => await RefreshAccessTokenAsync()).GetAwaiter().GetResult();
 					}
 				}
 

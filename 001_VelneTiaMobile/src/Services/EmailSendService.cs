@@ -65,15 +65,15 @@ namespace VelneTia.Mobile.Services
 
         private async Task<bool> EmailSiteReport(int id, List<EmailDistributionTypeViewModel> recipients)
         {
-            var form = await _siteReportService.GetSiteReport(id);
-            if (form == null)
+            var siteReport = await _siteReportService.GetSiteReport(id);
+            if (siteReport == null)
             {
                 return false;
             }
 
             // Site reports are identified by their MobileReference Guid and use a different
             // endpoint.
-            return await _apiService.Post<bool>(CreateEmailForm(form.MobileReference, recipients), "SiteReport/Instance/Email");
+            return await _apiService.Post<bool>(CreateEmailForm(siteReport.MobileReference, recipients), "SiteReport/Instance/Email");
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace VelneTia.Mobile.Services
     /// </summary>
     public interface IWorkActivityService
     {
-        Task<List<WorkActivityViewModel>> GetWorkActivitiesBySite(int SiteId);
+        Task<List<WorkActivityViewModel>> GetWorkActivitiesBySite(int siteId);
         Task UpdateDailyRiskAssessmentWorkActivity(DailyRiskAssessmentWorkActivity dailyRiskAssessmentWorkActivity);
         Task<List<DailyRiskAssessmentWorkActivity>> GetDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(int id);
         /// <summary>

@@ -65,10 +65,10 @@ namespace VelneTia.Mobile.Services
                     }
                 }
                 // Deletes projects which do not exist
-                var newProjects = projects.Select(p => p.Id).ToList();
+                var serverProjectIds = projects.Select(p => p.Id).ToList();
                 // The Ids that are kept come from the server list. For example, if the server
                 // returns 1 and 2 and the device holds 1, 2 and 5, only 5 is checked.
-                var deleteProjects = localProjects.Where(p => !newProjects.Contains(p.Id)).ToList();
+                var deleteProjects = localProjects.Where(p => !serverProjectIds.Contains(p.Id)).ToList();
                 foreach (var deleteProject in deleteProjects)
                 {
                     // One extra request is made for each missing project.
@@ -103,18 +103,17 @@ namespace VelneTia.Mobile.Services
         }
 
         /// <summary>
-        /// The parameter is a whole Project row, not an id. The result is the number of rows
-        /// deleted.
+        /// The result is the number of rows deleted.
         /// </summary>
-        async Task<int> DeleteProject(Project projectId)
+        async Task<int> DeleteProject(Project project)
         {
-            return await DeleteAsync(projectId);
+            return await DeleteAsync(project);
         }
 
         /// <summary>
         /// Removes every project row one at a time.
         /// </summary>
-        async Task DeleteAllEmployees()
+        async Task DeleteAllProjects()
         {
             var projects = await GetAllAsync();
             foreach (var project in projects)

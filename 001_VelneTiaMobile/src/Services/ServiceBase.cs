@@ -107,9 +107,9 @@ namespace VelneTia.Mobile.Services
         /// <summary>
         /// Inserts the whole list in one call.
         /// </summary>
-        public async Task<int> InsertAllAsync(List<T> entity)
+        public async Task<int> InsertAllAsync(List<T> entities)
         {
-            return await Connection.InsertAllAsync(entity);
+            return await Connection.InsertAllAsync(entities);
         }
 
         /// <summary>

@@ -111,9 +111,9 @@ namespace VelneTia.Mobile.Services
                 if (ids != null) await _lastSyncService.UpdateLastSynced(LastSyncType.SiteForm, synced);
                 SyncComplete();
             }
-            catch (Exception msg)
+            catch (Exception ex)
             {
-                _eventAggregator.GetEvent<ExceptionEvent>().Publish(msg);
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
             }
         }
 
@@ -125,9 +125,9 @@ namespace VelneTia.Mobile.Services
                 return;
             }
 
-            foreach (var form in formIds)
+            foreach (var formId in formIds)
             {
-                await _siteFormSyncService.AddSiteFormInstance(form);
+                await _siteFormSyncService.AddSiteFormInstance(formId);
             }
         }
 
@@ -175,9 +175,9 @@ namespace VelneTia.Mobile.Services
                     }
                     SyncComplete();
                 }
-                catch (Exception msg)
+                catch (Exception ex)
                 {
-                    _eventAggregator.GetEvent<ExceptionEvent>().Publish(msg);
+                    _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 }
             }
         }

@@ -37,13 +37,13 @@ namespace VelneTia.Mobile.Services
         /// </summary>
         public async Task Update(SitePackOfflineFolder sitePackOfflineFolder)
         {
-            var findFolder = await GetAsync(p => p.Id == sitePackOfflineFolder.Id);
-            if (findFolder != null)
+            var existingFolder = await GetAsync(p => p.Id == sitePackOfflineFolder.Id);
+            if (existingFolder != null)
             {
                 // We are updating the folder.
-                findFolder.FolderName = sitePackOfflineFolder.FolderName;
-                findFolder.ParentFolderId = sitePackOfflineFolder.ParentFolderId;
-                await UpdateAsync(findFolder);
+                existingFolder.FolderName = sitePackOfflineFolder.FolderName;
+                existingFolder.ParentFolderId = sitePackOfflineFolder.ParentFolderId;
+                await UpdateAsync(existingFolder);
             }
             else
             {

@@ -28,9 +28,9 @@ namespace VelneTia.Mobile.Services
         {
             try
             {
-                var syncUrl = $"SitePack/Project/{projectId}";
+                var url = $"SitePack/Project/{projectId}";
 
-                return await _apiService.Get<List<DirectoryStructureViewModel<SitePackViewModel>>>(syncUrl);
+                return await _apiService.Get<List<DirectoryStructureViewModel<SitePackViewModel>>>(url);
 
             }
             catch (Exception ex)
@@ -47,9 +47,9 @@ namespace VelneTia.Mobile.Services
         {
             try
             {
-                var syncUrl = $"SitePack/ReadDocument/{id}";
+                var url = $"SitePack/ReadDocument/{id}";
 
-                return await _apiService.GetBytes(syncUrl);
+                return await _apiService.GetBytes(url);
 
             }
             catch (Exception ex)

@@ -45,10 +45,10 @@ namespace VelneTia.Mobile.Services
             {
                 DateTime? lastSync = null;
 
-                var checkSync = await _lastSyncService.GetLastSynced(LastSyncType.SiteReportEventType);
+                var lastSynced = await _lastSyncService.GetLastSynced(LastSyncType.SiteReportEventType);
 
-                if (checkSync != null)
-                    lastSync = checkSync.Synced;
+                if (lastSynced != null)
+                    lastSync = lastSynced.Synced;
 
                 // Taken before the request, so a change made while it runs is asked for again.
                 var synced = DateTime.UtcNow;

@@ -131,8 +131,7 @@ namespace VelneTia.Mobile.Services
                 {
                     // The "s" sortable format gives e.g. 2024-05-01T13:45:00. It is escaped
                     // because the colons would otherwise go raw into the query string.
-                    var s = lastSync.Value.ToString("s");
-                    var encoded = Uri.EscapeDataString(s);
+                    var encoded = Uri.EscapeDataString(lastSync.Value.ToString("s"));
                     // includeDeleted asks the server to return deleted snags as well, so
                     // ProcessExisting can remove local copies of them.
                     openSnags = await _apiService.Get<List<SiteReportSnagsViewModel>>($"SiteReport/Snags/Open?lastSynced={encoded}&includeDeleted=true");

@@ -39,11 +39,11 @@ namespace VelneTia.Mobile.Services
                 DateTime? lastSync = null;
                 // A missing sync record means a full download for the current project rather than
                 // an incremental one.
-                var lastSyncDate = await _lastSyncService.GetLastSynced(LastSyncType.TaskBrief);
+                var lastSynced = await _lastSyncService.GetLastSynced(LastSyncType.TaskBrief);
 
-                if (lastSyncDate != null)
+                if (lastSynced != null)
                 {
-                    lastSync = lastSyncDate.Synced;
+                    lastSync = lastSynced.Synced;
                 }
 
                 // Taken before the request, so a change made while it runs is asked for again.
@@ -78,7 +78,7 @@ namespace VelneTia.Mobile.Services
 
                 // Errors from here on, including the missing type above, are published as an
                 // ExceptionEvent and never reach the caller.
-                await ProcessSyncedForms(taskBriefs);
+                await ProcessSyncedDocuments(taskBriefs);
                 // Stored once every record is written; a failed request (a null reply) keeps the old time.
                 if (taskBriefs != null) await _lastSyncService.UpdateLastSynced(LastSyncType.TaskBrief, synced);
 
@@ -90,7 +90,7 @@ namespace VelneTia.Mobile.Services
             }
         }
 
-        private async Task ProcessSyncedForms(List<SignableBriefViewModel> taskBriefApiDocuments)
+        private async Task ProcessSyncedDocuments(List<SignableBriefViewModel> taskBriefApiDocuments)
         {
             // A null or empty list is a normal result of an incremental sync and leaves local data
             // untouched.
@@ -108,16 +108,16 @@ namespace VelneTia.Mobile.Services
 
                 if (existingTaskBriefApiDocument != null)
                 {
-                    await ProcessExistingSyncedForm(existingTaskBriefApiDocument, taskBriefApiDocument);
+                    await ProcessExistingSyncedDocument(existingTaskBriefApiDocument, taskBriefApiDocument);
                 }
                 else
                 {
-                    await ProcessNewSyncedForm(taskBriefApiDocument);
+                    await ProcessNewSyncedDocument(taskBriefApiDocument);
                 }
             }
         }
 
-        private async Task ProcessExistingSyncedForm(TaskBriefApiDocument existingTaskBriefApiDocument, SignableBriefViewModel taskBriefApiDocument)
+        private async Task ProcessExistingSyncedDocument(TaskBriefApiDocument existingTaskBriefApiDocument, SignableBriefViewModel taskBriefApiDocument)
         {
             // A server-side deletion removes the local row and skips the field updates.
             if (taskBriefApiDocument.Deleted)
@@ -134,7 +134,7 @@ namespace VelneTia.Mobile.Services
             await UpdateAsync(existingTaskBriefApiDocument);
         }
 
-        private async Task ProcessNewSyncedForm(SignableBriefViewModel taskBriefApiDocument)
+        private async Task ProcessNewSyncedDocument(SignableBriefViewModel taskBriefApiDocument)
         {
             // A document deleted on the server that was never held locally is skipped.
             if (taskBriefApiDocument.Deleted)

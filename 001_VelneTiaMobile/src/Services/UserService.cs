@@ -380,8 +380,8 @@ namespace VelneTia.Mobile.Services
         {
             // The local table is expected to hold at most one user, so the first row is the
             // current user.
-            var user = await GetAllAsync();
-            return user.FirstOrDefault();
+            var users = await GetAllAsync();
+            return users.FirstOrDefault();
         }
 
         public async Task UpdateUserProject(int projectId)
@@ -396,9 +396,6 @@ namespace VelneTia.Mobile.Services
         {
             try
             {
-                Dictionary<string, string> body = new Dictionary<string, string>();
-                body.Add("Email", email);
-
                 await _apiService.ForgotPasswordPost<Task>(email);
             }
             catch (Exception ex)
