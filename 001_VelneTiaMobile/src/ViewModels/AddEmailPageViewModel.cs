@@ -252,7 +252,7 @@ namespace VelneTia.Mobile.ViewModels
                 {
                     // The MailAddress constructor is used only for its FormatException on
                     // malformed input. The object itself is discarded.
-                    var e = new MailAddress(NewEmail);
+                    _ = new MailAddress(NewEmail);
                 }
                 catch (FormatException)
                 {

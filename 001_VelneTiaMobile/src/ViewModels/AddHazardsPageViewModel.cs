@@ -176,8 +176,8 @@ namespace VelneTia.Mobile.ViewModels
             base.OnNavigatedTo(parameters);
 
             // If "ActivityId" is missing, TryGetValue leaves the id at 0.
-            parameters.TryGetValue("ActivityId", out int _activityId);
-            ActivityId = _activityId;
+            parameters.TryGetValue("ActivityId", out int activityId);
+            ActivityId = activityId;
             // "Hazards" is optional. When it is missing, selectedHazards is null and LoadHazards
             // treats that the same as an empty list.
             parameters.TryGetValue("Hazards", out List<string> selectedHazards);

@@ -140,16 +140,16 @@ namespace VelneTia.Mobile.ViewModels
                     // delete.
                     if (applicableHazard.DocumentAnswerId.HasValue)
                     {
-                        var answersToLocate = new List<System.Guid?>();
-                        answersToLocate.Add(applicableHazard.DocumentAnswerId);
+                        var answerIdsToDelete = new List<System.Guid?>();
+                        answerIdsToDelete.Add(applicableHazard.DocumentAnswerId);
                         if (applicableHazard.DocumentQuestions != null)
                         {
                             // Removes the main row and every saved control row that belongs to
                             // the hazard; a control added since the last save has no row.
-                            answersToLocate.AddRange(applicableHazard.DocumentQuestions.Where(p => p.DocumentAnswerId.HasValue).Select(p => p.DocumentAnswerId));
+                            answerIdsToDelete.AddRange(applicableHazard.DocumentQuestions.Where(p => p.DocumentAnswerId.HasValue).Select(p => p.DocumentAnswerId));
                         }
 
-                        foreach (var documentAnswerId in answersToLocate)
+                        foreach (var documentAnswerId in answerIdsToDelete)
                         {
                             await _dailyRiskAssessmentDocumentAnswerService.DeleteDailyRiskAssessmentDocumentAnswerByDocumentAnswerId(documentAnswerId.Value);
                         }
@@ -188,9 +188,9 @@ namespace VelneTia.Mobile.ViewModels
             {
                 if (applicableHazard.Selected)
                 {
-                    var selectedHazards = applicableHazard.DocumentQuestions?.Count(p => p.Selected);
-                    applicableHazard.HazardsTitle = $"Controls ({selectedHazards})";
-                    applicableHazard.HasControls = selectedHazards > 0;
+                    var selectedControlCount = applicableHazard.DocumentQuestions?.Count(p => p.Selected);
+                    applicableHazard.HazardsTitle = $"Controls ({selectedControlCount})";
+                    applicableHazard.HasControls = selectedControlCount > 0;
                 }
             }
         }
@@ -310,10 +310,10 @@ namespace VelneTia.Mobile.ViewModels
 
             if (applicableHazard.Selected)
             {
-                var selectedHazards = applicableHazard.DocumentQuestions?.Count(p => p.Selected);
-                applicableHazard.HazardsTitle = $"Controls ({selectedHazards})";
+                var selectedControlCount = applicableHazard.DocumentQuestions?.Count(p => p.Selected);
+                applicableHazard.HazardsTitle = $"Controls ({selectedControlCount})";
 
-                if (selectedHazards > 0)
+                if (selectedControlCount > 0)
                 {
                     applicableHazard.HasControls = true;
                 }

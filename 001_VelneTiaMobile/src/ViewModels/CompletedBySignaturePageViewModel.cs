@@ -24,13 +24,13 @@ namespace VelneTia.Mobile.ViewModels
         private string _firstName;
         private string _surname;
         /// <summary>
-        /// After navigation at most one of DailyRiskAssessment and TaskBrief is true, and that flag
+        /// After navigation at most one of IsDailyRiskAssessment and IsTaskBrief is true, and that flag
         /// decides which document is sent.
         /// </summary>
         private int DailyRiskAssessmentId { get; set; }
-        private bool DailyRiskAssessment { get; set; }
+        private bool IsDailyRiskAssessment { get; set; }
         private int TaskBriefId { get; set; }
-        private bool TaskBrief { get; set; }
+        private bool IsTaskBrief { get; set; }
 
         public CompletedBySignaturePageViewModel(
             INavigationService navigationService,
@@ -106,12 +106,12 @@ namespace VelneTia.Mobile.ViewModels
 
                 // If neither id was passed, nothing is sent, but the signature is still saved and
                 // the page returns to root.
-                if (TaskBrief)
+                if (IsTaskBrief)
                 {
                     await this._taskBriefService.SendTaskBrief(this.TaskBriefId);
                 }
 
-                if (DailyRiskAssessment)
+                if (IsDailyRiskAssessment)
                 {
                     await this._dailyRiskAssessmentInstanceService.SendDailyRiskAssessment(this.DailyRiskAssessmentId);
                 }
@@ -126,19 +126,19 @@ namespace VelneTia.Mobile.ViewModels
         {
             base.OnNavigatedTo(parameters);
               // If both ids are passed, the TaskBriefId check below runs last, so the task brief
-              // wins and DailyRiskAssessment ends false.
+              // wins and IsDailyRiskAssessment ends false.
               if (parameters.TryGetValue("DailyRiskAssessmentId", out int id))
             {
                 DailyRiskAssessmentId = id;
-                DailyRiskAssessment = true;
-                TaskBrief = false;
+                IsDailyRiskAssessment = true;
+                IsTaskBrief = false;
             }
 
             if (parameters.TryGetValue("TaskBriefId", out int taskBriefId))
             {
                 TaskBriefId = taskBriefId;
-                DailyRiskAssessment = false;
-                TaskBrief = true;
+                IsDailyRiskAssessment = false;
+                IsTaskBrief = true;
             }
 
             await this.InitialiseAssessedBy();

@@ -252,7 +252,7 @@ namespace VelneTia.Mobile.ViewModels
                 var selectedControlMeasure =
                     FilteredControlMeasures.FirstOrDefault(p => p.DocumentQuestion.Question == controlMeasure.DocumentQuestion.Question);
 
-                var all = AllControlMeasures.FirstOrDefault(
+                var allControlMeasure = AllControlMeasures.FirstOrDefault(
                     p => p.DocumentQuestion.Question == selectedControlMeasure.DocumentQuestion.Question);
 
                 // The master entry is set to the filtered item's new state rather than toggled on
@@ -262,17 +262,17 @@ namespace VelneTia.Mobile.ViewModels
                 {
                     selectedControlMeasure.Selected = false;
 
-                    if (all != null)
+                    if (allControlMeasure != null)
                     {
-                        all.Selected = false;
+                        allControlMeasure.Selected = false;
                     }
                 }
                 else
                 {
                     selectedControlMeasure.Selected = true;
-                    if (all != null)
+                    if (allControlMeasure != null)
                     {
-                        all.Selected = true;
+                        allControlMeasure.Selected = true;
                     }
                 }
             }

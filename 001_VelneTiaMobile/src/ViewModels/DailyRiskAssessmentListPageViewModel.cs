@@ -20,7 +20,7 @@ namespace VelneTia.Mobile.ViewModels
         private readonly IPageDialogService _pageDialogService;
         private ICommand _newDailyRiskAssessmentCommand;
         private ICommand _refreshCommand;
-        private ObservableCollection<DailyRiskAssessment> dailyRiskAssessments;
+        private ObservableCollection<DailyRiskAssessment> _dailyRiskAssessments;
 
         public DailyRiskAssessmentListPageViewModel(
             INavigationService navigationService,
@@ -42,13 +42,13 @@ namespace VelneTia.Mobile.ViewModels
 
         public DelegateCommand<DailyRiskAssessment> TapRemoveDailyRiskAssessmentCommand { get; }
 
-        private void OnTapRemoveDailyRiskAssessmentCommand(DailyRiskAssessment obj)
+        private void OnTapRemoveDailyRiskAssessmentCommand(DailyRiskAssessment dailyRiskAssessment)
         {
             // The row is taken out of the shown list before the stored instance is deleted.
-            if (obj != null)
+            if (dailyRiskAssessment != null)
             {
-                DailyRiskAssessments.Remove(obj);
-                _dailyRiskAssessmentInstanceService.DeleteDailyRiskAssessmentInstance(obj);
+                DailyRiskAssessments.Remove(dailyRiskAssessment);
+                _dailyRiskAssessmentInstanceService.DeleteDailyRiskAssessmentInstance(dailyRiskAssessment);
             }
         }
 
@@ -58,14 +58,14 @@ namespace VelneTia.Mobile.ViewModels
 
         public ObservableCollection<DailyRiskAssessment> DailyRiskAssessments
         {
-            get => dailyRiskAssessments;
-            set => SetProperty(ref dailyRiskAssessments, value);
+            get => _dailyRiskAssessments;
+            set => SetProperty(ref _dailyRiskAssessments, value);
         }
 
         private async void OnNewDailyRiskAssessmentCommand(object obj)
         {
             // Also refused while the list is still null, before the first refresh has filled it.
-            if (dailyRiskAssessments == null || dailyRiskAssessments.Any())
+            if (_dailyRiskAssessments == null || _dailyRiskAssessments.Any())
             {
                 await _pageDialogService.DisplayAlertAsync("Add", "Submit previous DRA before creating a new one", "Ok");
                 return;

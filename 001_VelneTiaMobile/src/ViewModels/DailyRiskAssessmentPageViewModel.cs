@@ -40,16 +40,15 @@ public class DailyRiskAssessmentPageViewModel : ViewModelBase
 	/// <summary>
 	/// The command parameter names the section. Unknown names do nothing.
 	/// </summary>
-	private async void OnTapped(object s)
+	private async void OnTapped(object section)
 	{
-		NavigationParameters x = new NavigationParameters();
-		x.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
-		NavigationParameters navParams = x;
-		if ((string)s == "SiteDetails")
+		NavigationParameters navParams = new NavigationParameters();
+		navParams.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
+		if ((string)section == "SiteDetails")
 		{
 			await _navigationService.NavigateAsync("SiteDetails", navParams);
 		}
-		else if ((string)s == "A")
+		else if ((string)section == "A")
 		{
 			// ValidateCompletion returns true when the form is incomplete, so the section opens
 			// only on false. Otherwise the user is sent back to site details.
@@ -62,7 +61,7 @@ public class DailyRiskAssessmentPageViewModel : ViewModelBase
 				await _navigationService.NavigateAsync("SiteDetails", navParams);
 			}
 		}
-		else if ((string)s == "B")
+		else if ((string)section == "B")
 		{
 			if (!(await ValidateCompletion(toast: true)))
 			{
@@ -73,7 +72,7 @@ public class DailyRiskAssessmentPageViewModel : ViewModelBase
 				await _navigationService.NavigateAsync("SiteDetails", navParams);
 			}
 		}
-		else if ((string)s == "Sig")
+		else if ((string)section == "Sig")
 		{
 			if (!(await ValidateCompletion(toast: true)))
 			{

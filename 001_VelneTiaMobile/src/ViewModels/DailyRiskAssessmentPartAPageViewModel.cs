@@ -32,28 +32,27 @@ public class DailyRiskAssessmentPartAPageViewModel : ViewModelBase
 		_navigationService = navigationService;
 	}
 
-	private void OnTapped(object s)
+	private void OnTapped(object section)
 	{
-		NavigationParameters p = new NavigationParameters();
-		p.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
-		NavigationParameters e = p;
-		if ((string)s == "SiteHazards")
+		NavigationParameters parameters = new NavigationParameters();
+		parameters.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
+		if ((string)section == "SiteHazards")
 		{
 			// Site hazards show control measures and allow adding. PPE passes only its category,
 			// so the Questions page gets no flags for it.
-			e.Add("QuestionCategory", "Site Hazards");
-			e.Add("ShowControlMeasures", true);
-			e.Add("AllowAdd", true);
-			_navigationService.NavigateAsync("Questions", e);
+			parameters.Add("QuestionCategory", "Site Hazards");
+			parameters.Add("ShowControlMeasures", true);
+			parameters.Add("AllowAdd", true);
+			_navigationService.NavigateAsync("Questions", parameters);
 		}
-		else if ((string)s == "PPE")
+		else if ((string)section == "PPE")
 		{
-			e.Add("QuestionCategory", "PPE");
-			_navigationService.NavigateAsync("Questions", e);
+			parameters.Add("QuestionCategory", "PPE");
+			_navigationService.NavigateAsync("Questions", parameters);
 		}
-		else if ((string)s == "ApplicableHazards")
+		else if ((string)section == "ApplicableHazards")
 		{
-			_navigationService.NavigateAsync("ApplicableHazards", e);
+			_navigationService.NavigateAsync("ApplicableHazards", parameters);
 		}
 	}
 

@@ -20,35 +20,34 @@ public class DailyRiskAssessmentPartBPageViewModel : ViewModelBase
 		TapCommand = new Xamarin.Forms.Command(OnTapped);
 	}
 
-	private void OnTapped(object s)
+	private void OnTapped(object item)
 	{
-		NavigationParameters q = new NavigationParameters();
-		q.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
-		NavigationParameters e = q;
-		string p = s as string;
+		NavigationParameters parameters = new NavigationParameters();
+		parameters.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
+		string section = item as string;
 		// Null or non-string parameters are ignored. So are taps while CanExecute reports false.
-		if (p == null || !CanExecute())
+		if (section == null || !CanExecute())
 		{
 			return;
 		}
-		if (p == "EmergencyArrangements")
+		if (section == "EmergencyArrangements")
 		{
-			_navigationService.NavigateAsync("EmergencyArrangements", e);
+			_navigationService.NavigateAsync("EmergencyArrangements", parameters);
 		}
-		else if (p == "Activities")
+		else if (section == "Activities")
 		{
-			_navigationService.NavigateAsync("Activities", e);
+			_navigationService.NavigateAsync("Activities", parameters);
 		}
-		else if (p == "Permits")
+		else if (section == "Permits")
 		{
 			// Permits reuse the Questions page under this category, with notes shown.
-			e.Add("QuestionCategory", "Permit to work");
-			e.Add("ShowNotes", true);
-			_navigationService.NavigateAsync("Questions", e);
+			parameters.Add("QuestionCategory", "Permit to work");
+			parameters.Add("ShowNotes", true);
+			_navigationService.NavigateAsync("Questions", parameters);
 		}
-		else if (p == "Deliveries")
+		else if (section == "Deliveries")
 		{
-			_navigationService.NavigateAsync("Deliveries", e);
+			_navigationService.NavigateAsync("Deliveries", parameters);
 		}
 	}
 

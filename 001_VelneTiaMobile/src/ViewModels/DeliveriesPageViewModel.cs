@@ -73,10 +73,9 @@ public class DeliveriesPageViewModel : ViewModelBase
 	private async void Add()
 	{
 		IsBusy = true;
-		NavigationParameters q = new NavigationParameters();
-		q.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
-		NavigationParameters e = q;
-		await _navigationService.NavigateAsync("Delivery", e);
+		NavigationParameters parameters = new NavigationParameters();
+		parameters.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
+		await _navigationService.NavigateAsync("Delivery", parameters);
 		IsBusy = false;
 	}
 
@@ -97,10 +96,10 @@ public class DeliveriesPageViewModel : ViewModelBase
 		{
 			// Where never returns null, so this branch runs whenever the assessment has any
 			// answers. With none keyed "Deliveries" it sets an empty list.
-			IEnumerable<DailyRiskAssessmentDocumentAnswer> e = dra.DailyRiskAssessmentDocumentAnswers.Where((DailyRiskAssessmentDocumentAnswer p) => p.Key == "Deliveries");
-			if (e != null)
+			IEnumerable<DailyRiskAssessmentDocumentAnswer> deliveries = dra.DailyRiskAssessmentDocumentAnswers.Where((DailyRiskAssessmentDocumentAnswer p) => p.Key == "Deliveries");
+			if (deliveries != null)
 			{
-				Deliveries = new List<DailyRiskAssessmentDocumentAnswer>(e);
+				Deliveries = new List<DailyRiskAssessmentDocumentAnswer>(deliveries);
 				IsBusy = false;
 				return;
 			}
@@ -116,11 +115,11 @@ public class DeliveriesPageViewModel : ViewModelBase
 	/// </summary>
 	private async void DeliverySelected(object item)
 	{
-		DailyRiskAssessmentDocumentAnswer e;
-		if ((e = item as DailyRiskAssessmentDocumentAnswer) != null && CanExecute())
+		DailyRiskAssessmentDocumentAnswer delivery;
+		if ((delivery = item as DailyRiskAssessmentDocumentAnswer) != null && CanExecute())
 		{
 			IsBusy = true;
-			await _dailyRiskAssessmentDocumentAnswerService.DeleteDailyRiskAssessmentDocumentAnswer(e);
+			await _dailyRiskAssessmentDocumentAnswerService.DeleteDailyRiskAssessmentDocumentAnswer(delivery);
 			await LoadDeliveries();
 			IsBusy = false;
 		}

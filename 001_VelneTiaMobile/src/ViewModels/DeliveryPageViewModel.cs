@@ -81,11 +81,10 @@ public class DeliveryPageViewModel : ViewModelBase
 					HazardAnswer = deliveryQuestion.Notes
 				});
 			}
-			NavigationParameters v = new NavigationParameters();
-			v.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
-			NavigationParameters p = v;
+			NavigationParameters parameters = new NavigationParameters();
+			parameters.Add("DailyRiskAssessmentId", DailyRiskAssessmentId);
 			// The id is passed back so the previous page keeps the same assessment.
-			await _navigationService.GoBackAsync(p);
+			await _navigationService.GoBackAsync(parameters);
 		}
 		IsBusy = false;
 	}

@@ -28,7 +28,7 @@ public class EmailListPageViewModel : ViewModelBase
 
 	private IEmailSendService _emailSendService { get; }
 
-	public EmailFormViewModel _form { get; set; }
+	public EmailFormViewModel Form { get; set; }
 
 	public ObservableCollection<EmailDistributionTypeViewModel> EmailTypes
 	{
@@ -94,7 +94,7 @@ public class EmailListPageViewModel : ViewModelBase
 		_emailSendService = emailSendService;
 		DeleteEmailTypeCommand = new DelegateCommand<object>(DeleteEmailType);
 		AddCommand = new DelegateCommand(Add, CanExecute);
-		TypeCommand = new DelegateCommand<string>(Type);
+		TypeCommand = new DelegateCommand<string>(TypeSelected);
 		CompleteCommand = new DelegateCommand(Complete, CanExecute);
 		// Starts true until the first navigation recomputes it from EmailTypes.
 		HasItemsSelected = true;
@@ -102,12 +102,12 @@ public class EmailListPageViewModel : ViewModelBase
 
 	private void DeleteEmailType(object item)
 	{
-		EmailDistributionTypeViewModel e;
-		if ((e = item as EmailDistributionTypeViewModel) != null && CanExecute())
+		EmailDistributionTypeViewModel emailType;
+		if ((emailType = item as EmailDistributionTypeViewModel) != null && CanExecute())
 		{
 			IsBusy = true;
 			// Removes in place, so the bound list updates without reassigning EmailTypes.
-			EmailTypes.Remove(e);
+			EmailTypes.Remove(emailType);
 			UpdateOverlayDisplay();
 			HaveItems();
 			IsBusy = false;
@@ -122,17 +122,16 @@ public class EmailListPageViewModel : ViewModelBase
 		IsBusy = false;
 	}
 
-	private async void Type(string type)
+	private async void TypeSelected(string type)
 	{
 		IsBusy = true;
 		ShowDistributionType = false;
-		NavigationParameters q = new NavigationParameters();
-		q.Add("Type", type);
+		NavigationParameters parameters = new NavigationParameters();
+		parameters.Add("Type", type);
 		// Passes a copy of the list, so the AddEmail page can see current entries without changing
 		// this collection.
-		q.Add("Current", (EmailTypes != null) ? EmailTypes.ToList() : new List<EmailDistributionTypeViewModel>());
-		NavigationParameters e = q;
-		await _navigationService.NavigateAsync("AddEmail", e, true, true);
+		parameters.Add("Current", (EmailTypes != null) ? EmailTypes.ToList() : new List<EmailDistributionTypeViewModel>());
+		await _navigationService.NavigateAsync("AddEmail", parameters, true, true);
 		IsBusy = false;
 	}
 
@@ -148,7 +147,7 @@ public class EmailListPageViewModel : ViewModelBase
 		{
 			// On success the page closes. On failure it stays open with the recipients kept for a
 			// retry.
-			if (await _emailSendService.Send(_form, EmailTypes.ToList()))
+			if (await _emailSendService.Send(Form, EmailTypes.ToList()))
 			{
 				await _navigationService.GoBackAsync();
 			}
@@ -175,7 +174,7 @@ public class EmailListPageViewModel : ViewModelBase
 		List<EmailDistributionTypeViewModel> addEmails;
 		if (parameters.TryGetValue<EmailFormViewModel>("FormType", out form))
 		{
-			_form = form;
+			Form = form;
 		}
 		else if (parameters.TryGetValue<List<EmailDistributionTypeViewModel>>("Added", out addEmails) && addEmails != null && addEmails.Any())
 		{

@@ -49,11 +49,9 @@ namespace VelneTia.Mobile.ViewModels
 
             var documentBytes = await _emergencyArrangementDocumentService.GetEmergencyArrangementDocumentDataFromApi(emergencyArrangementDocument.Id);
 
-            var data = documentBytes;
-
             // The factory runs whenever the image needs a stream, so each load reads a new
             // MemoryStream over the same captured bytes.
-            DocumentSource = ImageSource.FromStream(() => new MemoryStream(data));
+            DocumentSource = ImageSource.FromStream(() => new MemoryStream(documentBytes));
 
             IsBusy = false;
         }

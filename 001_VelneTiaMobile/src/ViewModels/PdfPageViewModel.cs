@@ -60,13 +60,11 @@ namespace VelneTia.Mobile.ViewModels
 
             var documentBytes = await _emergencyArrangementDocumentService.GetEmergencyArrangementDocumentDataFromApi(emergencyArrangementDocument.Id);
 
-            var data = documentBytes;
-
             // Lower-cases the name, turns spaces, slashes and colons into hyphens and ends it in one
             // ".pdf", as for site pack documents, e.g. "Fire Plan" becomes "fire-plan.pdf".
             FileName = emergencyArrangementDocument.FileName.ToLower().Replace(' ', '-').Replace('/', '-').Replace(':', '-').Replace(".pdf", "") + ".pdf";
 
-			_localStorage.Save(FileName, data);
+			_localStorage.Save(FileName, documentBytes);
 
             IsBusy = false;
         }

@@ -69,9 +69,9 @@ namespace VelneTia.Mobile.ViewModels
             {
                 IsBusy = true;
                 // Ask user if they want to load a photo from filestore or take a new one
-                var Selection = await _pageDialogService.DisplayActionSheetAsync("Photo", "Back", "", "Take photo", "Pick from gallery");
+                var selection = await _pageDialogService.DisplayActionSheetAsync("Photo", "Back", "", "Take photo", "Pick from gallery");
                 MediaFile file = null;
-                switch (Selection)
+                switch (selection)
                 {
                     case "Take photo":
                         file = await TakePhoto();

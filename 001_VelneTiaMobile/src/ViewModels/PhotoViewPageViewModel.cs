@@ -54,14 +54,14 @@ namespace VelneTia.Mobile.ViewModels
             base.OnNavigatedTo(parameters);
             IsBusy = true;
             // The key is "PhotoSource" but its value is a PhotoPath, and only its Bytes are used.
-            if (!parameters.TryGetValue("PhotoSource", out PhotoPath photoSource))
+            if (!parameters.TryGetValue("PhotoSource", out PhotoPath photoPath))
             {
                 return;
             }
 
             // The factory builds a new MemoryStream on each call, so the image can be loaded more
             // than once.
-            PhotoSource = ImageSource.FromStream(() => new MemoryStream(photoSource.Bytes));
+            PhotoSource = ImageSource.FromStream(() => new MemoryStream(photoPath.Bytes));
             IsBusy = false;
         }
     }

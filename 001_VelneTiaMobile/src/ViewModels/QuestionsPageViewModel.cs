@@ -479,7 +479,7 @@ namespace VelneTia.Mobile.ViewModels
             // page. In that case the stored measures are reloaded instead of the whole question
             // list. Without it, both the assessment id and the category are required, or nothing
             // is loaded.
-            if (!parameters.TryGetValue("DocumentAnswerId", out Guid? hazardControlMeasureId) || !hazardControlMeasureId.HasValue)
+            if (!parameters.TryGetValue("DocumentAnswerId", out Guid? documentAnswerId) || !documentAnswerId.HasValue)
             {
                 this.MainScreenOpacity = 1;
                 if (!parameters.TryGetValue("DailyRiskAssessmentId", out int dailyRiskAssessmentId))

@@ -119,11 +119,11 @@ namespace VelneTia.Mobile.ViewModels
 
                     // Needs SelectedDailyRiskAssessment to be set already. OnNavigatedTo loads it
                     // before it sets SelectedSite.
-                    var dailyRiskAssessmentWorkActivity = await _workActivityService.GetDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(SelectedDailyRiskAssessment.LocalId);
+                    var dailyRiskAssessmentWorkActivities = await _workActivityService.GetDailyRiskAssessmentWorkActivitiesByDailyRiskAssessmentId(SelectedDailyRiskAssessment.LocalId);
 
-                    if(dailyRiskAssessmentWorkActivity != null && dailyRiskAssessmentWorkActivity.Any())
+                    if(dailyRiskAssessmentWorkActivities != null && dailyRiskAssessmentWorkActivities.Any())
                     {
-                        foreach (var wa in dailyRiskAssessmentWorkActivity)
+                        foreach (var wa in dailyRiskAssessmentWorkActivities)
                         {
                             // Null if the stored activity does not belong to this site; it is
                             // then left out.

@@ -43,11 +43,11 @@ namespace VelneTia.Mobile.ViewModels
             set { SetProperty(ref _question, value); }
         }
 
-        private bool _heading;
+        private bool _header;
         public bool Header
         {
-            get { return _heading; }
-            set { SetProperty(ref _heading, value); }
+            get { return _header; }
+            set { SetProperty(ref _header, value); }
         }
 
         private bool _yesNoNa;

@@ -352,21 +352,21 @@ namespace VelneTia.Mobile.ViewModels
         /// </summary>
         private void LoadQuestionAnswers()
         {
-            foreach (var answer in SiteForm.Questions)
+            foreach (var question in SiteForm.Questions)
             {
-                var instanceAnswer = SiteFormInstance.Answers.FirstOrDefault(p => p.QuestionId == answer.Id);
+                var instanceAnswer = SiteFormInstance.Answers.FirstOrDefault(p => p.QuestionId == question.Id);
 
                 var vm = new SiteFormAnswerViewModel
                 {
-                    QuestionId = answer.Id,
+                    QuestionId = question.Id,
                     InstanceAnswerId = instanceAnswer?.LocalId,
-                    Question = answer.Question,
-                    Header = answer.Header,
-                    YesNoNa = answer.YesNoNa,
-                    Notes = answer.Notes,
-                    Photos =  answer.Images,
-                    DateTime = answer.DateTime,
-                    Signature = answer.Signature
+                    Question = question.Question,
+                    Header = question.Header,
+                    YesNoNa = question.YesNoNa,
+                    Notes = question.Notes,
+                    Photos =  question.Images,
+                    DateTime = question.DateTime,
+                    Signature = question.Signature
                 };
 
                 if (instanceAnswer == null)

@@ -226,9 +226,9 @@ namespace VelneTia.Mobile.ViewModels
         /// <summary>
         /// Removes only files whose folder id matches; the folder record itself stays.
         /// </summary>
-        private async Task DeleteFolder(SitePackDocumentViewModel file)
+        private async Task DeleteFolder(SitePackDocumentViewModel folder)
         {
-            await _sitePackOfflineFileService.DeleteFilesByFolder(file.FolderId);
+            await _sitePackOfflineFileService.DeleteFilesByFolder(folder.FolderId);
         }
 
         private async void Back()

@@ -142,12 +142,12 @@ namespace VelneTia.Mobile.ViewModels
                 return;
             }
             // Without a SiteReport parameter the method returns with IsBusy still true.
-            if (!parameters.TryGetValue<SiteReport>("SiteReport", out SiteReport site))
+            if (!parameters.TryGetValue<SiteReport>("SiteReport", out SiteReport siteReport))
             {
                 return;
             }
-            _siteReport = site;
-            Published = site.Complete;
+            _siteReport = siteReport;
+            Published = siteReport.Complete;
             parameters.TryGetValue<SiteReportActivityInstance>("SiteReportActivityInstance", out SiteReportActivityInstance siteReportActivityInstance);
             // Expects a SiteReportActivityInstance parameter alongside the report; its DisplayName
             // is read with no null check.

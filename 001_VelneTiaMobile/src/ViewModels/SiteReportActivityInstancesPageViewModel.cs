@@ -154,8 +154,7 @@ namespace VelneTia.Mobile.ViewModels
             // loading.
             if (_siteReport == null)
             {
-                var param = parameters.TryGetValue("SiteReport", out SiteReport siteReport);
-                if (!param)
+                if (!parameters.TryGetValue("SiteReport", out SiteReport siteReport))
                     return;
 
                 _siteReport = siteReport;

@@ -538,8 +538,7 @@ namespace VelneTia.Mobile.ViewModels
                 return;
             }
 
-            var param = parameters.TryGetValue("SiteReport", out SiteReport siteReport);
-            if (!param)
+            if (!parameters.TryGetValue("SiteReport", out SiteReport siteReport))
                 return;
 
             _siteReport = siteReport;

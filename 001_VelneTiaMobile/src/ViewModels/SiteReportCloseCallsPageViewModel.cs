@@ -137,8 +137,7 @@ namespace VelneTia.Mobile.ViewModels
             // or deleted close calls show up.
             if (_siteReport == null)
             {
-                var param = parameters.TryGetValue("SiteReport", out SiteReport siteReport);
-                if (!param)
+                if (!parameters.TryGetValue("SiteReport", out SiteReport siteReport))
                     return;
 
                 _siteReport = siteReport;

@@ -133,9 +133,9 @@ namespace VelneTia.Mobile.ViewModels
 
         private async void PhotoSelected(object item)
         {
-            var viewModel = item as PhotoPath;
+            var photo = item as PhotoPath;
 
-            if (viewModel == null || CanExecute() == false)
+            if (photo == null || CanExecute() == false)
             {
                 return;
             }
@@ -144,7 +144,7 @@ namespace VelneTia.Mobile.ViewModels
 
             var parameters = new NavigationParameters
             {
-                {"PhotoSource", viewModel}
+                {"PhotoSource", photo}
             };
 
             // The PhotoPath itself is passed, so the viewer shows the bytes or paths already held

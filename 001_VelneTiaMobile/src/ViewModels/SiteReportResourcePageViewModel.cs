@@ -133,24 +133,24 @@ namespace VelneTia.Mobile.ViewModels
         async Task<bool> Valid()
         {
             var title = "The following information is required.";
-            var reason = new StringBuilder();
+            var missingFields = new StringBuilder();
             var valid = true;
 
             if (string.IsNullOrWhiteSpace(Description))
             {
-                reason.AppendLine("Description");
+                missingFields.AppendLine("Description");
                 valid = false;
             }
 
             if (string.IsNullOrWhiteSpace(Reason))
             {
-                reason.AppendLine("Reason");
+                missingFields.AppendLine("Reason");
                 valid = false;
             }
 
             if (!valid)
             {
-                await _pageDialogService.DisplayAlertAsync(title, reason.ToString(), "OK");
+                await _pageDialogService.DisplayAlertAsync(title, missingFields.ToString(), "OK");
             }
 
             return valid;

@@ -136,8 +136,7 @@ namespace VelneTia.Mobile.ViewModels
             // or deleted snags show up.
             if (_siteReport == null)
             {
-                var param = parameters.TryGetValue("SiteReport", out SiteReport siteReport);
-                if (!param)
+                if (!parameters.TryGetValue("SiteReport", out SiteReport siteReport))
                 {
                     IsBusy = false;
                     return;

@@ -175,10 +175,9 @@ namespace VelneTia.Mobile.ViewModels
                         await _navigationService.NavigateAsync($"../TaskBriefCompleteList", navParams);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // Navigation errors are swallowed, so IsBusy is still reset below.
-                    _ = ex.Message;
                 }
             }
             else
@@ -290,12 +289,12 @@ namespace VelneTia.Mobile.ViewModels
         {
             base.OnNavigatedTo(parameters);
 
-            if (!parameters.TryGetValue("TaskBriefId", out int taskItemId))
+            if (!parameters.TryGetValue("TaskBriefId", out int taskBriefId))
             {
                 return;
             }
 
-            TaskBriefId = taskItemId;
+            TaskBriefId = taskBriefId;
 
             await InitialiseEmployees();
         }
