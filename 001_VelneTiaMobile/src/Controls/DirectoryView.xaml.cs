@@ -75,17 +75,17 @@ namespace VelneTia.Mobile.Controls
 				return;
 			}
 			// Folders are added before files, so folder tiles come first.
-			foreach (DirectoryStructureViewModel<SitePackViewModel> folderPremeeter in Documents.Where(p => p.ParentFolder == DirectoryLocation.Last()))
+			foreach (DirectoryStructureViewModel<SitePackViewModel> childFolder in Documents.Where(p => p.ParentFolder == DirectoryLocation.Last()))
 			{
-				if (folderPremeeter.FolderName == ".")
+				if (childFolder.FolderName == ".")
 				{
 					continue;
 				}
-				AddFolder(folderPremeeter);
+				AddFolder(childFolder);
 			}
-			foreach (DirectoryStructureViewModel<SitePackViewModel> folderPremeeter in Documents.Where(p => p.FolderId == DirectoryLocation.Last()))
+			foreach (DirectoryStructureViewModel<SitePackViewModel> currentFolder in Documents.Where(p => p.FolderId == DirectoryLocation.Last()))
 			{
-				foreach(SitePackViewModel file in folderPremeeter.Files)
+				foreach(SitePackViewModel file in currentFolder.Files)
 				{
 					if (file.FileName == ".")
 					{
@@ -167,7 +167,7 @@ namespace VelneTia.Mobile.Controls
 			wrapLayout.Children.Add(sLayout);
 		}
 
-		private void AddFolder(DirectoryStructureViewModel<SitePackViewModel> document)
+		private void AddFolder(DirectoryStructureViewModel<SitePackViewModel> folder)
 		{
 			StackLayout sLayout = new StackLayout
 			{
@@ -177,7 +177,7 @@ namespace VelneTia.Mobile.Controls
 			};
 			sLayout.GestureRecognizers.Add(new TapGestureRecognizer()
 			{
-				Command = new Command(() => ClickedTile(document.FolderId, true))
+				Command = new Command(() => ClickedTile(folder.FolderId, true))
 			});
 
 			Image image = new Image
@@ -188,12 +188,12 @@ namespace VelneTia.Mobile.Controls
 			};
 			image.GestureRecognizers.Add(new TapGestureRecognizer()
 			{
-				Command = new Command(() => ClickedTile(document.FolderId, true))
+				Command = new Command(() => ClickedTile(folder.FolderId, true))
 			});
 
 			Label fileNameLabel = new Label
 			{
-				Text = document.FolderName.Length > 20 ? document.FolderName.Substring(0,20) + "...": document.FolderName,
+				Text = folder.FolderName.Length > 20 ? folder.FolderName.Substring(0,20) + "...": folder.FolderName,
 				TextColor = Color.White,
 				HorizontalTextAlignment = TextAlignment.Center,
 				WidthRequest = 75,
@@ -201,7 +201,7 @@ namespace VelneTia.Mobile.Controls
 			};
 			fileNameLabel.GestureRecognizers.Add(new TapGestureRecognizer()
 			{
-				Command = new Command(() => ClickedTile(document.FolderId, true))
+				Command = new Command(() => ClickedTile(folder.FolderId, true))
 			});
 
 			sLayout.Children.Add(image);

@@ -15,8 +15,8 @@ namespace VelneTia.Mobile.Views
         {
             // The distribution-list and project rows are built in code. They must be page
             // resources before the markup's template selector looks them up.
-            Resources.Add("distributionListTemplate", new DataTemplate(CreateEmailCell));
-            Resources.Add("projectTemplate", CreateEmailItemTemplate());
+            Resources.Add("distributionListTemplate", new DataTemplate(CreateDistributionListCell));
+            Resources.Add("projectTemplate", CreateProjectTemplate());
             // Builds the XAML layout; named element fields stay null before this.
             InitializeComponent();
         }
@@ -25,7 +25,7 @@ namespace VelneTia.Mobile.Views
         /// Builds a fresh set of views for one row on each call. Bindings resolve against the row's
         /// item, which needs Name and Selected properties.
         /// </summary>
-        private ViewCell CreateEmailCell()
+        private ViewCell CreateDistributionListCell()
         {
             var cellLayout = new StackLayout
             {
@@ -141,7 +141,7 @@ namespace VelneTia.Mobile.Views
         /// Builds the row template for the recipient list: icon, bound name and selection tick in a
         /// three-column grid, with a divider under it.
         /// </summary>
-        private DataTemplate CreateEmailItemTemplate()
+        private DataTemplate CreateProjectTemplate()
         {
             // The factory runs once per realised cell, so each row gets its own set of views and
             // none are shared between cells.
