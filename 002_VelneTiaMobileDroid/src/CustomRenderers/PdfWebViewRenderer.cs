@@ -34,7 +34,7 @@ namespace VelneTia.Mobile.Droid.CustomRenderers
                 // Uri is a file name inside Personal/PDF, URL-encoded so spaces or '&' don't break
                 // the viewer's file query.
                 Control.LoadUrl(
-                         $"file:///android_asset/pdfjs/web/viewer.html?file={$"file:///{System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal)}/PDF/{System.Net.WebUtility.UrlEncode(pdfWebView.Uri)}"}");
+                         $"file:///android_asset/pdfjs/web/viewer.html?file=file:///{System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal)}/PDF/{System.Net.WebUtility.UrlEncode(pdfWebView.Uri)}");
             }
         }
     }

@@ -25,7 +25,7 @@ namespace VelneTia.Mobile.Droid.Helpers
             PackageManager pm = context.PackageManager;
             PackageInfo info = pm.GetPackageInfo(context.PackageName, 0);
             // VersionCode is an integer, returned as its decimal text, so 42 becomes "42".
-            return (info.VersionCode).ToString();
+            return info.VersionCode.ToString();
         }
     }
 }

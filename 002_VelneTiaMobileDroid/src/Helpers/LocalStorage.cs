@@ -35,9 +35,9 @@ namespace VelneTia.Mobile.Droid.Helpers
 
         public string GetLocalFilePath(string fileName)
         {
-            string personalPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string applicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             // Goes one level up from ApplicationData to reach Library/Databases.
-            string databaseFolder = Path.Combine(personalPath, "..", "Library", "Databases");
+            string databaseFolder = Path.Combine(applicationDataPath, "..", "Library", "Databases");
 
             if (!Directory.Exists(databaseFolder))
             {
