@@ -44,9 +44,7 @@ namespace VelneTia.ViewModels.SiteReport
                 if (Answers == null)
                     return 0;
 
-                // Each count copies the sequence into a list first, so a deferred query runs again
-                // on every read.
-                return Answers.ToList().Count();
+                return Answers.Count();
             }
         }
 
@@ -57,7 +55,7 @@ namespace VelneTia.ViewModels.SiteReport
                 if (CloseCalls == null)
                     return 0;
 
-                return CloseCalls.ToList().Count();
+                return CloseCalls.Count();
             }
         }
 
@@ -68,7 +66,7 @@ namespace VelneTia.ViewModels.SiteReport
                 if (Notes == null)
                     return 0;
 
-                return Notes.ToList().Count();
+                return Notes.Count();
             }
         }
 
@@ -79,7 +77,7 @@ namespace VelneTia.ViewModels.SiteReport
                 if (Resources == null)
                     return 0;
 
-                return Resources.ToList().Count();
+                return Resources.Count();
             }
         }
 
@@ -90,7 +88,7 @@ namespace VelneTia.ViewModels.SiteReport
                 if (Snags == null)
                     return 0;
 
-                return Snags.ToList().Count();
+                return Snags.Count();
             }
         }
 
@@ -101,7 +99,7 @@ namespace VelneTia.ViewModels.SiteReport
                 if (ActivityDetailIds == null)
                     return 0;
 
-                return ActivityDetailIds.ToList().Count();
+                return ActivityDetailIds.Count();
             }
         }
     }
